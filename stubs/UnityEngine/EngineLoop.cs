@@ -29,6 +29,7 @@ namespace UnityEngine
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
 			Time.frameCount++;
+			Input.NextFrame();
 
 			Action action;
 			while (sPosted.TryDequeue(out action))
@@ -115,6 +116,7 @@ namespace UnityEngine
 			Time.deltaTime = 0f;
 			Time.frameCount = 0;
 			QuitRequested = false;
+			Input.Clear();
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
