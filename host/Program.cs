@@ -12,6 +12,11 @@ using UnityEngine;
 /// Debug.Log prints to standard output. It ends when the game calls Application.Quit, on `quit`, at
 /// end of input, or after the time given with --seconds.
 ///
+/// Commands: `wait SECONDS`, `quit`, `screen` (prints every visible node), and the input commands
+/// `tap X Y`, `drag X1 Y1 X2 Y2` and `size W H` (the device turned or resized), each followed by the
+/// screen print once the frames it takes have run. Points are screen pixels from the bottom-left
+/// corner, y up, as the print shows them.
+///
 ///   dotnet run --project host -- [StartClass] [--seconds N] [--fps N]
 /// </summary>
 public static class Program
@@ -22,6 +27,10 @@ public static class Program
 	private static readonly BlockingCollection<string> sInput = new BlockingCollection<string>();
 	private static readonly Stopwatch sClock = new Stopwatch();
 	private static double sWaitUntil;
+	private static bool sPrintPending;
+
+	/// <summary>Frames of a drag between its first and last touch.</summary>
+	private const int cDragMoves = 8;
 
 	public static int Main(string[] args)
 	{
@@ -44,6 +53,28 @@ public static class Program
 
 		sCommands["quit"] = words => Application.Quit();
 		sCommands["wait"] = words => sWaitUntil = sClock.Elapsed.TotalSeconds + double.Parse(words[1], CultureInfo.InvariantCulture);
+		sCommands["screen"] = words => PrintScreen();
+		sCommands["tap"] = words =>
+		{
+			Vector2 point = ReadPoint(words, 1);
+			Input.QueueFrame(new Touch(0, point, TouchPhase.Began));
+			Input.QueueFrame(new Touch(0, point, TouchPhase.Ended));
+			sPrintPending = true;
+		};
+		sCommands["drag"] = words =>
+		{
+			Vector2 from = ReadPoint(words, 1);
+			Vector2 to = ReadPoint(words, 3);
+			Input.QueueFrame(new Touch(0, from, TouchPhase.Began));
+			for (int i = 1; i <= cDragMoves; i++) Input.QueueFrame(new Touch(0, Vector2.Lerp(from, to, i / (float)cDragMoves), TouchPhase.Moved));
+			Input.QueueFrame(new Touch(0, to, TouchPhase.Ended));
+			sPrintPending = true;
+		};
+		sCommands["size"] = words =>
+		{
+			Screen.SetResolution(int.Parse(words[1], CultureInfo.InvariantCulture), int.Parse(words[2], CultureInfo.InvariantCulture), false);
+			sPrintPending = true;
+		};
 
 		Thread reader = new Thread(() =>
 		{
@@ -62,12 +93,45 @@ public static class Program
 		{
 			double now = sClock.Elapsed.TotalSeconds;
 			if (seconds >= 0 && now >= seconds) break;
-			if (now >= sWaitUntil && !RunNextCommand() && seconds < 0) break;
+			if (now >= sWaitUntil && !sPrintPending && !RunNextCommand() && seconds < 0) break;
 			EngineLoop.Step((float)(now - last));
 			last = now;
+			// An input command's print waits until the frames it queued have run.
+			if (sPrintPending && Input.QueuedFrames == 0)
+			{
+				sPrintPending = false;
+				PrintScreen();
+			}
 			Thread.Sleep(Math.Max(1, 1000 / fps));
 		}
 		return 0;
+	}
+
+	private static Vector2 ReadPoint(string[] words, int index)
+	{
+		return new Vector2(float.Parse(words[index], CultureInfo.InvariantCulture), float.Parse(words[index + 1], CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>
+	/// Prints every visible node of the stages, bottom stage first, indented by depth: its type, name,
+	/// rectangle in screen pixels (x, y of the bottom-left corner, width x height) and what it shows.
+	/// </summary>
+	private static void PrintScreen()
+	{
+		Console.WriteLine("screen " + Screen.width + "x" + Screen.height + " (pixels from the bottom-left, y up)");
+		foreach (FStage stage in Futile.Stages) PrintNode(stage, 1);
+	}
+
+	private static void PrintNode(FNode node, int depth)
+	{
+		if (!node.Visible || node.Alpha <= 0.0f) return;
+		Rect rect = node.GetScreenRect();
+		string line = new string(' ', depth * 2) + node.GetType().Name + " \"" + node.Name + "\" "
+			+ string.Format(CultureInfo.InvariantCulture, "[{0:0.#},{1:0.#} {2:0.#}x{3:0.#}]", rect.x, rect.y, rect.width, rect.height);
+		string description = node.Describe();
+		if (description != null) line += " " + description;
+		Console.WriteLine(line);
+		for (int i = 0; i < node.ChildCount; i++) PrintNode(node.GetChildAt(i), depth + 1);
 	}
 
 	/// <summary>Runs the next command typed, if one is there; false once input has ended.</summary>

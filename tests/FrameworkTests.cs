@@ -36,7 +36,7 @@ public class FrameworkTests
 		dialog.AddSimpleConstraintX(400, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.Unbound);
 		dialog.AddSimpleConstraintY(300, null, FNode.Sides.Top, FNode.Sides.Top, -20, FNode.ScaleControls.Unbound);
 		FNode badge = new FNode("Badge");
-		badge.AddSimpleConstraintX(100, dialog, FNode.Sides.Left, FNode.Sides.Right, 10);
+		badge.AddSimpleConstraintX(100, dialog, FNode.Sides.Right, FNode.Sides.Left, 10);
 		badge.AddSimpleConstraintY(50, dialog, FNode.Sides.Bottom, FNode.Sides.Bottom);
 		stage.AddChild(dialog);
 		stage.AddChild(badge);

@@ -640,17 +640,19 @@ public class FNode
 	// ---- Constraints ----
 
 	/// <summary>
-	/// Sizes the node on X to size and puts its side at relativeTo's relativeSide plus offset (null
-	/// relativeTo: the parent). Replaces the node's X constraints.
+	/// Sizes the node on X to size and holds its side at relativeTo's relativeSide plus offset (null
+	/// relativeTo: the parent). The other node's side comes first, as the pages write it: (h, title,
+	/// Bottom, Top, -5) puts this node's top 5 under the title's bottom. Replaces the node's X
+	/// constraints.
 	/// </summary>
-	public void AddSimpleConstraintX(float size, FNode relativeTo, Sides side, Sides relativeSide, float offset = 0.0f, ScaleControls scaleControl = ScaleControls.Unbound)
+	public void AddSimpleConstraintX(float size, FNode relativeTo, Sides relativeSide, Sides side, float offset = 0.0f, ScaleControls scaleControl = ScaleControls.Unbound)
 	{
 		mConstraintX = MakeSimple(size, relativeTo, side, relativeSide, offset, scaleControl);
 		mScaleControlX = scaleControl;
 	}
 
 	/// <summary>As AddSimpleConstraintX, on Y.</summary>
-	public void AddSimpleConstraintY(float size, FNode relativeTo, Sides side, Sides relativeSide, float offset = 0.0f, ScaleControls scaleControl = ScaleControls.Unbound)
+	public void AddSimpleConstraintY(float size, FNode relativeTo, Sides relativeSide, Sides side, float offset = 0.0f, ScaleControls scaleControl = ScaleControls.Unbound)
 	{
 		mConstraintY = MakeSimple(size, relativeTo, side, relativeSide, offset, scaleControl);
 		mScaleControlY = scaleControl;

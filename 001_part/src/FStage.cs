@@ -26,6 +26,15 @@ public class FStage : FNode
 		mQuadsChanged = true;
 	}
 
+	/// <summary>A stage covers the screen: the screen's rect in the stage's space.</summary>
+	public override Rect GetLocalRect()
+	{
+		FScreen screen = Futile.Screen;
+		Vector2 bottomLeft = GlobalToLocal(new Vector2(-screen.HalfWidth, -screen.HalfHeight));
+		Vector2 topRight = GlobalToLocal(new Vector2(screen.HalfWidth, screen.HalfHeight));
+		return new Rect(Mathf.Min(bottomLeft.x, topRight.x), Mathf.Min(bottomLeft.y, topRight.y), Mathf.Abs(topRight.x - bottomLeft.x), Mathf.Abs(topRight.y - bottomLeft.y));
+	}
+
 	/// <summary>Redraws the tree, with a depth update when quads changed since the last frame.</summary>
 	public void Update()
 	{

@@ -32,18 +32,18 @@ public class FPageRateApp : FUIPage
 		// this dialog is shown.
 		FUICollider blocker = new FUICollider("RateAppCollider");
 		blocker.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-		blocker.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		blocker.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0.0f);
+		blocker.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f);
+		blocker.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0.0f);
 		AddChild(blocker);
 
 		mDialog = new FNode("RateAppDialog");
-		mDialog.AddSimpleConstraintX(490f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0);
-		mDialog.AddSimpleConstraintY(620f, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0);
+		mDialog.AddSimpleConstraintX(490f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0);
+		mDialog.AddSimpleConstraintY(620f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0);
 		AddChild(mDialog);
 
 		FSlicedSprite dialogBackground = new FSlicedSprite(mBackgroundTexture);
-		dialogBackground.AddSimpleConstraintX(490f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0);
-		dialogBackground.AddSimpleConstraintY(620f, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0);
+		dialogBackground.AddSimpleConstraintX(490f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0);
+		dialogBackground.AddSimpleConstraintY(620f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0);
 		mDialog.AddChild(dialogBackground);
 		
 		mTitleLabel = new FLabel(FHUD.DefaultBodyFont, FLoc.GetString("RateApp.Title"));
@@ -51,37 +51,37 @@ public class FPageRateApp : FUIPage
 		mTitleLabel.ClipAndWrap(true);
 		mTitleLabel.ShrinkToFitContainer(true, 36.0f, 14.0f);
 		mTitleLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
-		mTitleLabel.AddSimpleConstraintX(430.0f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mTitleLabel.AddSimpleConstraintY(278.0f, null, FNode.Sides.TOP, FNode.Sides.TOP, -27.0f);
+		mTitleLabel.AddSimpleConstraintX(430.0f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0.0f);
+		mTitleLabel.AddSimpleConstraintY(278.0f, null, FNode.Sides.Top, FNode.Sides.Top, -27.0f);
 		mDialog.AddChild(mTitleLabel);
 		
 		mLaterButton = new FUIButton("LaterButton");
 		mLaterButton.SetBackground("ButtonConfirm.png");
 		mLaterButton.SetText(FLoc.GetString("RateApp.RateLater"), "DimboBodyStroke", 48, float.MinValue);
 		mLaterButton.HandleRelease += HandleLaterButton;
-		mLaterButton.AddConstraint(FNode.Sides.LEFT, mDialog, FNode.Sides.LEFT, 35);
-		mLaterButton.AddConstraint(FNode.Sides.RIGHT, mDialog, FNode.Sides.RIGHT, -35);
+		mLaterButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35);
+		mLaterButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35);
 		// The buttons stack from the bottom: Later sits 30 above the dialog's bottom edge, Never
 		// sits 15 above Later, and Yes sits 15 above Never. Moving one moves the ones above it.
-		mLaterButton.AddSimpleConstraintY(82.0f, null, FNode.Sides.BOTTOM, FNode.Sides.BOTTOM, 30.0f);
+		mLaterButton.AddSimpleConstraintY(82.0f, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 30.0f);
 		mDialog.AddChild(mLaterButton);
 		
 		mNeverButton = new FUIButton("NeverButton");
 		mNeverButton.SetBackground("ButtonConfirm.png");
 		mNeverButton.SetText(FLoc.GetString("RateApp.RateNever"), "DimboBodyStroke", 48, float.MinValue);
 		mNeverButton.HandleRelease += HandleNeverButton;
-		mNeverButton.AddConstraint(FNode.Sides.LEFT, mDialog, FNode.Sides.LEFT, 35);
-		mNeverButton.AddConstraint(FNode.Sides.RIGHT, mDialog, FNode.Sides.RIGHT, -35);
-		mNeverButton.AddSimpleConstraintY(82.0f, mLaterButton, FNode.Sides.TOP, FNode.Sides.BOTTOM, 15.0f);
+		mNeverButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35);
+		mNeverButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35);
+		mNeverButton.AddSimpleConstraintY(82.0f, mLaterButton, FNode.Sides.Top, FNode.Sides.Bottom, 15.0f);
 		mDialog.AddChild(mNeverButton);
 		
 		mYesButton = new FUIButton("YesButton");
 		mYesButton.SetBackground("ButtonConfirm.png");
 		mYesButton.SetText(FLoc.GetString("RateApp.RateYes"), "DimboBodyStroke", 48, float.MinValue);
 		mYesButton.HandleRelease += HandleYesButton;
-		mYesButton.AddConstraint(FNode.Sides.LEFT, mDialog, FNode.Sides.LEFT, 35);
-		mYesButton.AddConstraint(FNode.Sides.RIGHT, mDialog, FNode.Sides.RIGHT, -35);
-		mYesButton.AddSimpleConstraintY(82.0f, mNeverButton, FNode.Sides.TOP, FNode.Sides.BOTTOM, 15.0f);
+		mYesButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35);
+		mYesButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35);
+		mYesButton.AddSimpleConstraintY(82.0f, mNeverButton, FNode.Sides.Top, FNode.Sides.Bottom, 15.0f);
 		mDialog.AddChild(mYesButton);
 		
 		TransitionStyle = TransitionStyles.Scale;
