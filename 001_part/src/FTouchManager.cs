@@ -62,6 +62,8 @@ public class FTouchManager
 	private static IFTouchable OfferTouch(FNode node, FTouch touch)
 	{
 		if (!node.Visible || !node.OnStage) return null;
+		FScrollNode scroll = node as FScrollNode;
+		if (scroll != null && scroll.ClipToExtents && !scroll.GetLocalRect().Contains(scroll.GlobalToLocal(touch.Position))) return null;
 		for (int i = node.ChildCount - 1; i >= 0; i--)
 		{
 			IFTouchable taker = OfferTouch(node.GetChildAt(i), touch);
