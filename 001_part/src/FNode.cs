@@ -146,7 +146,6 @@ public class FNode
 	}
 
 	public FNode Container { get { return mContainer; } }
-	public FStage Stage { get { return mStage; } }
 	public bool OnStage { get { return mOnStage; } }
 	public int ChildCount { get { return mChildNodes.Count; } }
 	public FNode GetChildAt(int index) { return mChildNodes[index]; }
@@ -157,18 +156,6 @@ public class FNode
 	{
 		get { return mPosition; }
 		set { mPosition = value; mMatrixIsDirty = true; }
-	}
-
-	public float X
-	{
-		get { return mPosition.x; }
-		set { mPosition.x = value; mMatrixIsDirty = true; }
-	}
-
-	public float Y
-	{
-		get { return mPosition.y; }
-		set { mPosition.y = value; mMatrixIsDirty = true; }
 	}
 
 	/// <summary>Both scales at once; reads ScaleX.</summary>
@@ -217,7 +204,6 @@ public class FNode
 	}
 
 	public Vector4 ConcatenatedAdditiveTintColor { get { return mConcatenatedAdditiveTintColor; } }
-	public float ConcatenatedAlpha { get { return mConcatenatedAlpha; } }
 
 	public bool Visible
 	{
@@ -267,7 +253,7 @@ public class FNode
 		AddChildAtIndex(node, mChildNodes.Count);
 	}
 
-	public void AddChildAtIndex(FNode node, int index)
+	protected void AddChildAtIndex(FNode node, int index)
 	{
 		if (node.mContainer == this)
 		{
@@ -286,6 +272,8 @@ public class FNode
 		{
 			node.SetStage(mStage);
 			node.HandleAddedToStage();
+			// Laid out once for the whole subtree that came on stage.
+			node.HandleResize();
 		}
 		else if (mStage != null)
 		{
@@ -312,11 +300,6 @@ public class FNode
 		if (mContainer != null) mContainer.RemoveChild(this);
 	}
 
-	public void RemoveAllChildren()
-	{
-		foreach (FNode child in mChildNodes.ToArray()) RemoveChild(child);
-	}
-
 	/// <summary>Moves the node to the end of its container's children, so it draws and takes touches on top.</summary>
 	public void MoveToTop()
 	{
@@ -335,15 +318,14 @@ public class FNode
 	}
 
 	/// <summary>
-	/// Called when the node (with its children) comes onto a stage: lays itself out by its constraints and
-	/// passes the call to the children.
+	/// Called when the node (with its children) comes onto a stage, and passed to the children; then
+	/// AddChild lays the subtree out with HandleResize.
 	/// </summary>
 	public virtual void HandleAddedToStage()
 	{
 		mOnStage = true;
 		mMatrixIsDirty = true;
 		mAlphaIsDirty = true;
-		if (HasConstraints() && CalculateExtents()) Position = mExtents.center;
 		if (mActions.Count > 0) Futile.RegisterActionNode(this);
 		foreach (FNode child in mChildNodes.ToArray())
 		{
@@ -406,18 +388,6 @@ public class FNode
 		return null;
 	}
 
-	/// <summary>The first node with that name in this subtree (this node included), depth first.</summary>
-	public FNode FindNodeByName(string name)
-	{
-		if (mName == name) return this;
-		foreach (FNode child in mChildNodes)
-		{
-			FNode found = child.FindNodeByName(name);
-			if (found != null) return found;
-		}
-		return null;
-	}
-
 	/// <summary>Takes the node off its container, stops its actions and disposes it at the end of the frame.</summary>
 	public void Dispose()
 	{
@@ -440,8 +410,6 @@ public class FNode
 		mChildNodes.Clear();
 	}
 
-	public bool IsDisposed { get { return mIsDisposed; } }
-
 	/// <summary>The node disposes itself after that many seconds (as an action, so it runs while on stage).</summary>
 	public void BeginLifespan(float seconds)
 	{
@@ -459,8 +427,6 @@ public class FNode
 			foreach (FNode child in mChildNodes) child.SetAnimSpeed(speed, true);
 		}
 	}
-
-	public float AnimSpeed { get { return mAnimSpeed; } }
 
 	// ---- Actions ----
 
@@ -574,13 +540,11 @@ public class FNode
 	}
 
 	/// <summary>
-	/// The node's own redraw after its matrix and alpha are up to date. A plain node has no mesh, so it
-	/// only keeps its extents in step with its constraints when the matrix moved; quad nodes fill their
-	/// quads here.
+	/// The node's own redraw after its matrix and alpha are up to date. A plain node has no mesh, so
+	/// there is nothing to do; quad nodes fill their quads here.
 	/// </summary>
 	public virtual void RedrawInternal(bool shouldForceDirty, bool shouldUpdateDepth, bool wasMatrixDirty, bool wasAlphaDirty)
 	{
-		if (shouldForceDirty && HasConstraints()) CalculateExtents();
 	}
 
 	/// <summary>
@@ -590,7 +554,7 @@ public class FNode
 	/// </summary>
 	public virtual Rect GetLocalRect()
 	{
-		if (HasConstraints() && mExtents.width >= 0 && (mConstraintX != null || mConstraintY != null))
+		if (HasConstraints())
 		{
 			float w = mScaleX != 0 ? mExtents.width / Mathf.Abs(mScaleX) : 0;
 			float h = mScaleY != 0 ? mExtents.height / Mathf.Abs(mScaleY) : 0;
@@ -602,7 +566,7 @@ public class FNode
 	/// <summary>What the screen print shows after the node's rect (a label's text, a sprite's element); null: nothing.</summary>
 	public virtual string Describe()
 	{
-		return mActions.Count > 0 ? mActions.Count + " action(s)" : null;
+		return null;
 	}
 
 	/// <summary>The node's local rect in screen pixels (origin bottom-left, y up): the bounds of its four corners.</summary>
@@ -625,16 +589,6 @@ public class FNode
 			maxY = Mathf.Max(maxY, p.y);
 		}
 		return new Rect(minX, minY, maxX - minX, maxY - minY);
-	}
-
-	/// <summary>Whether the node and all its containers are visible.</summary>
-	public bool IsVisibleOnScreen()
-	{
-		for (FNode node = this; node != null; node = node.mContainer)
-		{
-			if (!node.mVisible || node.mAlpha <= 0.0f) return false;
-		}
-		return mOnStage;
 	}
 
 	// ---- Constraints ----
@@ -694,12 +648,6 @@ public class FNode
 	public bool HasConstraints()
 	{
 		return mConstraintX != null || mConstraintY != null;
-	}
-
-	public void ClearConstraints()
-	{
-		mConstraintX = null;
-		mConstraintY = null;
 	}
 
 	/// <summary>The rect the constraints give, in the parent's space (valid after CalculateExtents).</summary>
@@ -850,8 +798,8 @@ public class FNode
 	/// Builds a node tree from the XML file at path under Resources (without extension) and adds it to
 	/// parent when one is given. Each element is a node: its tag names the node class (FNode or a class
 	/// derived from it with a (string name) constructor), its attributes set the node's properties by
-	/// name (name, x, y, scale, scaleX, scaleY, rotation, alpha, visible, sortZ and any other public
-	/// property of a plain type), and its child elements are its children. Null when the file is missing.
+	/// name (name, position="x,y", scale, rotation, alpha, visible, sortZ and any other public property
+	/// of a plain type), and its child elements are its children. Null when the file is missing.
 	/// </summary>
 	public static FNode CreateFromXmlFile(FNode parent, string path)
 	{
@@ -871,7 +819,8 @@ public class FNode
 	/// <summary>
 	/// The node an XML element describes, with its children. The tag names the class (FNode or a class
 	/// derived from it, made with its (string name) constructor when it has one); each attribute sets the
-	/// public property of that name (any case) of type string, float, int, bool or an enum.
+	/// public property of that name (any case) of type string, float, int, bool, an enum or Vector2
+	/// (written "x,y", as position="10,-100").
 	/// </summary>
 	public static FNode CreateFromXml(XmlElement element)
 	{
@@ -909,6 +858,11 @@ public class FNode
 		if (type == typeof(int)) return int.Parse(text, invariant);
 		if (type == typeof(bool)) return bool.Parse(text);
 		if (type.IsEnum) return Enum.Parse(type, text, true);
+		if (type == typeof(Vector2))
+		{
+			string[] parts = text.Split(',');
+			return new Vector2(float.Parse(parts[0], invariant), float.Parse(parts[1], invariant));
+		}
 		throw new FormatException("FNode.CreateFromXml: no reading of " + type.Name + " values");
 	}
 

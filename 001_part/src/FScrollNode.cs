@@ -24,8 +24,6 @@ public class FScrollNode : FNode, IFTouchable
 		AddChild(content);
 	}
 
-	public FNode Content { get { return mContent; } }
-
 	/// <summary>Whether only the part of the content inside the view is shown (and takes touches).</summary>
 	public bool ClipToExtents
 	{
@@ -51,8 +49,6 @@ public class FScrollNode : FNode, IFTouchable
 		get { return mHardMinZoomScale; }
 		set { mHardMinZoomScale = value; }
 	}
-
-	public float ZoomScale { get { return mZoomScale; } }
 
 	/// <summary>Set through SetScrollPosition (so tweens of "ScrollPosition" are kept inside the content too).</summary>
 	public Vector2 ScrollPosition
