@@ -9,6 +9,7 @@ using UnityEngine;
 public class FTouchManager
 {
 	private readonly Dictionary<int, IFTouchable> mOwners = new Dictionary<int, IFTouchable>();
+	private readonly Dictionary<int, Vector2> mLastPositions = new Dictionary<int, Vector2>();
 
 	public void Update()
 	{
@@ -24,6 +25,7 @@ public class FTouchManager
 	{
 		IFTouchable owner;
 		mOwners.TryGetValue(touch.FingerId, out owner);
+		mLastPositions[touch.FingerId] = touch.Position;
 		switch (touch.Phase)
 		{
 			case TouchPhase.Began:
@@ -86,7 +88,7 @@ public class FTouchManager
 			if (pair.Value == touchable)
 			{
 				mOwners.Remove(pair.Key);
-				touchable.HandleTouchCanceled(new FTouch(pair.Key, Vector2.zero, TouchPhase.Canceled));
+				touchable.HandleTouchCanceled(new FTouch(pair.Key, mLastPositions[pair.Key], TouchPhase.Canceled));
 			}
 		}
 	}
