@@ -730,7 +730,7 @@ public class FLabel : FQuadNode
         JustificationY = jy;
     }
 
-    public void ClipAndWrap(bool v)
+    public void ClipAndWrap(bool v = true)
     {
         ClipX = v;
         ClipY = v;

@@ -505,6 +505,16 @@ public class FNode
 		return GlobalToLocal(Futile.Screen.ScreenToGlobal(screenPoint));
 	}
 
+	private void UpdateMatrices()
+	{
+		mMatrixIsDirty = false;
+		mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad);
+		if (mContainer != null) mConcatenatedMatrix.ConcatAndCopyValues(mMatrix, mContainer.mConcatenatedMatrix);
+		else mConcatenatedMatrix.CopyValues(mMatrix);
+		// After the concatenated matrix, so overrides (FLabel) can build on it.
+		UpdateLocalMatrix();
+	}
+
 	/// <summary>
 	/// Updates the matrix and alpha where dirty (or the parent's were), calls RedrawInternal, then the
 	/// children. The stage calls it each frame.
@@ -513,15 +523,7 @@ public class FNode
 	{
 		bool wasMatrixDirty = mMatrixIsDirty || shouldForceDirty;
 		bool wasAlphaDirty = mAlphaIsDirty || shouldForceDirty;
-		if (wasMatrixDirty)
-		{
-			mMatrixIsDirty = false;
-			mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad);
-			if (mContainer != null) mConcatenatedMatrix.ConcatAndCopyValues(mMatrix, mContainer.mConcatenatedMatrix);
-			else mConcatenatedMatrix.CopyValues(mMatrix);
-			// After the concatenated matrix, so overrides (FLabel) can build on it.
-			UpdateLocalMatrix();
-		}
+		if (wasMatrixDirty) UpdateMatrices();
 		if (wasAlphaDirty)
 		{
 			mAlphaIsDirty = false;
@@ -533,6 +535,14 @@ public class FNode
 			mConcatenatedAdditiveTintColor = new Vector4(parentTint.x + mAdditiveTintColor.r, parentTint.y + mAdditiveTintColor.g, parentTint.z + mAdditiveTintColor.b, parentTint.w + mAdditiveTintColor.a);
 		}
 		RedrawInternal(shouldForceDirty, shouldUpdateDepth, wasMatrixDirty, wasAlphaDirty);
+		if (mMatrixIsDirty)
+		{
+			// The node resized itself while redrawing (a label shrinking to fit): it fills its quads
+			// again at the new size, so they match it this frame.
+			UpdateMatrices();
+			wasMatrixDirty = true;
+			RedrawInternal(false, false, true, false);
+		}
 		foreach (FNode child in mChildNodes.ToArray())
 		{
 			child.Redraw(shouldForceDirty || wasMatrixDirty || wasAlphaDirty, shouldUpdateDepth);
