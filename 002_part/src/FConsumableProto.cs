@@ -1,0 +1,46 @@
+using System;
+using System.Xml;
+
+/// <summary>
+/// A kind of consumable the player keeps a stock of (the wildcard used in play, the boosters
+/// chosen before a level), as read from Resources/Data/Consumables.xml:
+/// &lt;Consumable Name="BoostFood" BuyAmount="3" BoostAmount="1"/&gt;. Its texts are
+/// "Consumable.&lt;Name&gt;.VisibleName" and "Consumable.&lt;Name&gt;.Details".
+/// </summary>
+public class FConsumableProto
+{
+	/// <summary>
+	/// Its position in the FConsumableManager.
+	/// </summary>
+	public int ID { get; protected set; }
+
+	public string Name { get; protected set; }
+
+	/// <summary>
+	/// How many one purchase gives.
+	/// </summary>
+	public int BuyAmount { get; protected set; }
+
+	/// <summary>
+	/// What a booster adds to each match of its resource for the level.
+	/// </summary>
+	public int BoostAmount { get; protected set; }
+
+	public string VisibleName
+	{
+		get { return FLoc.GetString("Consumable." + Name + ".VisibleName"); }
+	}
+
+	public string Details
+	{
+		get { return FLoc.GetString("Consumable." + Name + ".Details"); }
+	}
+
+	public FConsumableProto(int id, XmlElement element)
+	{
+		ID = id;
+		Name = element.GetAttrib("Name", string.Empty);
+		BuyAmount = element.GetAttrib("BuyAmount", 1);
+		BoostAmount = element.GetAttrib("BoostAmount", 0);
+	}
+}
