@@ -26,6 +26,7 @@ public class FUIButton : FNode
 	/// <summary>The background's size when SetBackground gave one; zero: it fills the button.</summary>
 	protected Vector2 mBackgroundSize;
 	protected FSprite mForeground;
+	protected string mForegroundElement;
 	/// <summary>The icon's size when SetForeground gave one; zero: it fills the button.</summary>
 	protected Vector2 mForegroundSize;
 	protected float mForegroundScale = 1.0f;
@@ -89,11 +90,14 @@ public class FUIButton : FNode
 	public float Width { get { return GetLocalRect().width; } }
 
 	/// <summary>
-	/// The button's size: its constrained extents, or without constraints the background's size.
+	/// The button's size: its constrained extents, or without constraints the background's size. The
+	/// extents are not divided by the button's scale, so its parts are laid out at its size and Scale
+	/// works on top of that (the pages animate buttons by Scale, from 0 on).
 	/// </summary>
 	public override Rect GetLocalRect()
 	{
-		if (HasConstraints() || mBackground == null) return base.GetLocalRect();
+		if (HasConstraints()) return new Rect(-mExtents.width * 0.5f, -mExtents.height * 0.5f, mExtents.width, mExtents.height);
+		if (mBackground == null) return base.GetLocalRect();
 		Vector2 size = mBackgroundSize.x > 0.0f ? mBackgroundSize : mBackground.Element.sourceSize;
 		return new Rect(-size.x * 0.5f, -size.y * 0.5f, size.x, size.y);
 	}
@@ -124,7 +128,7 @@ public class FUIButton : FNode
 		{
 			mBackground.SetSprite(elementName);
 		}
-		LayoutParts();
+		Relayout();
 	}
 
 	/// <summary>An icon that fills the button.</summary>
@@ -142,19 +146,26 @@ public class FUIButton : FNode
 	/// <summary>An icon width by height points, times scale, centred on the button.</summary>
 	public void SetForeground(string elementName, float width, float height, float scale)
 	{
+		mForegroundElement = elementName;
 		mForegroundSize = new Vector2(width, height);
 		mForegroundScale = scale;
 		if (mForeground == null)
 		{
-			mForeground = new FSprite(mName + "Foreground", elementName);
+			mForeground = new FSprite(mName + "Foreground", ShownForegroundElement());
 			mForeground.Color = mTouchDown && mEnabled ? mForegroundColorPressed : mForegroundColorNormal;
 			AddChildAtIndex(mForeground, mBackground != null ? mChildNodes.IndexOf(mBackground) + 1 : 0);
 		}
 		else
 		{
-			mForeground.SetSprite(elementName);
+			mForeground.SetSprite(ShownForegroundElement());
 		}
-		LayoutParts();
+		Relayout();
+	}
+
+	/// <summary>The element the icon shows (a toggle shows another while unchecked).</summary>
+	protected virtual string ShownForegroundElement()
+	{
+		return mForegroundElement;
 	}
 
 	/// <summary>Sets the icon's and label's normal colour (and shows it).</summary>
@@ -231,7 +242,7 @@ public class FUIButton : FNode
 	public void SetColliderSizeScale(float scaleX, float scaleY)
 	{
 		mColliderSizeScale = new Vector2(scaleX, scaleY);
-		LayoutParts();
+		Relayout();
 	}
 
 	/// <summary>Stops a flash running on the button (tweens of it) and takes its tint off.</summary>
@@ -246,6 +257,13 @@ public class FUIButton : FNode
 		if (HasConstraints() && CalculateExtents()) Position = mExtents.center;
 		LayoutParts();
 		ResizeChildren();
+	}
+
+	/// <summary>Lays the parts out again, and on stage applies it to them at once.</summary>
+	protected void Relayout()
+	{
+		LayoutParts();
+		if (mOnStage) ResizeChildren();
 	}
 
 	/// <summary>
@@ -323,24 +341,23 @@ public class FUIButton : FNode
 	}
 
 	/// <summary>Tints the icon and label to the pressed or normal colour over TweenTime; swaps in the pressed background.</summary>
-	protected void ShowPressed(bool pressed)
+	protected virtual void ShowPressed(bool pressed)
 	{
 		Color color = pressed ? mForegroundColorPressed : mForegroundColorNormal;
-		GoTweenConfig config = new GoTweenConfig().colorProp("Color", color);
-		if (mForeground != null)
-		{
-			Go.killAllTweensWithTarget(mForeground);
-			Go.to(mForeground, mTweenTime, config);
-		}
-		if (mLabel != null)
-		{
-			Go.killAllTweensWithTarget(mLabel);
-			Go.to(mLabel, mTweenTime, config);
-		}
+		TweenColor(mForeground, color);
+		TweenColor(mLabel, color);
 		if (mBackground != null && !string.IsNullOrEmpty(mBackgroundPressedElement))
 		{
 			mBackground.SetSprite(pressed ? mBackgroundPressedElement : mBackgroundElement);
 		}
+	}
+
+	/// <summary>Tints a part (when there is one) to the colour over TweenTime.</summary>
+	protected void TweenColor(FNode part, Color color)
+	{
+		if (part == null) return;
+		Go.killAllTweensWithTarget(part);
+		Go.to(part, mTweenTime, new GoTweenConfig().colorProp("Color", color));
 	}
 
 	protected void ApplyForegroundColor(Color color)
