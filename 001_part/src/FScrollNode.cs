@@ -5,9 +5,12 @@ using UnityEngine;
 /// A view onto a larger content node (a map): its constraints give the view's rect, the content moves
 /// under it by drags and zooms between MinZoomScale and MaxZoomScale. ScrollPosition is the content
 /// point shown at the view's centre, kept so the view does not run past the content's edges.
+/// Touches on the view fall on its Collider, under the content, which drags the content; a content
+/// node's own collider given it as parent container (FUICollider.SetParentContainerCollider) drags it too.
 /// </summary>
-public class FScrollNode : FNode, IFTouchable
+public class FScrollNode : FNode
 {
+	protected FUICollider mCollider;
 	protected FNode mContent;
 	protected Vector2 mScrollPosition;
 	protected float mZoomScale = 1.0f;
@@ -20,9 +23,18 @@ public class FScrollNode : FNode, IFTouchable
 
 	public FScrollNode(string name, FNode content) : base(name)
 	{
+		mCollider = new FUICollider(name + "Collider");
+		mCollider.SignalPress += HandleTouchBegan;
+		mCollider.SignalMove += HandleTouchMoved;
+		mCollider.SignalRelease += HandleTouchMoved;
+		mCollider.SignalCancel += HandleTouchCanceled;
+		AddChild(mCollider);
 		mContent = content;
 		AddChild(content);
 	}
+
+	/// <summary>The view's touch area; handlers of its SignalPress find TouchStartChildNode already set.</summary>
+	public FUICollider Collider { get { return mCollider; } }
 
 	/// <summary>Whether only the part of the content inside the view is shown (and takes touches).</summary>
 	public bool ClipToExtents
@@ -92,10 +104,12 @@ public class FScrollNode : FNode, IFTouchable
 	public override void HandleResize()
 	{
 		base.HandleResize();
+		Rect view = GetLocalRect();
+		mCollider.SetSize(view.width, view.height);
 		SetScrollPosition(mScrollPosition);
 	}
 
-	public bool HandleTouchBegan(FTouch touch)
+	protected void HandleTouchBegan(FUICollider collider, FTouch touch)
 	{
 		mLastTouchPosition = touch.Position;
 		mTouchStartChildNode = null;
@@ -104,23 +118,17 @@ public class FScrollNode : FNode, IFTouchable
 			FNode child = mContent.GetChildAt(i);
 			if (child.Visible && child.GetLocalRect().Contains(child.GlobalToLocal(touch.Position))) mTouchStartChildNode = child;
 		}
-		return true;
 	}
 
-	/// <summary>The content follows the finger.</summary>
-	public void HandleTouchMoved(FTouch touch)
+	/// <summary>The content follows the finger (to the end of the touch).</summary>
+	protected void HandleTouchMoved(FUICollider collider, FTouch touch)
 	{
 		Vector2 delta = GlobalToLocal(touch.Position) - GlobalToLocal(mLastTouchPosition);
 		mLastTouchPosition = touch.Position;
 		SetScrollPosition(mScrollPosition - delta / mZoomScale);
 	}
 
-	public void HandleTouchEnded(FTouch touch)
-	{
-		HandleTouchMoved(touch);
-	}
-
-	public void HandleTouchCanceled(FTouch touch)
+	protected void HandleTouchCanceled(FUICollider collider, FTouch touch)
 	{
 		mTouchStartChildNode = null;
 	}

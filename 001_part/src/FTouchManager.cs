@@ -64,8 +64,7 @@ public class FTouchManager
 	private static IFTouchable OfferTouch(FNode node, FTouch touch)
 	{
 		if (!node.Visible || !node.OnStage) return null;
-		FScrollNode scroll = node as FScrollNode;
-		if (scroll != null && scroll.ClipToExtents && !scroll.GetLocalRect().Contains(scroll.GlobalToLocal(touch.Position))) return null;
+		if (ClipsTouches(node) && !node.GetLocalRect().Contains(node.GlobalToLocal(touch.Position))) return null;
 		for (int i = node.ChildCount - 1; i >= 0; i--)
 		{
 			IFTouchable taker = OfferTouch(node.GetChildAt(i), touch);
@@ -76,6 +75,15 @@ public class FTouchManager
 		Rect rect = node.GetLocalRect();
 		if (!rect.Contains(node.GlobalToLocal(touch.Position))) return null;
 		return touchable.HandleTouchBegan(touch) ? touchable : null;
+	}
+
+	/// <summary>A scroll view set to clip: no touch outside its rect reaches it or its content.</summary>
+	private static bool ClipsTouches(FNode node)
+	{
+		FScrollNode scroll = node as FScrollNode;
+		if (scroll != null) return scroll.ClipToExtents;
+		FUIScrollList list = node as FUIScrollList;
+		return list != null && list.ClipToExtents;
 	}
 
 	/// <summary>A node left the stage: the touches it owned are cancelled.</summary>
