@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using Prime31;
 
 /// <summary>
 /// Level map page: a scrollable, zoomable map with a HUD bar (home, upgrades, store, requests) and

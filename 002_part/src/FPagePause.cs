@@ -1,5 +1,4 @@
 using UnityEngine;
-using com.yodo1.crosspromotion;
 
 
 /// <summary>

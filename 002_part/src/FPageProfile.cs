@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31;
 
 /// <summary>
 /// Modal page for one profile, with buttons to activate or delete it. It subscribes to the

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using P31;
 
 /// <summary>
 /// Scrollable list of all profiles, plus a Create button that is capped at MaxProfiles.

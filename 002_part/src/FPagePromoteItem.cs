@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31;
 
 /// <summary>
 /// Bottom-sliding dialog that shows an acquisition notice. Its only action, the cost button, just

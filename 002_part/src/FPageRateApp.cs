@@ -1,5 +1,4 @@
 using UnityEngine;
-using Yodo1P31RestKit;
 using System;
 
 /// <summary>

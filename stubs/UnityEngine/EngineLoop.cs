@@ -135,6 +135,7 @@ namespace UnityEngine
 			}
 		}
 
+		internal static GameObject FindObject(string name) { return sObjects.Find(o => o.name == name); }
 		internal static void Register(GameObject gameObject) { sObjects.Add(gameObject); }
 		internal static void Register(MonoBehaviour behaviour) { sBehaviours.Add(behaviour); }
 		internal static void Unregister(GameObject gameObject) { sObjects.Remove(gameObject); }

@@ -7,17 +7,24 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		private readonly List<MonoBehaviour> mComponents = new List<MonoBehaviour>();
-		private readonly Transform mTransform = new Transform();
+		private readonly Transform mTransform;
 
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
 			this.name = name;
+			mTransform = new Transform(this);
 			EngineLoop.Register(this);
 		}
 
 		public Transform transform { get { return mTransform; } }
+
+		/// <summary>The first object in the scene with that name, or null.</summary>
+		public static GameObject Find(string name)
+		{
+			return EngineLoop.FindObject(name);
+		}
 
 		/// <summary>Adds a behaviour; its Awake runs at once, its Start before its first Update.</summary>
 		public T AddComponent<T>() where T : MonoBehaviour, new()
@@ -61,8 +68,16 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The object's children go with it.</summary>
 		internal override void OnDestroyed()
 		{
+			while (mTransform.childCount > 0)
+			{
+				Transform child = mTransform.GetChild(mTransform.childCount - 1);
+				child.SetParent(null);
+				Destroy(child.gameObject);
+			}
+			mTransform.SetParent(null);
 			foreach (MonoBehaviour component in mComponents.ToArray())
 			{
 				Destroy(component);
