@@ -10,6 +10,7 @@ public class FConsumableManager
 	private const string cAsset = "Data/Consumables";
 
 	protected List<FConsumableProto> mProtos = new List<FConsumableProto>();
+	protected Dictionary<string, int> mUsed = new Dictionary<string, int>();
 
 	public int NumberConsumableProtos { get { return mProtos.Count; } }
 
@@ -54,5 +55,48 @@ public class FConsumableManager
 	public FConsumableProto GetConsumableProto(int id)
 	{
 		return (id >= 0 && id < mProtos.Count) ? mProtos[id] : null;
+	}
+
+	/// <summary>
+	/// A use in play of the consumable named name, or null for an unknown or booster kind.
+	/// </summary>
+	public FConsumable CreateConsumable(string name)
+	{
+		FConsumableProto proto = GetConsumableProto(name);
+		return (proto != null && !FUtil.Valid(proto.Resource)) ? new FConsumable(proto, false) : null;
+	}
+
+	/// <summary>
+	/// A booster for the coming level, or null when name is not a booster.
+	/// </summary>
+	public FConsumable CreateBooster(string name)
+	{
+		FConsumableProto proto = GetConsumableProto(name);
+		return (proto != null && FUtil.Valid(proto.Resource)) ? new FConsumable(proto, true) : null;
+	}
+
+	/// <summary>
+	/// Counts a consumable started (for the level's stats).
+	/// </summary>
+	public void CountUse(string name)
+	{
+		int count;
+		mUsed.TryGetValue(name, out count);
+		mUsed[name] = count + 1;
+	}
+
+	/// <summary>
+	/// Adds "consumable_&lt;Name&gt;" (how many were started since the last report) for every
+	/// kind to a level's stats, then starts counting afresh.
+	/// </summary>
+	public void AddLevelStats(Dictionary<string, object> data)
+	{
+		for (int i = 0; i < mProtos.Count; ++i)
+		{
+			int count;
+			mUsed.TryGetValue(mProtos[i].Name, out count);
+			data["consumable_" + mProtos[i].Name] = count;
+		}
+		mUsed.Clear();
 	}
 }

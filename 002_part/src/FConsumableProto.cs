@@ -26,6 +26,11 @@ public class FConsumableProto
 	/// </summary>
 	public int BoostAmount { get; protected set; }
 
+	/// <summary>
+	/// The resource a booster boosts ("Turns" gives turns); empty for a consumable used in play.
+	/// </summary>
+	public string Resource { get; protected set; }
+
 	public string VisibleName
 	{
 		get { return FLoc.GetString("Consumable." + Name + ".VisibleName"); }
@@ -42,5 +47,6 @@ public class FConsumableProto
 		Name = element.GetAttrib("Name", string.Empty);
 		BuyAmount = element.GetAttrib("BuyAmount", 1);
 		BoostAmount = element.GetAttrib("BoostAmount", 0);
+		Resource = element.GetAttrib("Resource", string.Empty);
 	}
 }

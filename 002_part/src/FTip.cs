@@ -21,6 +21,11 @@ public class FTip
 	public int FailAttempts { get; set; }
 
 	/// <summary>
+	/// The round from which an inactive tip becomes active by itself (0: never).
+	/// </summary>
+	public int ActiveFromRound { get; protected set; }
+
+	/// <summary>
 	/// The tip's text.
 	/// </summary>
 	public string Text { get; protected set; }
@@ -37,12 +42,25 @@ public class FTip
 		Name = element.GetAttrib("Name", string.Empty);
 		Active = element.GetAttrib("Active", true);
 		FailAttempts = element.GetAttrib("FailAttempts", 1);
+		ActiveFromRound = element.GetAttrib("ActiveFromRound", 0);
 		Text = FLoc.GetString(prefix + ".Tip." + Name);
 	}
 
 	public void MakeActive()
 	{
 		Active = true;
+	}
+
+	/// <summary>
+	/// Called each new round: an inactive tip with ActiveFromRound becomes active once the level
+	/// reaches that round.
+	/// </summary>
+	public void Update()
+	{
+		if (!Active && (ActiveFromRound > 0) && (FApp.World != null) && (FApp.World.NumberRounds >= ActiveFromRound))
+		{
+			FApp.World.ActivateTip(Name, true);
+		}
 	}
 
 	public void MakeInactive()
