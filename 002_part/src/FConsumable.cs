@@ -53,7 +53,7 @@ public class FConsumable
 		{
 			return false;
 		}
-		FApp.PlayerData.AddConsumable(Proto.Name, -1, true, false);
+		FApp.PlayerData.AddConsumable(Proto.Name, -1, true, true);
 		if (!Booster)
 		{
 			FApp.World.WildcardActive = true;
