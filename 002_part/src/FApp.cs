@@ -39,6 +39,8 @@ public class FApp : MonoBehaviour
 	private void Awake()
 	{
 		Instance = this;
+		HUD = null;
+		PlayerData = null;
 		World = null;
 		LastLevelName = null;
 		sTrackedEvents.Clear();
@@ -55,7 +57,11 @@ public class FApp : MonoBehaviour
 		SoundManager = new FSoundManager();
 		LoadManagers();
 
-		FProfileManager.Init();
+		// The profile list is read once a process (a second read would add the same profiles again).
+		if (FProfileManager.Profiles.Count == 0)
+		{
+			FProfileManager.Init();
+		}
 		ReloadPlayerData();
 
 		FPluginRelay.Init();
@@ -95,10 +101,15 @@ public class FApp : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The active profile's player data, read again (on start, and when the profile changes).
+	/// The active profile's player data, read again (on start, and when the profile changes: what the
+	/// previous profile had is written out first).
 	/// </summary>
 	public static void ReloadPlayerData()
 	{
+		if (PlayerData != null)
+		{
+			PlayerData.RealSave();
+		}
 		PlayerData = new FPlayerData(FProfileManager.ActiveProfile.Filename);
 		PlayerCiv = new FPlayerCiv();
 		if (HUD != null)
@@ -143,7 +154,7 @@ public class FApp : MonoBehaviour
 
 	/// <summary>
 	/// Makes the world object of a level and loads its map (Maps/&lt;levelName&gt;); the level becomes
-	/// the current level and LastLevelName. No life is taken here (replays take it before). A level
+	/// LastLevelName. No life is taken here (replays take it before). A level
 	/// whose map does not load leaves no world and returns false.
 	/// </summary>
 	public static bool LoadWorld(string levelName)
@@ -164,11 +175,6 @@ public class FApp : MonoBehaviour
 		}
 
 		LastLevelName = levelName;
-		FCampaignLevel level = CampaignManager.GetLevel(levelName);
-		if (level != null)
-		{
-			PlayerData.CurrentLevel = level.ID;
-		}
 		return true;
 	}
 
