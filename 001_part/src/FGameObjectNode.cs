@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// A node that carries an engine GameObject (an effect or an animated figure made from a prefab) and
 /// keeps the object's position on the node's stage position, with sortZ as its depth. The object sits
-/// at (AnchorX, AnchorY) in the node's space; CanonicalSizeX/Y is the size it was made for.
+/// at (AnchorX, AnchorY) in the node's space; CanonicalSizeX/Y is the size it was made for. A figure
+/// has its animations (AnimDef); FNodeActionPlayAnimType plays them (PlayingAnimType, -1: none yet).
 /// </summary>
 public class FGameObjectNode : FNode
 {
@@ -30,6 +31,8 @@ public class FGameObjectNode : FNode
 	}
 
 	public GameObject GameObj { get { return mGameObject; } }
+	public FAnimDef AnimDef { get; set; }
+	public int PlayingAnimType { get; set; } = -1;
 	public GameObject BasePrefab { get { return mBasePrefab; } }
 
 	public float AnchorX
@@ -73,7 +76,8 @@ public class FGameObjectNode : FNode
 
 	public override string Describe()
 	{
-		return mGameObject != null ? "object " + mGameObject.name : "no object";
+		string playing = PlayingAnimType >= 0 ? ", playing " + (AnimTypes)PlayingAnimType : string.Empty;
+		return (mGameObject != null ? "object " + mGameObject.name : "no object") + playing;
 	}
 
 	/// <summary>Destroys the object with the node.</summary>
