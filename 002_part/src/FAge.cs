@@ -23,6 +23,23 @@ public class FAge
 		get { return FLoc.GetString("Age." + Name + ".VisibleName"); }
 	}
 
+	/// <summary>
+	/// How far the level in play is towards this age: items matched over UnlockCount, 0 to 1 (1 for
+	/// an age open from the start; 0 with no level in play).
+	/// </summary>
+	public float GetProgress()
+	{
+		if (UnlockCount <= 0)
+		{
+			return 1.0f;
+		}
+		if (FApp.World == null)
+		{
+			return 0.0f;
+		}
+		return Math.Min(1.0f, Math.Max(0.0f, (float)FApp.World.NumberItemsMatched / UnlockCount));
+	}
+
 	public FAge(int id, string name, int unlockCount)
 	{
 		ID = id;

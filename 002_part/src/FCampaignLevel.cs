@@ -4,7 +4,7 @@ using System.Xml;
 
 /// <summary>
 /// A level of the campaign, as read from a &lt;Level&gt; of Resources/Data/Campaign.xml:
-/// &lt;Level Name="Level1" RequiresLife="true" UnlockUpgrade="..."&gt;&lt;Star Score="1000" Gold="10"/&gt;...
+/// &lt;Level Name="Level1" RequiresLife="true" UnlockUpgrade="..." UnlockItemType="..."&gt;&lt;Star Score="1000" Gold="10"/&gt;...
 /// Its ID is its place in the whole campaign (0 first); each Star is a score to reach, in rising
 /// order, and the gold its medal pays. Its name on screen is "Level.&lt;Name&gt;.VisibleName".
 /// </summary>
@@ -13,6 +13,7 @@ public class FCampaignLevel
 	protected List<int> mStarScores = new List<int>();
 	protected List<int> mStarGold = new List<int>();
 	protected string mUnlockUpgrade;
+	protected string mUnlockItemType;
 
 	public int ID { get; protected set; }
 
@@ -40,6 +41,7 @@ public class FCampaignLevel
 		Name = element.GetAttrib("Name", string.Empty);
 		RequiresLife = element.GetAttrib("RequiresLife", true);
 		mUnlockUpgrade = element.GetAttrib("UnlockUpgrade", string.Empty);
+		mUnlockItemType = element.GetAttrib("UnlockItemType", string.Empty);
 		foreach (XmlElement star in element.GetElementsByTagName("Star"))
 		{
 			mStarScores.Add(star.GetAttrib("Score", 0));
@@ -80,5 +82,38 @@ public class FCampaignLevel
 	public FUpgrade GetUnlockUpgrade()
 	{
 		return FUpgradeManager.GetUpgrade(mUnlockUpgrade);
+	}
+
+	/// <summary>
+	/// The item type that winning the level makes available (e.g. the prize box), or null.
+	/// </summary>
+	public FItemType GetUnlockItemType()
+	{
+		return FUtil.Valid(mUnlockItemType) ? FApp.ItemTypeManager.GetDefaultType(mUnlockItemType) : null;
+	}
+
+	/// <summary>
+	/// The player's stars on this level (those of the best score).
+	/// </summary>
+	public int GetStarCount()
+	{
+		return FApp.PlayerData.GetLevelStars(Name);
+	}
+
+	/// <summary>
+	/// What winning the level gives for good: its item type becomes available in play and its
+	/// upgrade can be bought.
+	/// </summary>
+	public void ApplyWinEffects()
+	{
+		if (FUtil.Valid(mUnlockItemType))
+		{
+			FApp.PlayerData.UnlockUnit(mUnlockItemType);
+		}
+		FUpgrade upgrade = GetUnlockUpgrade();
+		if (upgrade != null)
+		{
+			upgrade.Unlock();
+		}
 	}
 }

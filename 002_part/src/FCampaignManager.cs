@@ -88,4 +88,52 @@ public class FCampaignManager
 		FCampaignLevel level = GetLevel(levelName);
 		return level == null ? null : GetEpisode(level.EpisodeID);
 	}
+
+	/// <summary>
+	/// After level was won: when it is the last level of its episode, the next episode opens
+	/// (FPlayerData.UnlockEpisode raises EpisodeUnlockedEvent).
+	/// </summary>
+	public void CheckForEpisodeAchievements(FCampaignLevel level)
+	{
+		if (level == null)
+		{
+			return;
+		}
+		FCampaignLevel next = GetLevel(level.ID + 1);
+		if (next == null || next.EpisodeID == level.EpisodeID)
+		{
+			return;
+		}
+		FCampaignEpisode episode = GetEpisode(next.EpisodeID);
+		if (episode != null)
+		{
+			FApp.PlayerData.UnlockEpisode(episode.Name);
+		}
+	}
+
+	/// <summary>
+	/// The player's stars over the whole campaign.
+	/// </summary>
+	public int GetStarsInCampaign()
+	{
+		int stars = 0;
+		foreach (FCampaignLevel level in mLevels)
+		{
+			stars += level.GetStarCount();
+		}
+		return stars;
+	}
+
+	/// <summary>
+	/// The player's best scores added over the whole campaign.
+	/// </summary>
+	public long GetScoreForCampaign()
+	{
+		long score = 0;
+		foreach (FCampaignLevel level in mLevels)
+		{
+			score += FApp.PlayerData.GetLevelScore(level.Name);
+		}
+		return score;
+	}
 }

@@ -27,6 +27,11 @@ public class FConsumableProto
 	public int BoostAmount { get; protected set; }
 
 	/// <summary>
+	/// The gold one purchase (of BuyAmount) costs.
+	/// </summary>
+	public int Cost { get; protected set; }
+
+	/// <summary>
 	/// The resource a booster boosts ("Turns" gives turns); empty for a consumable used in play.
 	/// </summary>
 	public string Resource { get; protected set; }
@@ -47,6 +52,33 @@ public class FConsumableProto
 		Name = element.GetAttrib("Name", string.Empty);
 		BuyAmount = element.GetAttrib("BuyAmount", 1);
 		BoostAmount = element.GetAttrib("BoostAmount", 0);
+		Cost = element.GetAttrib("Cost", 0);
 		Resource = element.GetAttrib("Resource", string.Empty);
+	}
+
+	public bool CanAfford()
+	{
+		return FApp.PlayerData.Gold >= Cost;
+	}
+
+	/// <summary>
+	/// Buys BuyAmount for Cost gold; false, nothing bought, when the player has too little gold.
+	/// </summary>
+	public bool Purchase()
+	{
+		if (!FApp.PlayerData.SpendGold(Cost))
+		{
+			return false;
+		}
+		FApp.PlayerData.AddConsumable(Name, BuyAmount, true, true);
+		return true;
+	}
+
+	/// <summary>
+	/// Gives amount free (e.g. to teach a booster).
+	/// </summary>
+	public void Gift(int amount)
+	{
+		FApp.PlayerData.AddConsumable(Name, amount, true, true);
 	}
 }

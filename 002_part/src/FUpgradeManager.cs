@@ -31,6 +31,45 @@ public static class FUpgradeManager
 		return FUtil.Valid(name) ? sCategories.Find(c => c.Name == name) : null;
 	}
 
+	/// <summary>
+	/// Every upgrade, in file order.
+	/// </summary>
+	public static List<FUpgrade> Upgrades
+	{
+		get
+		{
+			Load();
+			return sUpgrades;
+		}
+	}
+
+	/// <summary>
+	/// How many upgrades (of the category named category; all when empty) the player could buy
+	/// now with the gold they have; with onlyNew, only those not yet shown to the player.
+	/// </summary>
+	public static int GetAvailableAndAffordableUpgradeCount(string category, bool onlyNew = true)
+	{
+		return GetAvailableAndAffordable(category, onlyNew).Count;
+	}
+
+	/// <summary>
+	/// One of the upgrades the player could buy now, at random; null when there is none.
+	/// </summary>
+	public static FUpgrade GetRandomAvailableAndAffordableUpgrade()
+	{
+		List<FUpgrade> upgrades = GetAvailableAndAffordable(string.Empty, false);
+		return upgrades.Count == 0 ? null : upgrades[sRandom.Next(upgrades.Count)];
+	}
+
+	private static Random sRandom = new Random();
+
+	private static List<FUpgrade> GetAvailableAndAffordable(string category, bool onlyNew)
+	{
+		Load();
+		return sUpgrades.FindAll(u => (!FUtil.Valid(category) || u.Category.Name == category)
+			&& u.AvailableForPurchase() && u.CanAfford() && !(onlyNew && FApp.PlayerData.IsUpgradeViewed(u.Name)));
+	}
+
 	private static void Load()
 	{
 		if (sUpgrades != null)
@@ -64,7 +103,7 @@ public static class FUpgradeManager
 					FLog.LogWarning("FUpgradeManager: skipped an upgrade without a name or named twice: " + upgradeName);
 					continue;
 				}
-				sUpgrades.Add(new FUpgrade(upgradeName, category, child.GetAttrib("Cost", 0), child.GetAttrib("Prereq")));
+				sUpgrades.Add(new FUpgrade(upgradeName, category, child));
 			}
 		}
 	}
