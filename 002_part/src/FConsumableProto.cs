@@ -46,6 +46,11 @@ public class FConsumableProto
 		get { return FLoc.GetString("Consumable." + Name + ".Details"); }
 	}
 
+	/// <summary>
+	/// What stands for it on screen: its element's &lt;Visual .../&gt; child; null when it has none.
+	/// </summary>
+	public FVisualDefinition VisualDefinition { get; protected set; }
+
 	public FConsumableProto(int id, XmlElement element)
 	{
 		ID = id;
@@ -54,6 +59,7 @@ public class FConsumableProto
 		BoostAmount = element.GetAttrib("BoostAmount", 0);
 		Cost = element.GetAttrib("Cost", 0);
 		Resource = element.GetAttrib("Resource", string.Empty);
+		VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
 	}
 
 	public bool CanAfford()

@@ -39,7 +39,9 @@ public class FResourceManager
 				FLog.LogWarning("FResourceManager: skipped a resource type without a name or named twice: " + name);
 				continue;
 			}
-			mTypes.Add(new FResourceType(mTypes.Count, name, element.GetAttrib("Maximum", -1), element.GetAttrib("StrokedIcon", string.Empty)));
+			FResourceType type = new FResourceType(mTypes.Count, name, element.GetAttrib("Maximum", -1), element.GetAttrib("StrokedIcon", string.Empty));
+			type.VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
+			mTypes.Add(type);
 			mBoosts.Add(0);
 		}
 		return true;

@@ -28,6 +28,11 @@ public class FResourceType
 		get { return FLoc.GetString("Resource." + Name + ".VisibleName"); }
 	}
 
+	/// <summary>
+	/// What stands for it on screen (its data's &lt;Visual .../&gt; child, set by its manager); null when none.
+	/// </summary>
+	public FVisualDefinition VisualDefinition { get; set; }
+
 	public FResourceType(int id, string name, int maximum, string strokedIcon)
 	{
 		ID = id;

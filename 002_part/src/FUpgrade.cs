@@ -39,12 +39,18 @@ public class FUpgrade
 		get { return FLoc.GetString("Upgrade." + Name + ".Details"); }
 	}
 
+	/// <summary>
+	/// What stands for it on screen: its element's &lt;Visual .../&gt; child; null when it has none.
+	/// </summary>
+	public FVisualDefinition VisualDefinition { get; protected set; }
+
 	public FUpgrade(string name, FUpgradeCategory category, XmlElement element)
 	{
 		Name = name;
 		Category = category;
 		Cost = element.GetAttrib("Cost", 0);
 		Prereq = element.GetAttrib("Prereq", string.Empty);
+		VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
 		mLocked = element.GetAttrib("Locked", false);
 		foreach (XmlAttribute attribute in element.Attributes)
 		{

@@ -18,6 +18,11 @@ public class FUpgradeCategory
 		get { return FLoc.GetString("UpgradeCategory." + Name + ".VisibleName"); }
 	}
 
+	/// <summary>
+	/// What stands for it on screen (its data's &lt;Visual .../&gt; child, set by its manager); null when none.
+	/// </summary>
+	public FVisualDefinition VisualDefinition { get; set; }
+
 	public FUpgradeCategory(string name, string itemType)
 	{
 		Name = name;

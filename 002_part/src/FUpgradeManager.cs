@@ -93,6 +93,7 @@ public static class FUpgradeManager
 				continue;
 			}
 			FUpgradeCategory category = new FUpgradeCategory(name, element.GetAttrib("ItemType"));
+			category.VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
 			sCategories.Add(category);
 
 			foreach (XmlElement child in element.GetElementsByTagName("Upgrade"))
