@@ -3,7 +3,8 @@ using System;
 /// <summary>
 /// The player's tribe between levels: the bonuses its owned upgrades give in play (their effect
 /// attributes in Resources/Data/Upgrades.xml: ExtraTurns, StartPower, GoldMultiplier,
-/// BaseMatchMultiplier, FourMatchMultiplier, FiveMatchMultiplier, each added to the base value),
+/// BaseMatchMultiplier, FourMatchMultiplier, FiveMatchMultiplier, Passive&lt;Resource&gt;, each added to
+/// the base value),
 /// and the gold doubler pack. Read from FApp.PlayerData each time, so it follows purchases at once.
 /// </summary>
 public class FPlayerCiv
@@ -47,6 +48,15 @@ public class FPlayerCiv
 	/// ... of a match of five, a T or an L.
 	/// </summary>
 	public float FiveMatchResourceMultiplier { get { return 2.0f + SumOfOwned("FiveMatchMultiplier"); } }
+
+	/// <summary>
+	/// What each match of three or more of the resource named resourceName also gives (the owned
+	/// upgrades' Passive&lt;Resource&gt;); 0 when none.
+	/// </summary>
+	public int GetPassiveResourceBonus(string resourceName)
+	{
+		return (int)Math.Round(SumOfOwned("Passive" + resourceName));
+	}
 
 	protected float SumOfOwned(string effect)
 	{
