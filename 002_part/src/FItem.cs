@@ -518,7 +518,7 @@ public class FItem : IAnimTagResponder
 		mSelected = v;
 	}
 	
-	public virtual void Select(bool v, Color color, bool primary, bool force)
+	public virtual void Select(bool v, Color color, bool primary = true, bool force = false)
 	{
 		// With no node, only a deselect is recorded. A select request on an item without a visual
 		// is dropped.
@@ -965,7 +965,7 @@ public class FItem : IAnimTagResponder
 		}
 	}
 	
-	public bool Unlock(int points)
+	public bool Unlock(int points = 1)
 	{
 		// Unlocking an item that is not locked counts as success.
 		if( !Locked ) { return true; }

@@ -228,27 +228,15 @@ public class FItemType
 			}
 			else if (child.Name == "Tool")
 			{
-				FToolEntry tool = new FToolEntry();
-				if (tool.ReadXml(child))
-				{
-					mTools.Add(tool);
-				}
+				mTools.Add(new FToolEntry(child));
 			}
 			else if (child.Name == "Power")
 			{
-				FPowerEntry power = new FPowerEntry();
-				if (power.ReadXml(child))
-				{
-					mPowers.Add(power);
-				}
+				mPowers.Add(new FPowerEntry(child));
 			}
 			else if (child.Name == "HitpointLayer")
 			{
-				FHitpointLayer layer = new FHitpointLayer();
-				if (layer.ReadXml(child))
-				{
-					mHitpointLayers.Add(layer);
-				}
+				mHitpointLayers.Add(new FHitpointLayer(child));
 			}
 		}
 		return true;

@@ -4,8 +4,7 @@ using UnityEngine;
 /// Runs the board after a move: after the start delay it collects every line on the board
 /// (FWorld.CheckForMatch), lets the pieces fall and fills the gaps from the top, and repeats while
 /// the refill makes new lines (a cascade; each pass scores with a multiplier one higher). When the
-/// board is still, Active turns false (the player waiting on the match ends its turn then) and a
-/// board left without a move is shuffled.
+/// board is still, Running turns false (the player waiting on the match ends its turn then).
 /// </summary>
 public class FMatchManager
 {
@@ -19,7 +18,7 @@ public class FMatchManager
 	/// <summary>
 	/// A run is under way: the board is not still yet.
 	/// </summary>
-	public bool Active { get { return mStep != Steps.Idle; } }
+	public bool Running { get { return mStep != Steps.Idle; } }
 
 	/// <summary>
 	/// How many passes of the current (or last) run collected lines.
@@ -32,7 +31,7 @@ public class FMatchManager
 	/// </summary>
 	public bool Start(float delay)
 	{
-		if (Active)
+		if (Running)
 		{
 			return false;
 		}
@@ -45,7 +44,7 @@ public class FMatchManager
 
 	public void Update(float deltaTime)
 	{
-		if (!Active)
+		if (!Running)
 		{
 			return;
 		}
@@ -77,7 +76,7 @@ public class FMatchManager
 			}
 			else
 			{
-				Finish(world);
+				mStep = Steps.Idle;
 			}
 		}
 		else
@@ -112,15 +111,5 @@ public class FMatchManager
 		}
 		mLastSettleMoved = time > 0.0f;
 		return time;
-	}
-
-	protected void Finish(FWorld world)
-	{
-		mStep = Steps.Idle;
-		FItem other;
-		if (!world.GameMaybeOver && world.HasAnyMoves(null, out other) == null)
-		{
-			world.ShuffleBoard();
-		}
 	}
 }
