@@ -305,26 +305,17 @@ public class FItemType
 	}
 
 	/// <summary>
-	/// Builds the type's picture for a tile of the given size: its GOTree when it has one and the
-	/// owner is an item, else its sprite. Null when the type has neither. owner is the item (or
-	/// pickup) shown, null for a picture on a page.
+	/// Builds the type's picture for a tile of the given size: its GOTree when it has one, else its
+	/// sprite; null when it has neither. owner is the item (or pickup) shown, null for a picture on
+	/// a page.
 	/// </summary>
 	public FNode CreateVisual(object owner, Vector2 size)
 	{
-		float scale = size.x / FWorld.cDefaultTileSize.x;
-		FItem item = owner as FItem;
-		if (FUtil.Valid(GOTreeName) && item != null)
+		if (FUtil.Valid(GOTreeName))
 		{
-			FGOTreeInstance instance = FGOTreeManager.Build(GOTreeName, item);
-			if (instance != null)
+			FGameObjectNode node = FGOTreeManager.CreateNode(GOTreeName, owner as FItem, size);
+			if (node != null)
 			{
-				FGameObjectNode node = new FGameObjectNode(instance.Base, false, instance.BasePrefab);
-				node.AnimDef = instance.AnimDef;
-				node.AnchorX = instance.AnchorOffset.x;
-				node.AnchorY = instance.AnchorOffset.y;
-				node.CanonicalSizeX = instance.CanonicalSize.x;
-				node.CanonicalSizeY = instance.CanonicalSize.y;
-				node.Scale = scale;
 				return node;
 			}
 		}
@@ -333,7 +324,7 @@ public class FItemType
 			return null;
 		}
 		FSprite sprite = new FSprite(Name, Sprite);
-		sprite.Scale = scale;
+		sprite.Scale = size.x / FWorld.cDefaultTileSize.x;
 		return sprite;
 	}
 }
