@@ -1,0 +1,7 @@
+/// <summary>
+/// A row of the requests page: one friend's request, picked (IsChecked) to be accepted or ignored.
+/// </summary>
+public class FUIRequestEntry : FUIScrollListItem
+{
+	public bool IsChecked { get; set; }
+}
