@@ -254,7 +254,7 @@ public class FHUD
 	/// <summary>The next age's story: an OK dialog with the age's name and text.</summary>
 	public FPageOkDialog OpenAgeUp(FAge age)
 	{
-		return OpenOkDialog(age.VisibleName, FLoc.GetString("Age." + age.Name + ".Details"), null);
+		return OpenOkDialog(age.VisibleName, FLoc.Format("AgeUpDetails", age.VisibleName), null);
 	}
 
 	/// <summary>What a building with in-game upgrades can become: its popup on the game page.</summary>

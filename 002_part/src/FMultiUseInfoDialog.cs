@@ -29,7 +29,7 @@ public class FMultiUseInfoDialog : FNode
 		mStyle = style;
 		mParent = parent;
 		parent.CalculateExtents();
-		Vector2 size = parent.Extents.size;
+		Vector2 size = new Vector2(parent.Extents.width, parent.Extents.height);
 		mBackground.AddSimpleConstraintX(size.x, null, Sides.Center, Sides.Center);
 		mBackground.AddSimpleConstraintY(size.y, null, Sides.Middle, Sides.Middle);
 		mTitle.PointSize = size.y * 0.2f;

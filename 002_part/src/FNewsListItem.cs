@@ -47,8 +47,8 @@ public class FNewsListItem : FUIScrollListItem
 		mMoreInfoButton.TextShrinkToFitContainer(true, moreInfoButtonPointSize);
 
 		float moreInfoButtonWidth = 250;
-		mMoreInfoButton.AddSimpleConstraintX(moreInfoButtonWidth, null, Sides.RIGHT, Sides.RIGHT, -cTitleBorder);
-		mMoreInfoButton.AddSimpleConstraintY(cMoreInfoButtonHeight, null, Sides.TOP, Sides.TOP, 0);
+		mMoreInfoButton.AddSimpleConstraintX(moreInfoButtonWidth, null, Sides.Right, Sides.Right, -cTitleBorder);
+		mMoreInfoButton.AddSimpleConstraintY(cMoreInfoButtonHeight, null, Sides.Top, Sides.Top, 0);
 		AddChild(mMoreInfoButton);
 		mMoreInfoButton.Visible = hasMoreInfoButton;
 
@@ -56,7 +56,7 @@ public class FNewsListItem : FUIScrollListItem
 		{
 			mTitleLabel = new FLabel("DimboBodyStroke", String.Empty);
 			mTitleLabel.Color = Color.white;
-			mTitleLabel.JustificationX = Sides.LEFT;
+			mTitleLabel.JustificationX = Sides.Left;
 			mTitleLabel.ShrinkToFitContainer(true, 48, 14);
 		}
 
@@ -64,12 +64,12 @@ public class FNewsListItem : FUIScrollListItem
 		mTitleLabel.Text = title;
 
 		if (hasMoreInfoButton)
-			mTitleLabel.AddSimpleConstraintX(size.x - cTitleBorder * 2 - moreInfoButtonWidth, null, Sides.LEFT, Sides.LEFT, cTitleBorder);
+			mTitleLabel.AddSimpleConstraintX(size.x - cTitleBorder * 2 - moreInfoButtonWidth, null, Sides.Left, Sides.Left, cTitleBorder);
 		else
-			mTitleLabel.AddSimpleConstraintX(size.x - cTitleBorder * 2, null, Sides.LEFT, Sides.LEFT, cTitleBorder);
+			mTitleLabel.AddSimpleConstraintX(size.x - cTitleBorder * 2, null, Sides.Left, Sides.Left, cTitleBorder);
 		// The title is centred vertically on the button even when the button is hidden, so the row
 		// layout stays the same either way.
-		mTitleLabel.AddSimpleConstraintY(52, mMoreInfoButton, Sides.MIDDLE, Sides.MIDDLE);
+		mTitleLabel.AddSimpleConstraintY(52, mMoreInfoButton, Sides.Middle, Sides.Middle);
 		AddChild(mTitleLabel);
 
 		if (mDescriptionLabel == null)
@@ -77,13 +77,13 @@ public class FNewsListItem : FUIScrollListItem
 			mDescriptionLabel = new FLabel("DimboBody", string.Empty);
 			mDescriptionLabel.PointSize = 36;
 			mDescriptionLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
-			mDescriptionLabel.JustificationX = Sides.LEFT;
-			mDescriptionLabel.JustificationY = Sides.TOP;
+			mDescriptionLabel.JustificationX = Sides.Left;
+			mDescriptionLabel.JustificationY = Sides.Top;
 			mDescriptionLabel.ClipAndWrap(true);
 		}
-		mDescriptionLabel.AddSimpleConstraintX(size.x - cTextBorder * 2, null, Sides.LEFT, Sides.LEFT, cTextBorder);
+		mDescriptionLabel.AddSimpleConstraintX(size.x - cTextBorder * 2, null, Sides.Left, Sides.Left, cTextBorder);
 		// Placeholder height of 100; replaced below once the wrapped text height is known.
-		mDescriptionLabel.AddSimpleConstraintY(100, mMoreInfoButton, Sides.BOTTOM, Sides.TOP, -cTitleBorder);
+		mDescriptionLabel.AddSimpleConstraintY(100, mMoreInfoButton, Sides.Bottom, Sides.Top, -cTitleBorder);
 
 		AddChild(mDescriptionLabel);
 		mDescriptionLabel.Text = description;
@@ -102,7 +102,7 @@ public class FNewsListItem : FUIScrollListItem
 		}
 
 		// An empty description gives zero height and the row shrinks to the button strip.
-		mDescriptionLabel.AddSimpleConstraintY(textHeight, mMoreInfoButton, Sides.BOTTOM, Sides.TOP, -cTitleBorder);
+		mDescriptionLabel.AddSimpleConstraintY(textHeight, mMoreInfoButton, Sides.Bottom, Sides.Top, -cTitleBorder);
 
 		// Row height is button 80 + gap 15 + text height + spacing; e.g. 120 of text and 60
 		// spacing give 275.

@@ -53,8 +53,8 @@ public class FNodeBoosterItem : FNode
 		
 		if (mBackground == null)
 			mBackground = new FSlicedSprite("BoosterBackground", "ButtonBooster.png", -1);
-		mBackground.AddSimpleConstraintX(size.x, null, Sides.CENTER, Sides.CENTER);
-		mBackground.AddSimpleConstraintY(size.y, null, Sides.MIDDLE, Sides.MIDDLE);
+		mBackground.AddSimpleConstraintX(size.x, null, Sides.Center, Sides.Center);
+		mBackground.AddSimpleConstraintY(size.y, null, Sides.Middle, Sides.Middle);
 		AddChild(mBackground);
 		
 		if (mButton == null)
@@ -67,8 +67,8 @@ public class FNodeBoosterItem : FNode
 		mButtonSize = new Vector2(size.x, size.y);
 		mButtonSize.Scale(new Vector2(boosterButtonScale, boosterButtonScale));
 		mButton.AddCollider();
-		mButton.AddSimpleConstraintX(mButtonSize.x, null, Sides.CENTER, Sides.CENTER);
-		mButton.AddSimpleConstraintY(mButtonSize.y, null, Sides.MIDDLE, Sides.MIDDLE);
+		mButton.AddSimpleConstraintX(mButtonSize.x, null, Sides.Center, Sides.Center);
+		mButton.AddSimpleConstraintY(mButtonSize.y, null, Sides.Middle, Sides.Middle);
 		mBackground.AddChild(mButton);
 		
 		if (mToggle == null)
@@ -78,8 +78,8 @@ public class FNodeBoosterItem : FNode
 			mToggle.HandleRelease += HandleToggleButton;
 		}
 		float unSelectedButtonSize = 48;
-		mToggle.AddSimpleConstraintX(unSelectedButtonSize, null, Sides.RIGHT, Sides.CENTER, -10);
-		mToggle.AddSimpleConstraintY(unSelectedButtonSize, mBackground, Sides.BOTTOM, Sides.BOTTOM);
+		mToggle.AddSimpleConstraintX(unSelectedButtonSize, null, Sides.Right, Sides.Center, -10);
+		mToggle.AddSimpleConstraintY(unSelectedButtonSize, mBackground, Sides.Bottom, Sides.Bottom);
 		
 		// Resets any earlier selection when the tile is reused; the idle effect is removed below
 		// for the same reason.
@@ -204,7 +204,7 @@ public class FNodeBoosterItem : FNode
 		}
 		
 		float boosterButtonPadding = 5;
-		mButton.JustifyText(mButtonSize.x, mButtonSize.y, Sides.RIGHT, Sides.RIGHT,	-boosterButtonPadding,	Sides.BOTTOM, Sides.BOTTOM, boosterButtonPadding);
+		mButton.JustifyText(mButtonSize.x, mButtonSize.y, Sides.Right, Sides.Right,	-boosterButtonPadding,	Sides.Bottom, Sides.Bottom, boosterButtonPadding);
 		
 		Refresh();
 	}

@@ -178,7 +178,7 @@ public class FPageMetaMapButtonOverlay : FUIPage
         // Title.
         if (mTitle == null)
         {
-            mTitle = new FLabel("MMBOTitle", "DimboBody");
+            mTitle = new FLabel("MMBOTitle", "DimboBody", string.Empty);
             mTitle.Color = cLevelStartTitleColor;
             mTitle.PointSize = 48.0f;
             mTitle.ShrinkToFitContainer(true, 48.0f, 14.0f);
@@ -192,7 +192,7 @@ public class FPageMetaMapButtonOverlay : FUIPage
         // This text is displayed in the scroll list if there are no scores to show.
         if (mNoScoresText == null)
         {
-            mNoScoresText = new FLabel("MMBONoScores", "DimboBody");
+            mNoScoresText = new FLabel("MMBONoScores", "DimboBody", string.Empty);
             mNoScoresText.Color = Color.white;
             mNoScoresText.PointSize = 36.0f;
             mNoScoresText.ShrinkToFitContainer(true, 36.0f, 14.0f);

@@ -39,18 +39,18 @@ public class FPageNews : FUIPage
 		// Covers the whole screen so touches outside the dialog do not reach pages underneath.
 		FUICollider coll = new FUICollider("NewsCollider", false);
 		coll.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-		coll.AddSimpleConstraintX(Futile.Screen.Width, null, Sides.CENTER, Sides.CENTER);
-		coll.AddSimpleConstraintY(Futile.Screen.Height, null, Sides.MIDDLE, Sides.MIDDLE);
+		coll.AddSimpleConstraintX(Futile.Screen.Width, null, Sides.Center, Sides.Center);
+		coll.AddSimpleConstraintY(Futile.Screen.Height, null, Sides.Middle, Sides.Middle);
 		AddChild(coll);
 		
 		mDialog = new FNode("NewsDialog");
-		mDialog.AddSimpleConstraintX(700, null, Sides.CENTER, Sides.CENTER);
-		mDialog.AddSimpleConstraintY(640, null, Sides.MIDDLE, Sides.MIDDLE);
+		mDialog.AddSimpleConstraintX(700, null, Sides.Center, Sides.Center);
+		mDialog.AddSimpleConstraintY(640, null, Sides.Middle, Sides.Middle);
 		AddChild(mDialog);
 		
 		FSlicedSprite back = new FSlicedSprite(mBackgroundTexture, -1);
-		back.AddSimpleConstraintX(700, null, Sides.CENTER, Sides.CENTER);
-		back.AddSimpleConstraintY(640, null, Sides.MIDDLE, Sides.MIDDLE);
+		back.AddSimpleConstraintX(700, null, Sides.Center, Sides.Center);
+		back.AddSimpleConstraintY(640, null, Sides.Middle, Sides.Middle);
 		mDialog.AddChild(back);
 		
 		if (mTopPattern == null)
@@ -72,38 +72,38 @@ public class FPageNews : FUIPage
 
 		// Shifted left by half the row and right by half a tile, so the tiles are laid out from
 		// the row's left edge.
-		mTopPattern.AddSimpleConstraintX(availableWidth, null, Sides.CENTER, Sides.CENTER, availableWidth * -0.5f + patternWidth * 0.5f);
-		mTopPattern.AddSimpleConstraintY(65, null, Sides.TOP, Sides.TOP, -30);
+		mTopPattern.AddSimpleConstraintX(availableWidth, null, Sides.Center, Sides.Center, availableWidth * -0.5f + patternWidth * 0.5f);
+		mTopPattern.AddSimpleConstraintY(65, null, Sides.Top, Sides.Top, -30);
 		mDialog.AddChild(mTopPattern);
 		
 		mTitleLabel = new FLabel("DimboBody", FLoc.GetString("YODO1.Main.Help_Title"));
 		mTitleLabel.PointSize = 64;
 		mTitleLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultTitle");
-		mTitleLabel.AddSimpleConstraintX(430, null, Sides.CENTER, Sides.CENTER);
-		mTitleLabel.AddSimpleConstraintY(64, null, Sides.TOP, Sides.TOP, -30);
+		mTitleLabel.AddSimpleConstraintX(430, null, Sides.Center, Sides.Center);
+		mTitleLabel.AddSimpleConstraintY(64, null, Sides.Top, Sides.Top, -30);
 		mDialog.AddChild(mTitleLabel);
 		
 		mCloseButton = new FUIButton(Name + "CloseButton");
 		mCloseButton.SetColliderSizeScale(2, 2);
 		mCloseButton.SetBackground("Close03.png");
 		mCloseButton.HandleRelease += HandleCloseButton;
-		mCloseButton.AddSimpleConstraintX(56, null, Sides.RIGHT, Sides.RIGHT, -12);
-		mCloseButton.AddSimpleConstraintY(56, null, Sides.TOP, Sides.TOP, -12);
+		mCloseButton.AddSimpleConstraintX(56, null, Sides.Right, Sides.Right, -12);
+		mCloseButton.AddSimpleConstraintY(56, null, Sides.Top, Sides.Top, -12);
 		mDialog.AddChild(mCloseButton);
 		
 		mTitleTextLabel = new FLabel("DimboBody", FLoc.GetString("YODO1.Main.Help.Text"));
 		mTitleTextLabel.PointSize = 28;
 		mTitleTextLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
-		mTitleTextLabel.AddSimpleConstraintX(430, null, Sides.CENTER, Sides.CENTER);
-		mTitleTextLabel.AddSimpleConstraintY(550, null, Sides.TOP, Sides.TOP, -30);
+		mTitleTextLabel.AddSimpleConstraintX(430, null, Sides.Center, Sides.Center);
+		mTitleTextLabel.AddSimpleConstraintY(550, null, Sides.Top, Sides.Top, -30);
 		mDialog.AddChild(mTitleTextLabel);
 		
 		mScrollList = new FUIScrollList("ScoreScrollList");
 		mScrollList.Initialize(mScrollListSize, mScrollListItemSize);
-		mScrollList.AddSimpleConstraintX(mScrollListSize.x, null, Sides.CENTER, Sides.CENTER);
+		mScrollList.AddSimpleConstraintX(mScrollListSize.x, null, Sides.Center, Sides.Center);
 		// Anchored 30 above the dialog's bottom edge; at 510 high it sits below the 64-point
 		// title.
-		mScrollList.AddSimpleConstraintY(mScrollListSize.y, null, Sides.BOTTOM, Sides.BOTTOM, 30);
+		mScrollList.AddSimpleConstraintY(mScrollListSize.y, null, Sides.Bottom, Sides.Bottom, 30);
 		mScrollList.ClipToExtents = true;
 		mScrollList.CanScrollX = false;
 		mScrollList.CanScrollY = true;

@@ -63,7 +63,7 @@ public class FPagePause : FUIPage
         mLevelName.ClipAndWrap(true);
         mLevelName.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
         // Centred horizontally and stacked 24 units below the pause title.
-        mLevelName.AddSimpleConstraintX(620, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.IntScaleAndFloat);
+        mLevelName.AddSimpleConstraintX(620, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.IntScaleAndFloat);
         mLevelName.AddSimpleConstraintY(48, mPauseText, FNode.Sides.Bottom, FNode.Sides.Top, -24, FNode.ScaleControls.IntScaleAndFloat);
         mLevelName.ShrinkToFitContainer(true, mLevelName.PointSize, 14.0f);
         mDialog.AddChild(mLevelName);

@@ -237,8 +237,8 @@ public class FPageProfiles : FUIPage
             button.SetBackground("ButtonConfirm.png");
             button.SetText(profileName, "DimboBodyStroke", 42); // do not localize
             button.HandleRelease += HandleButton;
-            button.AddSimpleConstraintX(mParent.EntrySize.x);
-            button.AddSimpleConstraintY(mParent.EntrySize.y);
+            button.AddSimpleConstraintX(mParent.EntrySize.x, null, FNode.Sides.Center, FNode.Sides.Center);
+            button.AddSimpleConstraintY(mParent.EntrySize.y, null, FNode.Sides.Middle, FNode.Sides.Middle);
             AddChild(button);
         }
 

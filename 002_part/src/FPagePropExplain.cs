@@ -31,22 +31,22 @@ public class FPagePropExplain : FUIPage
 		// The collider covers the whole screen, so touches outside the dialog are caught here and
 		// never reach the pages below.
 		collider.SetSize((int)Mathf.FloorToInt(Futile.Screen.Width), (int)Mathf.FloorToInt(Futile.Screen.Height));
-		collider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X, 0, FNode.ScaleControls.NONE);
-		collider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.CENTER_Y, FNode.Sides.CENTER_Y, 0, FNode.ScaleControls.NONE);
+		collider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.NONE);
+		collider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0, FNode.ScaleControls.NONE);
 		
 		AddChild(collider);
 
 		mDialog = new FNode("ExplainDialog");
-		mDialog.AddSimpleConstraintX(700f, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X, 0, FNode.ScaleControls.NONE);
-		mDialog.AddSimpleConstraintY(640f, null, FNode.Sides.CENTER_Y, FNode.Sides.CENTER_Y, 0, FNode.ScaleControls.NONE);
+		mDialog.AddSimpleConstraintX(700f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.NONE);
+		mDialog.AddSimpleConstraintY(640f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0, FNode.ScaleControls.NONE);
 
 		AddChild(mDialog);
 
 		FSlicedSprite dialogBG = new FSlicedSprite(mBackgroundTexture, -1);
-		dialogBG.AddConstraint(FNode.Sides.LEFT, null, FNode.Sides.LEFT, 0f, FNode.ScaleControls.NONE);
-		dialogBG.AddConstraint(FNode.Sides.RIGHT, null, FNode.Sides.RIGHT, 0f, FNode.ScaleControls.NONE);
-		dialogBG.AddConstraint(FNode.Sides.TOP, null, FNode.Sides.TOP, 0f, FNode.ScaleControls.NONE);
-		dialogBG.AddConstraint(FNode.Sides.BOTTOM, null, FNode.Sides.BOTTOM, 0f, FNode.ScaleControls.NONE);
+		dialogBG.AddConstraint(FNode.Sides.Left, null, FNode.Sides.Left, 0f, FNode.ScaleControls.NONE);
+		dialogBG.AddConstraint(FNode.Sides.Right, null, FNode.Sides.Right, 0f, FNode.ScaleControls.NONE);
+		dialogBG.AddConstraint(FNode.Sides.Top, null, FNode.Sides.Top, 0f, FNode.ScaleControls.NONE);
+		dialogBG.AddConstraint(FNode.Sides.Bottom, null, FNode.Sides.Bottom, 0f, FNode.ScaleControls.NONE);
 		
 		mDialog.AddChild(dialogBG);
 
@@ -70,16 +70,16 @@ public class FPagePropExplain : FUIPage
 		mTopPattern.SetBackground("DialogPattern.png", 75f, slabWidth, new Vector2(1, tiles));
 		// The offset shifts the pattern left by half the dialog width, then right by half a slab.
 		// With 680 and 226.7 that is -340 + 113.3, about -226.7.
-		mTopPattern.AddSimpleConstraintX(dialogWidth, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X, -dialogWidth*0.5f + slabWidth*0.5f, FNode.ScaleControls.NONE);				
-		mTopPattern.AddSimpleConstraintY(75f, null, FNode.Sides.TOP, FNode.Sides.TOP, -30f, FNode.ScaleControls.NONE);
+		mTopPattern.AddSimpleConstraintX(dialogWidth, null, FNode.Sides.CenterX, FNode.Sides.CenterX, -dialogWidth*0.5f + slabWidth*0.5f, FNode.ScaleControls.NONE);				
+		mTopPattern.AddSimpleConstraintY(75f, null, FNode.Sides.Top, FNode.Sides.Top, -30f, FNode.ScaleControls.NONE);
 		mDialog.AddChild (mTopPattern);
 		
 		//Title
 		mTitleLabel = new FLabel("DimboBody", FLoc.GetString("Explain"));
 		mTitleLabel.PointSize = 64f;
 		mTitleLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultTitle");
-		mTitleLabel.AddSimpleConstraintX(430, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X, 0, FNode.ScaleControls.NONE);
-		mTitleLabel.AddSimpleConstraintY(64, null, FNode.Sides.TOP, FNode.Sides.TOP, -30f, FNode.ScaleControls.NONE);
+		mTitleLabel.AddSimpleConstraintX(430, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.NONE);
+		mTitleLabel.AddSimpleConstraintY(64, null, FNode.Sides.Top, FNode.Sides.Top, -30f, FNode.ScaleControls.NONE);
 		mDialog.AddChild(mTitleLabel);
 
 		//Close button
@@ -87,16 +87,16 @@ public class FPagePropExplain : FUIPage
 		mCloseButton.SetColliderSizeScale(2, 2);
 		mCloseButton.SetBackground("Close03.png");
 		mCloseButton.HandleRelease += HandleCloseButton;
-		mCloseButton.AddSimpleConstraintX(56, null, FNode.Sides.RIGHT, FNode.Sides.RIGHT, -24, FNode.ScaleControls.NONE);
-		mCloseButton.AddSimpleConstraintY(56, null, FNode.Sides.TOP, FNode.Sides.TOP, -24, FNode.ScaleControls.NONE);
+		mCloseButton.AddSimpleConstraintX(56, null, FNode.Sides.Right, FNode.Sides.Right, -24, FNode.ScaleControls.NONE);
+		mCloseButton.AddSimpleConstraintY(56, null, FNode.Sides.Top, FNode.Sides.Top, -24, FNode.ScaleControls.NONE);
 		mDialog.AddChild(mCloseButton);
 		
 		//List
 		mScrollList = new FUIScrollList("ExplainScrollList");
 		mScrollList.Initialize(mScrollListSize, mScrollListItemSize);
-		mScrollList.AddSimpleConstraintX(mScrollListSize.x, null, FNode.Sides.CENTER_X, FNode.Sides.CENTER_X, 0, FNode.ScaleControls.NONE);
-		mScrollList.AddConstraint(FNode.Sides.TOP, mTitleLabel, FNode.Sides.BOTTOM, -30, FNode.ScaleControls.NONE);
-		mScrollList.AddConstraint(FNode.Sides.BOTTOM, null, FNode.Sides.BOTTOM, 30, FNode.ScaleControls.NONE);
+		mScrollList.AddSimpleConstraintX(mScrollListSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.NONE);
+		mScrollList.AddConstraint(FNode.Sides.Top, mTitleLabel, FNode.Sides.Bottom, -30, FNode.ScaleControls.NONE);
+		mScrollList.AddConstraint(FNode.Sides.Bottom, null, FNode.Sides.Bottom, 30, FNode.ScaleControls.NONE);
 		mDialog.AddChild(mScrollList);
 
 		//Scroll setup

@@ -108,8 +108,8 @@ public class FPagePurchaseItem : FUIPage
 		}
 		
 		mBackground.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-		mBackground.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mBackground.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0.0f);
+		mBackground.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mBackground.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
 		AddChild(mBackground);
 		
 		if(mDialog == null)
@@ -117,8 +117,8 @@ public class FPagePurchaseItem : FUIPage
 			mDialog = new FNode("DialogPurchaseItem");
 		}
 		
-		mDialog.AddSimpleConstraintX(mDialogSize.x, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mDialog.AddSimpleConstraintY(mDialogSize.y, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0.0f);
+		mDialog.AddSimpleConstraintX(mDialogSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mDialog.AddSimpleConstraintY(mDialogSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
 		AddChild(mDialog);
 		
 		if(mDialogBackground == null)
@@ -126,8 +126,8 @@ public class FPagePurchaseItem : FUIPage
 			mDialogBackground = new FSlicedSprite("DialogBG02.png");
 		}
 		
-		mDialogBackground.AddSimpleConstraintX(mDialogSize.x, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mDialogBackground.AddSimpleConstraintY(mDialogSize.y, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0.0f);
+		mDialogBackground.AddSimpleConstraintX(mDialogSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mDialogBackground.AddSimpleConstraintY(mDialogSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
 		mDialog.AddChild(mDialogBackground);
 		
 		if(mTopPattern == null)
@@ -151,8 +151,8 @@ public class FPagePurchaseItem : FUIPage
 		mTopPattern.SetBackground("DialogPattern.png",  70.0f, patternHeight, new Vector2(1, barCount));
 		// The sprite is rotated 90 degrees, so this moves it left by half the width and back by
 		// half a tile to line the tiles up with the dialog.
-		mTopPattern.AddSimpleConstraintX(patternWidth, null, FNode.Sides.CENTER, FNode.Sides.CENTER, (-0.5f * patternWidth) + (0.5f * patternHeight));
-		mTopPattern.AddSimpleConstraintY(70.0f, null, FNode.Sides.TOP, FNode.Sides.TOP, -25.0f);
+		mTopPattern.AddSimpleConstraintX(patternWidth, null, FNode.Sides.Center, FNode.Sides.Center, (-0.5f * patternWidth) + (0.5f * patternHeight));
+		mTopPattern.AddSimpleConstraintY(70.0f, null, FNode.Sides.Top, FNode.Sides.Top, -25.0f);
 		mDialog.AddChild(mTopPattern);
 		
 		float textMargin = 10.0f;
@@ -168,8 +168,8 @@ public class FPagePurchaseItem : FUIPage
 		}
 		
 		float titleWidth = mDialogSize.x - 120.0f;
-		mTitle.AddSimpleConstraintX(titleWidth, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0);
-		mTitle.AddSimpleConstraintY(titleLoc, null, FNode.Sides.TOP, FNode.Sides.TOP, -25.0f);
+		mTitle.AddSimpleConstraintX(titleWidth, null, FNode.Sides.Center, FNode.Sides.Center, 0);
+		mTitle.AddSimpleConstraintY(titleLoc, null, FNode.Sides.Top, FNode.Sides.Top, -25.0f);
 		mDialog.AddChild(mTitle);
 		
 		// Details
@@ -183,8 +183,8 @@ public class FPagePurchaseItem : FUIPage
 		
 		mDetails.PointSize = detailsLoc;
 		mDetails.ShrinkToFitContainer(true, detailsLoc, 14.0f);
-		mDetails.AddSimpleConstraintX(mDialogSize.x * 0.93f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mDetails.AddSimpleConstraintY(72.0f, mTitle, FNode.Sides.BOTTOM, FNode.Sides.TOP, -textMargin);
+		mDetails.AddSimpleConstraintX(mDialogSize.x * 0.93f, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mDetails.AddSimpleConstraintY(72.0f, mTitle, FNode.Sides.Bottom, FNode.Sides.Top, -textMargin);
 		mDialog.AddChild(mDetails);
 
 		// Purchase question.
@@ -198,8 +198,8 @@ public class FPagePurchaseItem : FUIPage
 			mPurchaseQuestion.ClipAndWrap(true);
 		}
 
-		mPurchaseQuestion.AddSimpleConstraintX(mDialogSize.x * 0.93f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mPurchaseQuestion.AddSimpleConstraintY(92.0f, null, FNode.Sides.BOTTOM, FNode.Sides.BOTTOM, 60.0f);
+		mPurchaseQuestion.AddSimpleConstraintX(mDialogSize.x * 0.93f, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mPurchaseQuestion.AddSimpleConstraintY(92.0f, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 60.0f);
 		mDialog.AddChild(mPurchaseQuestion);
 
 		// Visual background
@@ -208,8 +208,8 @@ public class FPagePurchaseItem : FUIPage
 			mVisualBackground = new FSlicedSprite("ButtonInternal.png");
 		}
 		
-		mVisualBackground.AddSimpleConstraintX(mItemBGSize.x, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0);
-		mVisualBackground.AddSimpleConstraintY(mItemBGSize.y * 0.9f, mDetails, FNode.Sides.BOTTOM, FNode.Sides.TOP, -textMargin);
+		mVisualBackground.AddSimpleConstraintX(mItemBGSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0);
+		mVisualBackground.AddSimpleConstraintY(mItemBGSize.y * 0.9f, mDetails, FNode.Sides.Bottom, FNode.Sides.Top, -textMargin);
 		mDialog.AddChild(mVisualBackground);
 		
 		// Visual pic text
@@ -225,8 +225,8 @@ public class FPagePurchaseItem : FUIPage
 
 		// mItemVisual is null until a SetStoreItem call runs, so on the first layout this label is
 		// constrained without an anchor node.
-		mVisualTitle.AddSimpleConstraintX(titleWidthV, mItemVisual, FNode.Sides.RIGHT, FNode.Sides.CENTER, -10.0f);
-		mVisualTitle.AddSimpleConstraintY(titleSizeV, mItemVisual, FNode.Sides.BOTTOM, FNode.Sides.BOTTOM, 0.0f);
+		mVisualTitle.AddSimpleConstraintX(titleWidthV, mItemVisual, FNode.Sides.Right, FNode.Sides.Center, -10.0f);
+		mVisualTitle.AddSimpleConstraintY(titleSizeV, mItemVisual, FNode.Sides.Bottom, FNode.Sides.Bottom, 0.0f);
 		mVisualBackground.AddChild(mVisualTitle);
 
 		// Cost button
@@ -244,8 +244,8 @@ public class FPagePurchaseItem : FUIPage
 			mCostButton.HandleRelease += HandlePurchaseButtonPress;
 		}
 
-		mCostButton.AddSimpleConstraintX(mItemBGSize.x * 1.02f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, buttonXOffset);
-		mCostButton.AddSimpleConstraintY(mItemBGSize.y * 0.32f, null, FNode.Sides.BOTTOM, FNode.Sides.TOP, -buttonBottom);
+		mCostButton.AddSimpleConstraintX(mItemBGSize.x * 1.02f, null, FNode.Sides.Center, FNode.Sides.Center, buttonXOffset);
+		mCostButton.AddSimpleConstraintY(mItemBGSize.y * 0.32f, null, FNode.Sides.Bottom, FNode.Sides.Top, -buttonBottom);
 		mVisualBackground.AddChild(mCostButton);
 
 		// Back button
@@ -257,8 +257,8 @@ public class FPagePurchaseItem : FUIPage
 			mBackButton.HandleRelease += HandleBackButton;
 		}
 
-		mBackButton.AddSimpleConstraintX(mItemBGSize.x * 1.02f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, -buttonXOffset);
-		mBackButton.AddSimpleConstraintY(mItemBGSize.y * 0.32f, null, FNode.Sides.BOTTOM, FNode.Sides.TOP, -buttonBottom);
+		mBackButton.AddSimpleConstraintX(mItemBGSize.x * 1.02f, null, FNode.Sides.Center, FNode.Sides.Center, -buttonXOffset);
+		mBackButton.AddSimpleConstraintY(mItemBGSize.y * 0.32f, null, FNode.Sides.Bottom, FNode.Sides.Top, -buttonBottom);
 		mVisualBackground.AddChild(mBackButton);
 
 		//////////////////////////////////////////////
@@ -273,8 +273,8 @@ public class FPagePurchaseItem : FUIPage
 		}
 		
 		mSpinnerCollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-		mSpinnerCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0.0f);
-		mSpinnerCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0.0f);
+		mSpinnerCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
+		mSpinnerCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle, 0.0f);
 			
 		if(mSpinner == null)
 		{
@@ -284,8 +284,8 @@ public class FPagePurchaseItem : FUIPage
 			mSpinner.AddAction(new FNodeActionRepeat(-1,new FNodeActionTweenPropertyByFloat(1.5f, "Rotation", 360,GoEaseType.Linear)));
 		}
 			
-		mSpinner.AddSimpleConstraintX(64.0f, null, FNode.Sides.CENTER, FNode.Sides.CENTER, 0);
-		mSpinner.AddSimpleConstraintY(64.0f, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, 0);
+		mSpinner.AddSimpleConstraintX(64.0f, null, FNode.Sides.Center, FNode.Sides.Center, 0);
+		mSpinner.AddSimpleConstraintY(64.0f, null, FNode.Sides.Middle, FNode.Sides.Middle, 0);
 			
 		mSpinnerCollider.AddChild(mSpinner);
 		//////////////////////////////////////////////
@@ -327,8 +327,8 @@ public class FPagePurchaseItem : FUIPage
 		
 		if(mCharacter != null)
 		{
-			mCharacter.AddSimpleConstraintX(cCharacterSize.x, null, FNode.Sides.LEFT, FNode.Sides.LEFT, 36);
-			mCharacter.AddSimpleConstraintY(cCharacterSize.y, null, FNode.Sides.MIDDLE, FNode.Sides.MIDDLE, -30);
+			mCharacter.AddSimpleConstraintX(cCharacterSize.x, null, FNode.Sides.Left, FNode.Sides.Left, 36);
+			mCharacter.AddSimpleConstraintY(cCharacterSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, -30);
 			mDialog.AddChild(mCharacter);
 			
 			// If character is animated, give them an animation.
@@ -507,8 +507,8 @@ public class FPagePurchaseItem : FUIPage
 	protected void SetItemVisualConstraints()
 	{
 		// SetItemVisualConstraints needs mItemVisual to be set beforehand.
-		mItemVisual.AddSimpleConstraintX(mItemPicSize, null, FNode.Sides.CENTER, FNode.Sides.CENTER);
-		mItemVisual.AddSimpleConstraintY(mItemPicSize, null, FNode.Sides.BOTTOM, FNode.Sides.BOTTOM, 20);
+		mItemVisual.AddSimpleConstraintX(mItemPicSize, null, FNode.Sides.Center, FNode.Sides.Center);
+		mItemVisual.AddSimpleConstraintY(mItemPicSize, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 20);
 		mVisualBackground.AddChild(mItemVisual);
 	}
 	
