@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The game-over page's info box: on a win, the level's best score; on a loss, a tip for the level
-/// (FTipManager's fail tip) or why it was lost. Lays itself out in the parent it is given.
+/// The game-over page's info box: on a win, the level's best score; on a loss, one of the level's fail tips
+/// that is due (FWorld.CheckFailAttempts), or a word to try again. Lays itself out in the parent it is given.
 /// </summary>
 public class FMultiUseInfoDialog : FNode
 {
@@ -58,7 +58,8 @@ public class FMultiUseInfoDialog : FNode
 			mText.Text = FApp.PlayerData.GetLevelScore(level.Name).ToString();
 			return;
 		}
-		FTip tip = FTipManager.GetFailTip(level.Name);
+		FTip tip = null;
+		if (FApp.World != null) FApp.World.CheckFailAttempts(out tip);
 		mTitle.Text = FLoc.GetString("GameOverTip");
 		mText.Text = tip != null ? tip.Text : FLoc.GetString("GameOverTryAgain");
 	}
