@@ -10,8 +10,51 @@ public class FSoundManager
 {
 	protected List<FAudioHelper> mLoops = new List<FAudioHelper>();
 
+	protected bool mMusicOn = true;
+	protected bool mSoundOn = true;
+	protected FAudioHelper mMusicWanted;
+
 	/// <summary>The music playing now, or null.</summary>
 	public FAudioHelper Music { get; protected set; }
+
+	/// <summary>
+	/// The player's music switch: off stops the music; the music asked for meanwhile starts when it
+	/// is turned on again.
+	/// </summary>
+	public bool MusicOn
+	{
+		get { return mMusicOn; }
+		set
+		{
+			if (value == mMusicOn)
+			{
+				return;
+			}
+			mMusicOn = value;
+			if (!value && Music != null)
+			{
+				Music.FadeOut(0.0f, true);
+			}
+			else if (mMusicWanted != null)
+			{
+				PlayMusic(mMusicWanted.Name, mMusicWanted.Volume, 0.0f, mMusicWanted.Loop, mMusicWanted.Pitch);
+			}
+		}
+	}
+
+	/// <summary>The player's sound switch: off, sound sets play nothing (and give no sound back) and the loops stop.</summary>
+	public bool SoundOn
+	{
+		get { return mSoundOn; }
+		set
+		{
+			mSoundOn = value;
+			if (!value)
+			{
+				Loops.ForEach(loop => loop.FadeOut(0.0f, true));
+			}
+		}
+	}
 
 	/// <summary>The sound set played last.</summary>
 	public string LastSoundSet { get; protected set; }
@@ -46,6 +89,11 @@ public class FSoundManager
 		{
 			return;
 		}
+		mMusicWanted = new FAudioHelper(name, volume, pitch, loop);
+		if (!mMusicOn)
+		{
+			return;
+		}
 		if (Music != null && Music.Playing)
 		{
 			if (Music.Name == name && Music.Loop && loop)
@@ -59,6 +107,7 @@ public class FSoundManager
 
 	public void FadeOutMusic(float duration)
 	{
+		mMusicWanted = null;
 		if (Music != null)
 		{
 			Music.FadeOut(duration, true);
@@ -73,7 +122,7 @@ public class FSoundManager
 	/// <summary>Plays one sound of the set; a looping one stays on until it is faded out.</summary>
 	public FAudioHelper PlaySoundSet(string name, float volume, float pitch, bool loop)
 	{
-		if (string.IsNullOrEmpty(name))
+		if (string.IsNullOrEmpty(name) || !mSoundOn)
 		{
 			return null;
 		}
