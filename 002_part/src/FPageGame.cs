@@ -54,6 +54,8 @@ public class FPageGame : FUIPage
 	protected FUIUnitPanel mUnitPanel;
 	/// <summary>The unit panel centres itself in its container: this strip puts it at the bottom.</summary>
 	protected FNode mUnitPanelHolder;
+	/// <summary>The unit panel has been laid out for a level (it cannot come on stage before: its parts are made there).</summary>
+	protected bool mUnitPanelReady;
 	protected FSprite mDarkenBoard;
 	protected FSprite mFlashSprite;
 	protected FLabel mWildcardBanner;
@@ -230,13 +232,16 @@ public class FPageGame : FUIPage
 		mWildcardBanner.AddSimpleConstraintX(w, null, Sides.CenterX, Sides.CenterX);
 		mWildcardBanner.AddSimpleConstraintY(48, null, Sides.Top, Sides.Top, -200);
 
-		if (FApp.World != null)
+		// Off stage the level may still be loading (the world reaches this page while it reads its
+		// map): the board and the unit panel are laid out once the page comes on stage.
+		if (FApp.World != null && OnStage)
 		{
 			// The board follows the screen's shape too.
 			FApp.World.HandleOrientationChange();
 			if (mUnitPanelOn)
 			{
 				mUnitPanel.Layout(style);
+				mUnitPanelReady = true;
 			}
 		}
 		BuildResourceEntries();
@@ -302,7 +307,7 @@ public class FPageGame : FUIPage
 		Show(mTurnPanel, mTurnPanelOn);
 		Show(mResourcePanel, mResourcePanelOn);
 		Show(mPowerPanel, mPowerPanelOn);
-		Show(mUnitPanelHolder, mUnitPanelOn && FApp.World != null);
+		Show(mUnitPanelHolder, mUnitPanelOn && mUnitPanelReady);
 		AddChild(mScorePanel);
 		AddChild(mObjectivePanel);
 		AddChild(mPauseButton);
@@ -343,11 +348,12 @@ public class FPageGame : FUIPage
 	public void EnableUnitPanel(bool on)
 	{
 		mUnitPanelOn = on;
-		if (on && FApp.World != null)
+		if (on && FApp.World != null && OnStage)
 		{
 			mUnitPanel.Layout(LayoutStyle);
+			mUnitPanelReady = true;
 		}
-		Show(mUnitPanelHolder, on && FApp.World != null);
+		Show(mUnitPanelHolder, on && mUnitPanelReady);
 	}
 
 	#endregion
@@ -459,7 +465,7 @@ public class FPageGame : FUIPage
 		int turns = player.GetResourceAmount("Turns");
 		mTurnLabel.SetNumber(turns, 0.25f);
 		mTurnLabel.Color = (turns <= FApp.World.TurnWarnThreshold) ? Color.red : Color.white;
-		if (mLastTurns >= 0 && turns < mLastTurns)
+		if (mLastTurns >= 0 && turns < mLastTurns && mUnitPanelReady)
 		{
 			mUnitPanel.TurnPassed();
 		}
@@ -555,7 +561,7 @@ public class FPageGame : FUIPage
 		{
 			StartTapAndSwipeTeaching(world.GetItemByTriggerName(world.TeachMovementTarget1), world.GetItemByTriggerName(world.TeachMovementTarget2));
 		}
-		if (world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn)
+		if (world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady)
 		{
 			StartTeachingWildcard();
 		}
@@ -931,6 +937,10 @@ public class FPageGame : FUIPage
 	/// <summary>The consumable button swells once: the player has been given consumables.</summary>
 	public void CelebrateConsumables()
 	{
+		if (!mUnitPanelReady)
+		{
+			return;
+		}
 		if (mUnitPanel.ConsumableButton != null)
 		{
 			Pulse(mUnitPanel.ConsumableButton);
@@ -1266,7 +1276,14 @@ public class FPageGame : FUIPage
 		popup.DoTimeout = false;
 		popup.FlashNode = true;
 		popup.SetString(node, true, Vector2.zero, string.Empty, FLoc.GetString(key), string.Empty, true, false);
-		popup.AddAction(new FNodeActionSequence(new FNodeActionDelay(delay), new FNodeActionCallMethod(() => FinishPopup(popup))));
+		// Shown after the delay unless the lesson moved on (or the popups were cleared) meanwhile.
+		AddAction(new FNodeActionSequence(new FNodeActionDelay(delay), new FNodeActionCallMethod(() =>
+		{
+			if (mTeachingPopup == popup && mPopups.Contains(popup))
+			{
+				FinishPopup(popup);
+			}
+		})));
 	}
 
 	protected void CloseTeachingPopup()
