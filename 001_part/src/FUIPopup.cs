@@ -58,6 +58,12 @@ public class FUIPopup : FNode
 	/// </summary>
 	public bool DoForcedFlowButtonLayout { get; set; }
 
+	/// <summary>Points the popup at the item's visual.</summary>
+	public void SetItem(FItem item, string title, string details, string buttonText)
+	{
+		SetString(item.MainVisual, true, Vector2.zero, title, details, buttonText, true, false);
+	}
+
 	/// <summary>
 	/// The text of a popup about a node. atNode: the popup is placed at the node, moved by point; else
 	/// at point (a stage position, such as a touch's). above / below: the box sits over / under that

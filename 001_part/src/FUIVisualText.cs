@@ -73,6 +73,15 @@ public class FUIVisualText : FNode
 	}
 
 	/// <summary>Puts the node in as the picture, under everything else, in place of the old one.</summary>
+	/// <summary>Shows the definition's visual in place of the current one, its animations at animSpeed.</summary>
+	public void SetVisual(FVisualDefinition definition, float animSpeed = 1f)
+	{
+		FNode old = mVisual;
+		SetVisualNode(definition.AllocateNode());
+		mVisual.SetAnimSpeed(animSpeed, true);
+		if (old != null) FVisualDefinition.ReleaseNode(old);
+	}
+
 	protected void SetVisualNode(FNode visual)
 	{
 		if (mVisual != null) RemoveChild(mVisual);

@@ -19,6 +19,14 @@ public static class FIAPManager
 	private static List<FIAPPack> sPacks = null;
 
 	/// <summary>
+	/// Every pack on sale, in the data's order.
+	/// </summary>
+	public static List<FIAPPack> Packs
+	{
+		get { Load(); return sPacks; }
+	}
+
+	/// <summary>
 	/// The pack named name, or null.
 	/// </summary>
 	public static FIAPPack GetPack(string name)
