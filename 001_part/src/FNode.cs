@@ -329,7 +329,12 @@ public class FNode
 		if (mActions.Count > 0) Futile.RegisterActionNode(this);
 		foreach (FNode child in mChildNodes.ToArray())
 		{
-			if (!child.mOnStage) child.HandleAddedToStage();
+			// A child added while this node was coming on stage takes its stage here.
+			if (!child.mOnStage)
+			{
+				child.SetStage(mStage);
+				child.HandleAddedToStage();
+			}
 		}
 		if (mStage != null) mStage.HandleQuadsChanged();
 	}
