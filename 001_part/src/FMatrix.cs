@@ -13,15 +13,16 @@ public class FMatrix
 	public float tx = 0.0f;
 	public float ty = 0.0f;
 
-	/// <summary>Scale, then rotate (radians, clockwise), then move to (x, y).</summary>
-	public void SetScaleThenRotate(float x, float y, float scaleX, float scaleY, float rotationInRadians)
+	/// <summary>Scale, then skew x by y (radians), then rotate (radians, clockwise), then move to (x, y).</summary>
+	public void SetScaleThenRotate(float x, float y, float scaleX, float scaleY, float rotationInRadians, float skewXInRadians = 0.0f)
 	{
 		float cos = (float)Math.Cos(rotationInRadians);
 		float sin = (float)Math.Sin(rotationInRadians);
+		float skew = (float)Math.Tan(skewXInRadians);
 		a = scaleX * cos;
 		b = -scaleX * sin;
-		c = scaleY * sin;
-		d = scaleY * cos;
+		c = scaleY * (sin + skew * cos);
+		d = scaleY * (cos - skew * sin);
 		tx = x;
 		ty = y;
 	}

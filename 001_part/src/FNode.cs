@@ -107,6 +107,7 @@ public class FNode
 	protected float mScaleX = 1.0f;
 	protected float mScaleY = 1.0f;
 	protected float mRotation;
+	protected float mSkewX;
 	protected float mAlpha = 1.0f;
 	protected Color mColor = Color.white;
 	protected Color mAdditiveTintColor = Color.clear;
@@ -182,6 +183,13 @@ public class FNode
 	{
 		get { return mRotation; }
 		set { mRotation = value; mMatrixIsDirty = true; }
+	}
+
+	/// <summary>Degrees: the node leans sideways, its top moving along x.</summary>
+	public float SkewX
+	{
+		get { return mSkewX; }
+		set { mSkewX = value; mMatrixIsDirty = true; }
 	}
 
 	public float Alpha
@@ -474,14 +482,14 @@ public class FNode
 	/// </summary>
 	protected virtual void UpdateLocalMatrix()
 	{
-		mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad);
+		mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad, mSkewX * Mathf.Deg2Rad);
 	}
 
 	/// <summary>The matrix from this node's space to the stage's (global) space, worked out now.</summary>
 	public FMatrix GetConcatenatedMatrixNow()
 	{
 		FMatrix local = new FMatrix();
-		local.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad);
+		local.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad, mSkewX * Mathf.Deg2Rad);
 		if (mContainer == null) return local;
 		FMatrix result = new FMatrix();
 		result.ConcatAndCopyValues(local, mContainer.GetConcatenatedMatrixNow());
@@ -513,7 +521,7 @@ public class FNode
 	private void UpdateMatrices()
 	{
 		mMatrixIsDirty = false;
-		mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad);
+		mMatrix.SetScaleThenRotate(mPosition.x, mPosition.y, mScaleX, mScaleY, mRotation * Mathf.Deg2Rad, mSkewX * Mathf.Deg2Rad);
 		if (mContainer != null) mConcatenatedMatrix.ConcatAndCopyValues(mMatrix, mContainer.mConcatenatedMatrix);
 		else mConcatenatedMatrix.CopyValues(mMatrix);
 		// After the concatenated matrix, so overrides (FLabel) can build on it.

@@ -111,6 +111,7 @@ public abstract class FPlayer
 		if (item != null && !mItems.Contains(item))
 		{
 			mItems.Add(item);
+			item.SetPlayerID(ID);
 		}
 		if (unit != null && !mUnits.Contains(unit))
 		{

@@ -56,12 +56,16 @@ public class FTile
 		if (item != null && !mItems.Contains(item))
 		{
 			mItems.Add(item);
+			item.CurrentTile = this;
 		}
 	}
 
 	public void RemoveItem(FItem item)
 	{
-		mItems.Remove(item);
+		if (mItems.Remove(item) && item.CurrentTile == this)
+		{
+			item.CurrentTile = null;
+		}
 	}
 
 	/// <summary>
