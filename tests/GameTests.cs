@@ -71,6 +71,7 @@ public class GameTests
 		Tap(new Vector2(rect.center.x - Screen.width / 2f, rect.center.y - Screen.height / 2f));
 	}
 
+	/// <summary>Drags a finger from one tile to the next, as the host does, and runs the frames the touch takes.</summary>
 	private static void Drag(FTile from, FTile to)
 	{
 		Vector2 a = (Vector2)FApp.World.GetScreenPosition(from.Point) + new Vector2(Screen.width / 2f, Screen.height / 2f);
@@ -78,7 +79,20 @@ public class GameTests
 		Input.QueueFrame(new Touch(0, a, TouchPhase.Began));
 		for (int i = 1; i <= 4; i++) Input.QueueFrame(new Touch(0, Vector2.Lerp(a, b, i / 4f), TouchPhase.Moved));
 		Input.QueueFrame(new Touch(0, b, TouchPhase.Ended));
-		Run(4.0f);
+		Run(1.0f);
+	}
+
+	/// <summary>The texts shown in a panel of the game page.</summary>
+	private static List<string> PanelTexts(string panel)
+	{
+		List<string> texts = new List<string>();
+		FNode node = VisibleNamed(panel);
+		for (int i = 0; i < node.ChildCount; i++)
+		{
+			FLabel label = node.GetChildAt(i) as FLabel;
+			if (label != null) texts.Add(label.Text);
+		}
+		return texts;
 	}
 
 	/// <summary>From the main menu through the meta map and level 1's objectives to the board in play.</summary>
@@ -125,15 +139,19 @@ public class GameTests
 
 		Tap(VisibleNamed("PageObjectivesOkButton"));
 		Assert.False(FApp.HUD.PageObjectives.OnStage);
-		Assert.True(FApp.HUD.PageGame.OnStage);
-		int items = 0;
-		for (int y = 0; y < FApp.World.TileMap.Size.y; y++)
-			for (int x = 0; x < FApp.World.TileMap.Size.x; x++)
-				if (FApp.World.TileMap.GetTile(x, y).GetItem() != null) items++;
-		Assert.Equal(FApp.World.TileMap.Size.x * FApp.World.TileMap.Size.y, items);
-		List<string> texts = VisibleTexts();
-		Assert.Contains(FApp.World.ControlPlayer.GetResourceAmount("Turns").ToString(), texts);
-		Assert.Contains("0", texts);
+		Assert.Same(FApp.HUD.PageGame, FApp.HUD.TopPage);
+		FTileMap map = FApp.World.TileMap;
+		for (int y = 0; y < map.Size.y; y++)
+		{
+			for (int x = 0; x < map.Size.x; x++)
+			{
+				FItem item = map.GetTile(x, y).GetItem();
+				Assert.True(item != null && item.CurrentTile == map.GetTile(x, y) && item.Node.OnStage, "an item on tile " + x + "," + y);
+			}
+		}
+		Assert.Contains(FApp.World.ControlPlayer.GetResourceAmount("Turns").ToString(), PanelTexts("TurnPanel"));
+		Assert.Contains("0", PanelTexts("ScorePanel"));
+		Assert.Contains("500", PanelTexts("ObjectivePanel"));
 	}
 
 	[Fact]
@@ -143,34 +161,40 @@ public class GameTests
 		PlayLevel1();
 		FWorld world = FApp.World;
 		FPlayer player = world.ControlPlayer;
+		int turns = player.GetResourceAmount("Turns");
 
 		// A swap that makes no line: the two items go back to their tiles and no turn is spent.
 		FTile aTile, bTile;
 		FindSwap(false, out aTile, out bTile);
 		FItem a = aTile.GetItem(), b = bTile.GetItem();
-		int turns = player.GetResourceAmount("Turns");
 		Drag(aTile, bTile);
 		Assert.Same(a, aTile.GetItem());
 		Assert.Same(b, bTile.GetItem());
+		Assert.True(player.IsWaitingForMove);
 		Assert.Equal(turns, player.GetResourceAmount("Turns"));
 		Assert.Equal(0, player.Score);
 
 		// A swap into a line: the line goes, the board fills again, the score rises, a turn is spent.
-		FindSwap(true, out aTile, out bTile);
-		a = aTile.GetItem();
-		b = bTile.GetItem();
+		List<FItem> line = FindSwap(true, out aTile, out bTile);
 		Drag(aTile, bTile);
-		Assert.True(player.Score > 0);
+		for (int frame = 0; frame < 300 && !player.IsWaitingForMove && !world.GameMaybeOver; frame++) EngineLoop.Step(cFrame);
+		int score = player.Score - player.BonusScore; // a win adds the turns left as bonus at once
+		Assert.True(score > 0);
 		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
-		Assert.False(world.Items.Contains(a) && world.Items.Contains(b), "the line's items are gone");
+		foreach (FItem item in line) Assert.DoesNotContain(item, world.Items);
 		for (int y = 0; y < world.TileMap.Size.y; y++)
 			for (int x = 0; x < world.TileMap.Size.x; x++)
 				Assert.NotNull(world.TileMap.GetTile(x, y).GetItem());
-		Assert.Contains(player.Score.ToString(), VisibleTexts());
+		Run(0.6f);
+		Assert.Contains(score.ToString(), PanelTexts("ScorePanel"));
+		Assert.Contains((turns - 1).ToString(), PanelTexts("TurnPanel"));
 	}
 
-	/// <summary>Two neighbouring movable items whose swap makes (or doesn't make) a line of three.</summary>
-	private static void FindSwap(bool line, out FTile aTile, out FTile bTile)
+	/// <summary>
+	/// Two neighbouring movable items whose swap makes (or doesn't make) a line of three, found on the
+	/// board as it was filled; returns the items of the line(s) the swap makes.
+	/// </summary>
+	private static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = 0; y < map.Size.y; y++)
@@ -182,10 +206,11 @@ public class GameTests
 					FItem a = Item(x, y);
 					FItem b = Item(x + step.x, y + step.y);
 					if (a == null || b == null || !a.CanMove || !b.CanMove || a.Name == b.Name) continue;
-					bool makesLine = LineThrough(x, y, b.Name, a, b) || LineThrough(x + step.x, y + step.y, a.Name, a, b);
+					List<FItem> lines = LineThrough(x, y, a, b);
+					lines.AddRange(LineThrough(x + step.x, y + step.y, a, b));
 					aTile = map.GetTile(x, y);
 					bTile = map.GetTile(x + step.x, y + step.y);
-					if (makesLine == line) return;
+					if ((lines.Count > 0) == line) return lines;
 				}
 			}
 		}
@@ -198,23 +223,23 @@ public class GameTests
 		return tile == null ? null : tile.GetItem();
 	}
 
-	/// <summary>Whether an item of that type at (x, y) would stand in a line of three, after a and b trade places.</summary>
-	private static bool LineThrough(int x, int y, string type, FItem a, FItem b)
+	/// <summary>The items in a line of three or more through (x, y), once a and b have traded places.</summary>
+	private static List<FItem> LineThrough(int x, int y, FItem a, FItem b)
 	{
-		Func<int, int, string> typeAt = (px, py) =>
+		Func<int, int, FItem> at = (px, py) =>
 		{
 			FItem item = Item(px, py);
-			if (item == a) return b.Name;
-			if (item == b) return a.Name;
-			return item == null ? null : item.Name;
+			return item == a ? b : item == b ? a : item;
 		};
+		string type = at(x, y).Name;
+		List<FItem> lines = new List<FItem>();
 		foreach (FPoint2 dir in new[] { new FPoint2(1, 0), new FPoint2(0, 1) })
 		{
-			int run = 1;
-			for (int i = 1; typeAt(x + dir.x * i, y + dir.y * i) == type; i++) run++;
-			for (int i = 1; typeAt(x - dir.x * i, y - dir.y * i) == type; i++) run++;
-			if (run >= 3) return true;
+			List<FItem> run = new List<FItem> { at(x, y) };
+			for (int i = 1; at(x + dir.x * i, y + dir.y * i) != null && at(x + dir.x * i, y + dir.y * i).Name == type; i++) run.Add(at(x + dir.x * i, y + dir.y * i));
+			for (int i = 1; at(x - dir.x * i, y - dir.y * i) != null && at(x - dir.x * i, y - dir.y * i).Name == type; i++) run.Add(at(x - dir.x * i, y - dir.y * i));
+			if (run.Count >= 3) lines.AddRange(run);
 		}
-		return false;
+		return lines;
 	}
 }

@@ -549,6 +549,9 @@ public class FPageGame : FUIPage
 			return;
 		}
 		world.StartGame();
+		// The objectives start unevaluated (FObjective.StartGame); weigh them now, so the panel shows
+		// what is left from the start (500 to score, not 501).
+		world.CheckObjectives(false, false);
 		if (mUnitPanelOn)
 		{
 			mUnitPanel.StartGame();
