@@ -26,6 +26,16 @@ public class FConsumableProto
 	/// </summary>
 	public int BoostAmount { get; protected set; }
 
+	/// <summary>
+	/// The gold one purchase (of BuyAmount) costs.
+	/// </summary>
+	public int Cost { get; protected set; }
+
+	/// <summary>
+	/// The resource a booster boosts ("Turns" gives turns); empty for a consumable used in play.
+	/// </summary>
+	public string Resource { get; protected set; }
+
 	public string VisibleName
 	{
 		get { return FLoc.GetString("Consumable." + Name + ".VisibleName"); }
@@ -36,11 +46,45 @@ public class FConsumableProto
 		get { return FLoc.GetString("Consumable." + Name + ".Details"); }
 	}
 
+	/// <summary>
+	/// What stands for it on screen: its element's &lt;Visual .../&gt; child; null when it has none.
+	/// </summary>
+	public FVisualDefinition VisualDefinition { get; protected set; }
+
 	public FConsumableProto(int id, XmlElement element)
 	{
 		ID = id;
 		Name = element.GetAttrib("Name", string.Empty);
 		BuyAmount = element.GetAttrib("BuyAmount", 1);
 		BoostAmount = element.GetAttrib("BoostAmount", 0);
+		Cost = element.GetAttrib("Cost", 0);
+		Resource = element.GetAttrib("Resource", string.Empty);
+		VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
+	}
+
+	public bool CanAfford()
+	{
+		return FApp.PlayerData.Gold >= Cost;
+	}
+
+	/// <summary>
+	/// Buys BuyAmount for Cost gold; false, nothing bought, when the player has too little gold.
+	/// </summary>
+	public bool Purchase()
+	{
+		if (!FApp.PlayerData.SpendGold(Cost))
+		{
+			return false;
+		}
+		FApp.PlayerData.AddConsumable(Name, BuyAmount, true, true);
+		return true;
+	}
+
+	/// <summary>
+	/// Gives amount free (e.g. to teach a booster).
+	/// </summary>
+	public void Gift(int amount)
+	{
+		FApp.PlayerData.AddConsumable(Name, amount, true, true);
 	}
 }
