@@ -16,7 +16,8 @@ public class GameTests
 	private static void StartGame()
 	{
 		EngineLoop.Reset();
-		string dataPath = Path.Combine(Path.GetTempPath(), "GameTests-" + Guid.NewGuid().ToString("N"));
+		string dataPath = Path.Combine(Path.GetTempPath(), "GameTests");
+		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
 		Screen.SetResolution(640, 960, false);
 		new GameObject("App").AddComponent<FApp>();
