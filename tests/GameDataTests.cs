@@ -128,6 +128,6 @@ public class GameDataTests : IDisposable
 		string url = "fb123://authorize/?target_url=https%3A%2F%2Fapps.example%2Fgame%2F%3Frequest_ids%3D11%252C12%26ref%3Dnotif#_=_";
 		string target = url.parseQueryString()["target_url"];
 		Assert.Equal("11,12", Uri.UnescapeDataString(target).parseQueryString()["request_ids"]);
-		Assert.Null("cavemania://AskToRate".parseQueryString());
+		Assert.Null("game://AskToRate".parseQueryString());
 	}
 }

@@ -144,7 +144,12 @@ public class FApp : MonoBehaviour
 			}
 			else
 			{
-				FYodo1PayCallback.Yodo1Pay("storelives", "com.dordelin.cavemansmash.storelives");
+				FIAPPack pack = FIAPManager.GetPack("Storelives");
+				if (pack != null)
+				{
+					HUD.PagePurchaseItem.SetStoreItemIAP(pack);
+					HUD.PushPage(HUD.PagePurchaseItem);
+				}
 			}
 			return false;
 		}

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public static class FAdManager
 {
-	private const string cStoreURL = "market://details?id=com.dordelin.cavemansmash";
+	private const string cStoreURL = "market://details?id=com.example.game";
 
 	/// <summary>The player answered the rate prompt for good (Yes or Never).</summary>
 	public static bool RateAnswered { get; private set; }
