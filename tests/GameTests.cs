@@ -13,7 +13,7 @@ public class GameTests
 	private const float cFrame = 1.0f / 30.0f;
 
 	/// <summary>A fresh start: new save folder, the design screen, FApp on the scene, a second of frames.</summary>
-	private static void StartGame()
+	internal static void StartGame()
 	{
 		EngineLoop.Reset();
 		string dataPath = Path.Combine(Path.GetTempPath(), "GameTests");
@@ -24,7 +24,7 @@ public class GameTests
 		Run(1.0f);
 	}
 
-	private static void Run(float seconds)
+	internal static void Run(float seconds)
 	{
 		for (float t = 0; t < seconds; t += cFrame) EngineLoop.Step(cFrame);
 	}
@@ -58,7 +58,7 @@ public class GameTests
 	}
 
 	/// <summary>Touches the screen at a point of the stage (origin at the centre) and lifts, then lets the page react.</summary>
-	private static void Tap(Vector2 stagePoint)
+	internal static void Tap(Vector2 stagePoint)
 	{
 		Vector2 pixel = stagePoint + new Vector2(Screen.width / 2f, Screen.height / 2f);
 		Input.QueueFrame(new Touch(0, pixel, TouchPhase.Began));
@@ -73,14 +73,14 @@ public class GameTests
 	}
 
 	/// <summary>Drags a finger from one tile to the next, as the host does, and runs the frames the touch takes.</summary>
-	private static void Drag(FTile from, FTile to)
+	internal static void Drag(FTile from, FTile to, float seconds = 1.0f)
 	{
 		Vector2 a = (Vector2)FApp.World.GetScreenPosition(from.Point) + new Vector2(Screen.width / 2f, Screen.height / 2f);
 		Vector2 b = (Vector2)FApp.World.GetScreenPosition(to.Point) + new Vector2(Screen.width / 2f, Screen.height / 2f);
 		Input.QueueFrame(new Touch(0, a, TouchPhase.Began));
 		for (int i = 1; i <= 4; i++) Input.QueueFrame(new Touch(0, Vector2.Lerp(a, b, i / 4f), TouchPhase.Moved));
 		Input.QueueFrame(new Touch(0, b, TouchPhase.Ended));
-		Run(1.0f);
+		Run(seconds);
 	}
 
 	/// <summary>The texts shown in a panel of the game page.</summary>
@@ -97,7 +97,7 @@ public class GameTests
 	}
 
 	/// <summary>From the main menu through the meta map and level 1's objectives to the board in play.</summary>
-	private static void PlayLevel1()
+	internal static void PlayLevel1()
 	{
 		Tap(VisibleNamed("Campaign"));
 		Tap(VisibleNamed("Level1"));
@@ -195,7 +195,7 @@ public class GameTests
 	/// Two neighbouring movable items whose swap makes (or doesn't make) a line of three, found on the
 	/// board as it was filled; returns the items of the line(s) the swap makes.
 	/// </summary>
-	private static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile)
+	internal static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = 0; y < map.Size.y; y++)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 /// <summary>
@@ -32,7 +33,7 @@ public class FAnimDef
 				FAnimTag tag = FAnimTag.CreateFromXml(tagElement);
 				if (tag != null) tags.Add(tag);
 			}
-			tags.Sort((a, b) => a.Time.CompareTo(b.Time));
+			tags = tags.OrderBy(t => t.Time).ToList(); // stable: tags at one time keep the file's order
 			mLengths[id] = Math.Max(0.0f, anim.GetAttrib("Length", 1.0f));
 			mTags[id] = tags;
 		}
