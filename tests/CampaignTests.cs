@@ -22,11 +22,11 @@ public class CampaignTests
 		FCampaignManager campaign = new FCampaignManager();
 		Assert.True(campaign.Load());
 
-		FCampaignLevel fourth = campaign.GetLevel("Level4");
+		FCampaignLevel fourth = campaign.GetLevel("Map004");
 		Assert.Equal(3, fourth.ID);
 		Assert.Same(fourth, campaign.GetLevel(fourth.ID));
-		Assert.Equal("Episode2", campaign.GetEpisodeForLevel("Level4").Name);
-		Assert.Equal("Episode1", campaign.GetEpisodeForLevel("Level3").Name);
+		Assert.Equal("Episode2", campaign.GetEpisodeForLevel("Map004").Name);
+		Assert.Equal("Episode1", campaign.GetEpisodeForLevel("Map003").Name);
 		Assert.Null(campaign.GetLevel(campaign.NumberLevels));
 		Assert.Null(campaign.GetEpisodeForLevel("NoSuchLevel"));
 

@@ -100,7 +100,7 @@ public class GameTests
 	internal static void PlayLevel1()
 	{
 		Tap(VisibleNamed("Campaign"));
-		Tap(VisibleNamed("Level1"));
+		Tap(VisibleNamed("Map001"));
 		Tap(VisibleNamed("Action"));
 		Tap(VisibleNamed("PageObjectivesOkButton"));
 	}
@@ -130,11 +130,11 @@ public class GameTests
 
 		Tap(VisibleNamed("Campaign"));
 		Assert.True(FApp.HUD.PageMetaMap.OnStage);
-		Assert.IsType<FMapLevelGridButton>(VisibleNamed("Level2"));
-		Tap(VisibleNamed("Level1"));
+		Assert.IsType<FMapLevelGridButton>(VisibleNamed("Map002"));
+		Tap(VisibleNamed("Map001"));
 		Assert.Contains("Level 1: Green Valley", VisibleTexts());
 		Tap(VisibleNamed("Action"));
-		Assert.Equal("Level1", FApp.World.Name);
+		Assert.Equal("Map001", FApp.World.Name);
 		Assert.True(FApp.HUD.PageObjectives.OnStage);
 		Assert.Contains(FApp.World.VisibleName, VisibleTexts());
 

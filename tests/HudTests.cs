@@ -64,8 +64,8 @@ public class HudTests : AppTest
 		FHUD hud = FApp.HUD;
 		FApp.PlayerData.CurrentLevel = 3;
 		Tap(hud.GetNodeByName("Campaign"));
-		FMapLevelGridButton level3 = (FMapLevelGridButton)hud.GetNodeByName("Level3");
-		FMapLevelGridButton level4 = (FMapLevelGridButton)hud.GetNodeByName("Level4");
+		FMapLevelGridButton level3 = (FMapLevelGridButton)hud.GetNodeByName("Map003");
+		FMapLevelGridButton level4 = (FMapLevelGridButton)hud.GetNodeByName("Map004");
 		Assert.True(level3.IsUnlocked);
 		Assert.False(level4.IsUnlocked);
 

@@ -56,18 +56,18 @@ public class PlayerTests : AppTest
 		StartGame();
 		FPlayerData data = FApp.PlayerData;
 
-		Win("Level1");
+		Win("Map001");
 		Assert.Equal(1, data.CurrentLevel);
-		Assert.True(data.IsLevelUnlocked("Level2"));
-		Assert.False(data.IsLevelUnlocked("Level3"));
+		Assert.True(data.IsLevelUnlocked("Map002"));
+		Assert.False(data.IsLevelUnlocked("Map003"));
 
 		// An earlier level won again moves nothing.
-		Win("Level1");
+		Win("Map001");
 		Assert.Equal(1, data.CurrentLevel);
 
 		Assert.False(data.IsEpisodeUnlocked("Episode2"));
-		Win("Level2");
-		Win("Level3");
+		Win("Map002");
+		Win("Map003");
 		Assert.Equal(3, data.CurrentLevel);
 		Assert.True(data.IsEpisodeUnlocked("Episode2"));
 	}
@@ -77,15 +77,15 @@ public class PlayerTests : AppTest
 	{
 		StartGame();
 		FPlayerData data = FApp.PlayerData;
-		Assert.Equal(2600, data.SetLevelScore("Level1", 2600));
-		Assert.Equal(0, data.SetLevelScore("Level1", 1200));
-		Assert.Equal(2600, data.GetLevelScore("Level1"));
-		Assert.Equal(2, data.GetLevelStars("Level1"));
+		Assert.Equal(2600, data.SetLevelScore("Map001", 2600));
+		Assert.Equal(0, data.SetLevelScore("Map001", 1200));
+		Assert.Equal(2600, data.GetLevelScore("Map001"));
+		Assert.Equal(2, data.GetLevelStars("Map001"));
 
 		data.EarnGold(120);
 		data.UseLife(false);
 		data.CurrentLevel = 3;
-		data.AddLevelAttempt("Level1", true);
+		data.AddLevelAttempt("Map001", true);
 		data.AddConsumable("Wildcard", 2, false, false);
 		data.UnlockUpgrade("ExtraTurns2");
 		data.OwnUpgrade("ExtraTurns1");
@@ -104,9 +104,9 @@ public class PlayerTests : AppTest
 		Assert.Equal(4, again.Lives);
 		Assert.Equal(nextLife, again.LifeRegenTime);
 		Assert.Equal(3, again.CurrentLevel);
-		Assert.Equal(2600, again.GetLevelScore("Level1"));
-		Assert.Equal(2, again.GetLevelStars("Level1"));
-		Assert.Equal(1, again.GetLevelInfo("Level1", false).Wins);
+		Assert.Equal(2600, again.GetLevelScore("Map001"));
+		Assert.Equal(2, again.GetLevelStars("Map001"));
+		Assert.Equal(1, again.GetLevelInfo("Map001", false).Wins);
 		Assert.Equal(2, again.GetConsumableAmount("Wildcard"));
 		Assert.True(again.IsUpgradeOwned("ExtraTurns1"));
 		Assert.True(again.IsUpgradeUnlocked("ExtraTurns2") && !again.IsUpgradeOwned("ExtraTurns2"));

@@ -84,7 +84,7 @@ public class RulesTests
 	public void OnlyGainsAfterTheStartAreCollectedAndABoosterNeedsOneOwned()
 	{
 		GameTests.StartGame();
-		Assert.True(FApp.LoadWorld("Level1"));
+		Assert.True(FApp.LoadWorld("Map001"));
 		FPlayer player = FApp.World.ControlPlayer;
 		player.AdjustResourceAmount("Food", 5);
 		FApp.World.StartGame();
@@ -113,7 +113,7 @@ public class RulesTests
 
 		Assert.True(FApp.StartLevel(0));
 		Assert.Equal(lives - 1, data.Lives);
-		Assert.Equal("Level1", FApp.World.Name);
+		Assert.Equal("Map001", FApp.World.Name);
 
 		FApp.DestroyWorld();
 		while (data.Lives > 0) data.UseLife(false);

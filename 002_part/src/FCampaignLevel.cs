@@ -4,7 +4,7 @@ using System.Xml;
 
 /// <summary>
 /// A level of the campaign, as read from a &lt;Level&gt; of Resources/Data/Campaign.xml:
-/// &lt;Level Name="Level1" RequiresLife="true" UnlockUpgrade="..." UnlockItemType="..."&gt;&lt;Star Score="1000" Gold="10"/&gt;...
+/// &lt;Level Name="Map001" RequiresLife="true" UnlockUpgrade="..." UnlockItemType="..."&gt;&lt;Star Score="1000" Gold="10"/&gt;...
 /// Its ID is its place in the whole campaign (0 first); each Star is a score to reach, in rising
 /// order, and the gold its medal pays. Its name on screen is "Level.&lt;Name&gt;.VisibleName".
 /// </summary>
