@@ -108,6 +108,9 @@ public class FNode
 	protected float mScaleY = 1.0f;
 	protected float mRotation;
 	protected float mSkewX;
+	/// <summary>Set by nodes whose HandleUpdate runs each frame while they are on stage.</summary>
+	protected bool mUpdateOnStage;
+	private bool mUpdating;
 	protected float mAlpha = 1.0f;
 	protected Color mColor = Color.white;
 	protected Color mAdditiveTintColor = Color.clear;
@@ -332,6 +335,11 @@ public class FNode
 	public virtual void HandleAddedToStage()
 	{
 		mOnStage = true;
+		if (mUpdateOnStage && !mUpdating)
+		{
+			mUpdating = true;
+			Futile.Instance.SignalUpdate += HandleUpdate;
+		}
 		mMatrixIsDirty = true;
 		mAlphaIsDirty = true;
 		if (mActions.Count > 0) Futile.RegisterActionNode(this);
@@ -351,6 +359,11 @@ public class FNode
 	public virtual void HandleRemovedFromStage()
 	{
 		mOnStage = false;
+		if (mUpdating)
+		{
+			mUpdating = false;
+			Futile.Instance.SignalUpdate -= HandleUpdate;
+		}
 		Futile.Touches.HandleNodeRemoved(this);
 		foreach (FNode child in mChildNodes.ToArray())
 		{
@@ -359,8 +372,8 @@ public class FNode
 	}
 
 	/// <summary>
-	/// Per-frame work of a node. Nodes that need it subscribe it to Futile.Instance.SignalUpdate while on
-	/// stage (and unsubscribe when removed); the base advances the node's actions, which Futile also
+	/// Per-frame work of a node. Nodes that need it set mUpdateOnStage, so it runs each frame while they
+	/// are on stage, or subscribe it to Futile.Instance.SignalUpdate themselves; the base advances the node's actions, which Futile also
 	/// does each frame for every node with actions.
 	/// </summary>
 	protected virtual void HandleUpdate()

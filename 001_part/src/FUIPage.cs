@@ -39,13 +39,13 @@ public class FUIPage : FNode
 	protected FSprite mDarken;
 	protected FNode mTapHint;
 	protected Transition mTransition;
-	protected bool mUpdating;
 
 	/// <summary>Raised once a TransitionOut has ended and the page has taken itself off its container.</summary>
 	public event Action<FUIPage> SignalTransitionedOut;
 
 	public FUIPage(string name) : base(name)
 	{
+		mUpdateOnStage = true;
 		mLayoutScreenSize = new Vector2(Futile.Screen.Width, Futile.Screen.Height);
 		DarkenLowerPages = false;
 		FullScreen = false;
@@ -136,21 +136,11 @@ public class FUIPage : FNode
 			}
 		}
 		base.HandleAddedToStage();
-		if (!mUpdating)
-		{
-			mUpdating = true;
-			Futile.Instance.SignalUpdate += HandleUpdate;
-		}
 	}
 
 	/// <summary>Stops the per-frame HandleUpdate and a running transition (its hook is not called).</summary>
 	public override void HandleRemovedFromStage()
 	{
-		if (mUpdating)
-		{
-			mUpdating = false;
-			Futile.Instance.SignalUpdate -= HandleUpdate;
-		}
 		if (mTransition != null) mTransition.Stop();
 		base.HandleRemovedFromStage();
 	}

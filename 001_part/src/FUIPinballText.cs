@@ -13,12 +13,12 @@ public class FUIPinballText : FLabel
 	protected float mDuration;
 	protected float mElapsed;
 	protected bool mCounting;
-	protected bool mUpdating;
 	protected string mSuffix = string.Empty;
 
 	/// <summary>text is what shows until the first SetNumber.</summary>
 	public FUIPinballText(string fontName, string text) : base(fontName, text)
 	{
+		mUpdateOnStage = true;
 		FormatString = "{0}";
 	}
 
@@ -44,26 +44,6 @@ public class FUIPinballText : FLabel
 	{
 		mShown = value;
 		Text = string.Format(FormatString, Mathf.RoundToInt(value)) + mSuffix;
-	}
-
-	public override void HandleAddedToStage()
-	{
-		base.HandleAddedToStage();
-		if (!mUpdating)
-		{
-			mUpdating = true;
-			Futile.Instance.SignalUpdate += HandleUpdate;
-		}
-	}
-
-	public override void HandleRemovedFromStage()
-	{
-		if (mUpdating)
-		{
-			mUpdating = false;
-			Futile.Instance.SignalUpdate -= HandleUpdate;
-		}
-		base.HandleRemovedFromStage();
 	}
 
 	/// <summary>Advances the count; at the end of its time the number shown is the target exactly.</summary>

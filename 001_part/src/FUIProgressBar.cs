@@ -17,10 +17,10 @@ public class FUIProgressBar : FNode
 	protected Color mDefaultForegroundColor = Color.white;
 	protected float mShown;
 	protected float mTarget;
-	protected bool mUpdating;
 
 	public FUIProgressBar(string name) : base(name)
 	{
+		mUpdateOnStage = true;
 	}
 
 	/// <summary>The colour of the foreground.</summary>
@@ -90,26 +90,6 @@ public class FUIProgressBar : FNode
 		mForeground.AddSimpleConstraintX(innerWidth * mShown, null, Sides.Left, Sides.Left, insetX);
 		mForeground.AddSimpleConstraintY(Mathf.Max(0.0f, area.height - insetY * 2), null, Sides.CenterY, Sides.CenterY);
 		if (OnStage) mForeground.HandleResize();
-	}
-
-	public override void HandleAddedToStage()
-	{
-		base.HandleAddedToStage();
-		if (!mUpdating)
-		{
-			mUpdating = true;
-			Futile.Instance.SignalUpdate += HandleUpdate;
-		}
-	}
-
-	public override void HandleRemovedFromStage()
-	{
-		if (mUpdating)
-		{
-			mUpdating = false;
-			Futile.Instance.SignalUpdate -= HandleUpdate;
-		}
-		base.HandleRemovedFromStage();
 	}
 
 	/// <summary>Moves the fraction shown toward the one set.</summary>
