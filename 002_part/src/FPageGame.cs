@@ -1183,15 +1183,15 @@ public class FPageGame : FUIPage
 	}
 
 	/// <summary>
-	/// The wildcard lesson of a level with an item named WildcardTarget: the player is given a
-	/// wildcard, opens the consumable panel, presses the wildcard, uses it, and places it on that
+	/// The wildcard lesson of a level with an item named WildcardTarget, for a player who owns a
+	/// wildcard: they open the consumable panel, press the wildcard, use it, and place it on that
 	/// item. Presses elsewhere flash the screen (the unit panel's teaching colliders).
 	/// </summary>
 	protected void StartTeachingWildcard()
 	{
 		if (FApp.PlayerData.GetConsumableAmount("Wildcard") <= 0)
 		{
-			FApp.PlayerData.AddConsumable("Wildcard", 1, true, false);
+			return;
 		}
 		FApp.World.ForcedSelectionItem = cWildcardLessonTarget;
 		mTeachingWildcardState = mUnitPanel.ConsumablePanelOpen ? FWildcardTeachingStates.WildcardPanelStartedOpen : FWildcardTeachingStates.WildcardPanelClosed;
