@@ -14,6 +14,18 @@ public class FHUD
 	public const string DefaultBodyFont = FLabel.Fonts.DimboBody;
 	public const string DefaultTitleFont = FLabel.Fonts.DimboBodyStroke;
 
+	/// <summary>
+	/// Puts a screen-sized collider on a dialog page, so nothing under it can be pressed.
+	/// </summary>
+	public static void AddScreenBlocker(FUIPage page)
+	{
+		FUICollider back = new FUICollider(page.Name + "Collider", false);
+		back.SetSize(Futile.Screen.Width, Futile.Screen.Height);
+		back.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center);
+		back.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle);
+		page.AddChild(back);
+	}
+
 	protected const string cRainPrefab = "Prefabs/FX/FXDefeat";
 
 	protected List<FUIPage> mPages = new List<FUIPage>();

@@ -103,11 +103,7 @@ public class FPageOkDialog : FUIPage
 		DarkenLowerPages = true;
 		base.Initialize();
 
-		FUICollider back = new FUICollider(Name + "Collider", false);
-		back.SetSize(Futile.Screen.Width, Futile.Screen.Height);
-		back.AddSimpleConstraintX(Futile.Screen.Width, null, Sides.Center, Sides.Center);
-		back.AddSimpleConstraintY(Futile.Screen.Height, null, Sides.Middle, Sides.Middle);
-		AddChild(back);
+		FHUD.AddScreenBlocker(this);
 
 		FLabel details = new FLabel(FHUD.DefaultBodyFont, mDetails);
 		details.PointSize = 36.0f;

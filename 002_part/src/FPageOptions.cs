@@ -20,11 +20,7 @@ public class FPageOptions : FUIPage
 		DarkenLowerPages = true;
 		base.Initialize();
 
-		FUICollider back = new FUICollider(Name + "Collider", false);
-		back.SetSize(Futile.Screen.Width, Futile.Screen.Height);
-		back.AddSimpleConstraintX(Futile.Screen.Width, null, Sides.Center, Sides.Center);
-		back.AddSimpleConstraintY(Futile.Screen.Height, null, Sides.Middle, Sides.Middle);
-		AddChild(back);
+		FHUD.AddScreenBlocker(this);
 
 		mDialog = new FNode(Name + "Dialog");
 		mDialog.AddSimpleConstraintX(512.0f, null, Sides.Center, Sides.Center);

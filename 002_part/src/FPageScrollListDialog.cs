@@ -28,11 +28,7 @@ public abstract class FPageScrollListDialog : FUIPage
 		DarkenLowerPages = true;
 		base.Initialize();
 
-		FUICollider back = new FUICollider(Name + "Collider", false);
-		back.SetSize(Futile.Screen.Width, Futile.Screen.Height);
-		back.AddSimpleConstraintX(Futile.Screen.Width, null, Sides.Center, Sides.Center);
-		back.AddSimpleConstraintY(Futile.Screen.Height, null, Sides.Middle, Sides.Middle);
-		AddChild(back);
+		FHUD.AddScreenBlocker(this);
 
 		mDialog = new FNode(Name + "Dialog");
 		mDialog.AddSimpleConstraintX(mDialogSize.x, null, Sides.Center, Sides.Center);
