@@ -15,7 +15,9 @@ using UnityEngine;
 /// Commands: `wait SECONDS`, `quit`, `screen` (prints every visible node), and the input commands
 /// `tap X Y`, `drag X1 Y1 X2 Y2` and `size W H` (the device turned or resized), each followed by the
 /// screen print once the frames it takes have run. Points are screen pixels from the bottom-left
-/// corner, y up, as the print shows them.
+/// corner, y up, as the print shows them. What the device sends: `back` (the back key, then the
+/// print), `pause` and `resume` (to the background and back), `send OBJECT METHOD [ARGUMENT]` (the
+/// platform's message to an object of the scene, on the next frame).
 ///
 ///   dotnet run --project host -- [StartClass] [--seconds N] [--fps N]
 /// </summary>
@@ -74,6 +76,25 @@ public static class Program
 		{
 			Screen.SetResolution(int.Parse(words[1], CultureInfo.InvariantCulture), int.Parse(words[2], CultureInfo.InvariantCulture), false);
 			sPrintPending = true;
+		};
+
+		sCommands["back"] = words =>
+		{
+			Input.QueueKey(KeyCode.Escape);
+			sPrintPending = true;
+		};
+		sCommands["pause"] = words => EngineLoop.Pause(true);
+		sCommands["resume"] = words => EngineLoop.Pause(false);
+		sCommands["send"] = words =>
+		{
+			string objectName = words[1], method = words[2];
+			EngineLoop.Post(() =>
+			{
+				GameObject target = GameObject.Find(objectName);
+				if (target == null) Console.WriteLine("host: no object " + objectName);
+				else if (words.Length > 3) target.SendMessage(method, string.Join(" ", words, 3, words.Length - 3));
+				else target.SendMessage(method);
+			});
 		};
 
 		Thread reader = new Thread(() =>

@@ -73,6 +73,15 @@ public class FApp : MonoBehaviour
 		FPluginRelay.Instance.AppInitComplete();
 	}
 
+	/// <summary>The device's back key (the engine's Escape) goes to the page on top.</summary>
+	private void Update()
+	{
+		if (HUD != null && Input.GetKeyDown(KeyCode.Escape))
+		{
+			HUD.HandleAndroidBackButton();
+		}
+	}
+
 	/// <summary>The game's data, each manager from its file under Resources/Data.</summary>
 	protected static void LoadManagers()
 	{

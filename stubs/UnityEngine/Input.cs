@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
-// Engine stand-in: the touches of the frame. The host (or a test) queues frames of touches; each
-// EngineLoop.Step takes the next queued frame (none: no touches this frame).
+// Engine stand-in: the touches and key presses of the frame. The host (or a test) queues frames of
+// touches and key presses; each EngineLoop.Step takes the next queued of each (none: nothing this frame).
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -32,10 +32,21 @@ namespace UnityEngine
 	{
 		private static readonly Queue<Touch[]> sQueued = new Queue<Touch[]>();
 		private static Touch[] sTouches = new Touch[0];
+		private static readonly Queue<KeyCode> sKeysQueued = new Queue<KeyCode>();
+		private static KeyCode? sKeyDown;
 
 		public static Touch[] touches { get { return (Touch[])sTouches.Clone(); } }
 		public static int touchCount { get { return sTouches.Length; } }
 		public static Touch GetTouch(int index) { return sTouches[index]; }
+
+		/// <summary>Whether the key went down this frame.</summary>
+		public static bool GetKeyDown(KeyCode key) { return sKeyDown == key; }
+
+		/// <summary>Presses a key (down and up) in a coming frame, one key a frame.</summary>
+		public static void QueueKey(KeyCode key)
+		{
+			sKeysQueued.Enqueue(key);
+		}
 
 		/// <summary>Queues the touches of one coming frame.</summary>
 		public static void QueueFrame(params Touch[] frame)
@@ -44,17 +55,20 @@ namespace UnityEngine
 		}
 
 		/// <summary>Frames queued and not yet taken.</summary>
-		public static int QueuedFrames { get { return sQueued.Count; } }
+		public static int QueuedFrames { get { return System.Math.Max(sQueued.Count, sKeysQueued.Count); } }
 
 		internal static void NextFrame()
 		{
 			sTouches = sQueued.Count > 0 ? sQueued.Dequeue() : new Touch[0];
+			sKeyDown = sKeysQueued.Count > 0 ? sKeysQueued.Dequeue() : (KeyCode?)null;
 		}
 
 		internal static void Clear()
 		{
 			sQueued.Clear();
 			sTouches = new Touch[0];
+			sKeysQueued.Clear();
+			sKeyDown = null;
 		}
 	}
 }
