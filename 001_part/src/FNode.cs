@@ -282,9 +282,9 @@ public class FNode
 		if (mOnStage && !node.mOnStage)
 		{
 			node.SetStage(mStage);
-			node.HandleAddedToStage();
-			// Laid out once for the whole subtree that came on stage.
+			// Laid out once for the whole subtree, before it is on stage and a page's transition scales it.
 			node.HandleResize();
+			node.HandleAddedToStage();
 		}
 		else if (mStage != null)
 		{
@@ -329,8 +329,8 @@ public class FNode
 	}
 
 	/// <summary>
-	/// Called when the node (with its children) comes onto a stage, and passed to the children; then
-	/// AddChild lays the subtree out with HandleResize.
+	/// Called when the node (with its children) comes onto a stage, and passed to the children, after
+	/// AddChild has laid the subtree out with HandleResize.
 	/// </summary>
 	public virtual void HandleAddedToStage()
 	{

@@ -129,6 +129,7 @@ public class FUIPage : FNode
 			{
 				mDarken.Alpha = 1.0f;
 				AddChildAtIndex(mDarken, 0);
+				mDarken.HandleResize();
 			}
 			else
 			{
