@@ -10,9 +10,9 @@ using UnityEngine;
 /// to MaxScrollY (the end shown), x from MaxScrollX (0, the left) down to MinScrollX.
 /// With ClipToExtents the items wholly outside the view are hidden, and touches outside the view reach
 /// none of the items (FTouchManager). Touches on the list's empty parts fall on its collider
-/// (GetCollider), under the items; an item's own touchables get its taps, and one given the list's
-/// collider as its parent container (FUICollider.SetParentContainerCollider) hands its drags on to the
-/// list as well.
+/// (GetCollider), under the items; an item's own touchables get its taps, and AddItem gives each of
+/// its colliders the list's collider as parent container (FUICollider.SetParentContainerCollider), so
+/// they hand their drags on to the list as well.
 /// </summary>
 public class FUIScrollList : FNode
 {
@@ -110,7 +110,16 @@ public class FUIScrollList : FNode
 	{
 		mItems.Add(item);
 		mContent.AddChild(item);
+		HandDragsOn(item);
 		Relayout();
+	}
+
+	/// <summary>Gives each collider under the node the list's collider as its parent container, so a drag on an item scrolls the list.</summary>
+	protected void HandDragsOn(FNode node)
+	{
+		FUICollider collider = node as FUICollider;
+		if (collider != null) collider.SetParentContainerCollider(mCollider);
+		for (int i = 0; i < node.ChildCount; i++) HandDragsOn(node.GetChildAt(i));
 	}
 
 	public void RemoveItems()

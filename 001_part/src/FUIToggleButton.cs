@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A button that flips Checked when a tap is released on it, before HandleRelease is raised, so the
 /// handler reads the new state. Its icon shows the SetForeground element while checked and the
-/// SetForegroundUnchecked one while not; its label may sit beside it.
+/// SetForegroundUnchecked one while not (an empty one: no icon); its label may sit beside it.
 /// </summary>
 public class FUIToggleButton : FUIButton
 {
@@ -20,7 +20,9 @@ public class FUIToggleButton : FUIButton
 		set
 		{
 			mChecked = value;
-			if (mForeground != null) mForeground.SetSprite(ShownForegroundElement());
+			if (mForeground == null) return;
+			mForeground.SetSprite(ShownForegroundElement());
+			mForeground.Visible = mChecked || mForegroundUncheckedElement != string.Empty;
 		}
 	}
 

@@ -247,6 +247,35 @@ public class FPageGame : FUIPage
 		BuildResourceEntries();
 		ShowPanels();
 		ResizeChildren();
+		if (FApp.World != null && OnStage)
+		{
+			FitBoard(wide);
+		}
+	}
+
+	/// <summary>
+	/// Scales the world's stage about its centre, down only, so the board fits the space the shown
+	/// panels leave it: over the unit panel, and under the top panels (Portrait) or between the left
+	/// panels and the objectives (Wide).
+	/// </summary>
+	protected void FitBoard(bool wide)
+	{
+		FWorld world = FApp.World;
+		float left = -Futile.Screen.HalfWidth, right = Futile.Screen.HalfWidth;
+		float top = Futile.Screen.HalfHeight, bottom = -Futile.Screen.HalfHeight;
+		foreach (FNode panel in new FNode[] { mScorePanel, mTurnPanel, mResourcePanel, mPowerPanel, mObjectivePanel, mUnitPanelHolder })
+		{
+			if (panel.Container != this) continue;
+			if (panel == mUnitPanelHolder) bottom = Mathf.Max(bottom, panel.Extents.yMax);
+			else if (!wide) top = Mathf.Min(top, panel.Extents.yMin);
+			else if (panel == mObjectivePanel) right = Mathf.Min(right, panel.Extents.xMin);
+			else left = Mathf.Max(left, panel.Extents.xMax);
+		}
+		Vector2 centre = world.RenderStage.Position;
+		Vector2 half = 0.5f * new Vector2(world.TileMap.Size.x * world.TileSize.x, world.TileMap.Size.y * world.TileSize.y);
+		float fitX = Mathf.Min(right - centre.x, centre.x - left) / half.x;
+		float fitY = Mathf.Min(top - centre.y, centre.y - bottom) / half.y;
+		world.RenderStage.Scale = Mathf.Min(1.0f, Mathf.Min(fitX, fitY));
 	}
 
 	protected void FillScreen(FNode node)
