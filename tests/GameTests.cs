@@ -193,9 +193,10 @@ public class GameTests
 
 	/// <summary>
 	/// Two neighbouring movable items whose swap makes (or doesn't make) a line of three, found on the
-	/// board as it was filled; returns the items of the line(s) the swap makes.
+	/// board as it was filled (with a column, one of the two on it); returns the items of the line(s)
+	/// the swap makes.
 	/// </summary>
-	internal static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile)
+	internal static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile, int column = -1)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = 0; y < map.Size.y; y++)
@@ -207,6 +208,7 @@ public class GameTests
 					FItem a = Item(x, y);
 					FItem b = Item(x + step.x, y + step.y);
 					if (a == null || b == null || !a.CanMove || !b.CanMove || a.Name == b.Name) continue;
+					if (column >= 0 && x != column && x + step.x != column) continue;
 					List<FItem> lines = LineThrough(x, y, a, b);
 					lines.AddRange(LineThrough(x + step.x, y + step.y, a, b));
 					aTile = map.GetTile(x, y);
