@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -22,16 +21,6 @@ public class DeviceTests : AppTest
 	private static void Send(string method, string argument)
 	{
 		GameObject.Find("zPluginRelay").SendMessage(method, argument);
-		Run(1.0f);
-	}
-
-	/// <summary>
-	/// The rate page's handler of that button (Handle + its name), as its release calls it: the
-	/// buttons' colliders have no area yet (issue 11), so a tap can't reach them.
-	/// </summary>
-	private static void Press(FPageRateApp page, string button)
-	{
-		typeof(FPageRateApp).GetMethod("Handle" + button, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { Named(page, button)[0], null });
 		Run(1.0f);
 	}
 
@@ -86,12 +75,14 @@ public class DeviceTests : AppTest
 		while (!File.Exists(Path.Combine(root, "002_part/src/FPluginRelay.cs"))) root = Path.GetDirectoryName(root);
 		string askToRate = Regex.Match(File.ReadAllText(Path.Combine(root, "002_part/src/FPluginRelay.cs")), "StartsWith\\(\"(\\w+://)\"\\)").Groups[1].Value + "AskToRate";
 		FPageRateApp page = FApp.HUD.PageRateApp;
+		// A fresh install has not answered the prompt (the stand-in keeps the answer for the process).
+		typeof(FAdManager).GetProperty("RateAnswered").SetValue(null, false);
 
 		foreach (string button in new[] { "LaterButton", "YesButton" })
 		{
 			Send("HandleCustomURL", askToRate);
 			Assert.Same(page, FApp.HUD.TopPage);
-			Press(page, button);
+			Tap(Named(page, button)[0]);
 			Assert.Same(FApp.HUD.PageMainMenu, FApp.HUD.TopPage);
 			Assert.Equal(button == "YesButton", FAdManager.RateAnswered);
 		}
@@ -100,7 +91,7 @@ public class DeviceTests : AppTest
 
 		FApp.HUD.PushPage(page);
 		Run(1.0f);
-		Press(page, "NeverButton");
+		Tap(Named(page, "NeverButton")[0]);
 		Assert.Same(FApp.HUD.PageMainMenu, FApp.HUD.TopPage);
 	}
 
