@@ -77,7 +77,7 @@ public class PlayerTests : AppTest
 	{
 		StartGame();
 		FPlayerData data = FApp.PlayerData;
-		Assert.Equal(2600, data.SetLevelScore("Map001", 2600));
+		Assert.Equal(2, data.SetLevelScore("Map001", 2600));
 		Assert.Equal(0, data.SetLevelScore("Map001", 1200));
 		Assert.Equal(2600, data.GetLevelScore("Map001"));
 		Assert.Equal(2, data.GetLevelStars("Map001"));
@@ -172,7 +172,7 @@ public class PlayerTests : AppTest
 		Assert.Equal(1, completed);
 		Assert.Equal(pack.ItemCount, data.Gold);
 		Run(1.0f);
-		FYodo1PayCallback.Instance.Yodo1CallbackSuccess("com.dordelin.cavemansmash.unlock");
+		FYodo1PayCallback.Instance.Yodo1CallbackSuccess("com.example.game.unlock");
 		Assert.True(data.Production_Unlock && !data.Production_Unlock1);
 		Run(1.0f);
 		Tap(campaign);

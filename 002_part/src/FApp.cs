@@ -102,7 +102,7 @@ public class FApp : MonoBehaviour
 
 	/// <summary>
 	/// The active profile's player data, read again (on start, and when the profile changes: what the
-	/// previous profile had is written out first).
+	/// previous profile had is written out first); its music and sound switches go to the sound manager.
 	/// </summary>
 	public static void ReloadPlayerData()
 	{
@@ -111,6 +111,8 @@ public class FApp : MonoBehaviour
 			PlayerData.RealSave();
 		}
 		PlayerData = new FPlayerData(FProfileManager.ActiveProfile.Filename);
+		SoundManager.MusicOn = PlayerData.MusicOn;
+		SoundManager.SoundOn = PlayerData.SoundOn;
 		PlayerCiv = new FPlayerCiv();
 		if (HUD != null)
 		{

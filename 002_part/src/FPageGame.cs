@@ -362,7 +362,7 @@ public class FPageGame : FUIPage
 
 	/// <summary>
 	/// On stage with a level loaded and not yet started: the panels are brought up to date and the
-	/// level's objectives page opens over the board; dismissing it starts play (ObjectivePageDismissed).
+	/// level's objectives page opens over the board with its boosters; dismissing it starts play (ObjectivePageDismissed).
 	/// </summary>
 	public override void HandleAddedToStage()
 	{
@@ -378,6 +378,8 @@ public class FPageGame : FUIPage
 		SyncAll();
 		if (FApp.World.Pregame)
 		{
+			FApp.HUD.PageObjectives.ShowBoosters = true;
+			FApp.HUD.PageObjectives.Layout(FApp.HUD.PageObjectives.LayoutStyle);
 			FApp.HUD.PushPage(FApp.HUD.PageObjectives);
 		}
 	}

@@ -201,7 +201,7 @@ public class FPageGameOutOfTurns : FUIPage
     FApp.SoundManager.PlaySoundSet("UIButton");
     // The purchase result is handled outside this handler, so the dialog stays open until
     // MovesPurchaseComplete is called.
-    FYodo1PayCallback.Yodo1Pay("turns", "com.example.app.turns");
+    FYodo1PayCallback.Yodo1Pay("turns", "com.example.game.turns");
   }
 
   protected void HandleTurnNoButton(FUIButton button, FTouch touch)

@@ -704,6 +704,7 @@ public class FPageGameOver : FUIPage
 	public override void HandleAddedToStage()
 	{
         Yodo1Manage.Yodo1_Pause_Other = true;
+		Layout(LayoutStyle);
 		base.HandleAddedToStage();
 		Futile.Screen.SignalOrientationChange += HandleOrientationChange;
 		bool inWinState = false;

@@ -637,7 +637,7 @@ public class FPageMainMenu
         // true. In every other case the button opens the campaign map.
         if (!FApp.PlayerData.Production_Unlock && FApp.PlayerData.Production_Unlock1 == true)
         {
-			FYodo1PayCallback.Yodo1Pay("product_unlock", "com.dordelin.cavemansmash.unlock");
+			FYodo1PayCallback.Yodo1Pay("product_unlock", "com.example.game.unlock");
         }
         else
         {

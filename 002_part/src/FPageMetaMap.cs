@@ -812,7 +812,7 @@ public class FPageMetaMap : FUIPage
             }
             else
             {
-                FYodo1PayCallback.Yodo1Pay("storelives", "com.dordelin.cavemansmash.storelives");
+                FYodo1PayCallback.Yodo1Pay("storelives", "com.example.game.storelives");
             }
         }
     }
@@ -827,7 +827,7 @@ public class FPageMetaMap : FUIPage
         }
         else
         {
-            FYodo1PayCallback.Yodo1Pay("miniproduction", "com.dordelin.cavemansmash.miniproduction");
+            FYodo1PayCallback.Yodo1Pay("miniproduction", "com.example.game.miniproduction");
         }
     }
     

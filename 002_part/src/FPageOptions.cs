@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The options dialog: music and sound on or off (kept by the sound manager) and the debug page
+/// The options dialog: music and sound on or off (kept in the player's data) and the debug page
 /// (reset, profiles, config). SyncSettings shows the settings as they are now.
 /// </summary>
 public class FPageOptions : FUIPage
@@ -83,17 +83,18 @@ public class FPageOptions : FUIPage
 		TransitionIn(mDialog);
 	}
 
-	/// <summary>The toggles show the sound manager's settings.</summary>
+	/// <summary>The toggles and the sound manager take the player's settings.</summary>
 	public void SyncSettings()
 	{
-		mMusicToggle.Checked = FApp.SoundManager.MusicOn;
-		mSoundToggle.Checked = FApp.SoundManager.SoundOn;
+		mMusicToggle.Checked = FApp.SoundManager.MusicOn = FApp.PlayerData.MusicOn;
+		mSoundToggle.Checked = FApp.SoundManager.SoundOn = FApp.PlayerData.SoundOn;
 	}
 
 	protected void HandleToggle(FUIButton button, FTouch touch)
 	{
-		FApp.SoundManager.MusicOn = mMusicToggle.Checked;
-		FApp.SoundManager.SoundOn = mSoundToggle.Checked;
+		FApp.SoundManager.MusicOn = FApp.PlayerData.MusicOn = mMusicToggle.Checked;
+		FApp.SoundManager.SoundOn = FApp.PlayerData.SoundOn = mSoundToggle.Checked;
+		FApp.PlayerData.Save();
 		FApp.SoundManager.PlaySoundSet("UIButton");
 	}
 

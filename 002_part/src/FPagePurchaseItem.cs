@@ -636,6 +636,7 @@ public class FPagePurchaseItem : FUIPage
 				TransitionOut(mDialog);
 			})
 			);
+		mCostButton.AddAction(dismissPurchaseSequence);
 
 		FApp.HUD.RefreshPages();
 	}

@@ -83,7 +83,26 @@ public class FPlayerData
 	public event Action PlayerLivesChangedEvent;
 	public event Action LevelsUnlockedChangedEvent;
 	public event Action UpgradesOwnedChangedEvent;
-	public event Action EpisodeUnlockedEvent;
+	protected Action mEpisodeUnlocked;
+	protected bool mEpisodeUnlockUnheard;
+
+	/// <summary>
+	/// An episode opened. One opened while nobody listened (the map is off stage during play) reaches
+	/// the next listener as it subscribes (the map, when it is next shown).
+	/// </summary>
+	public event Action EpisodeUnlockedEvent
+	{
+		add
+		{
+			mEpisodeUnlocked += value;
+			if (mEpisodeUnlockUnheard)
+			{
+				mEpisodeUnlockUnheard = false;
+				value();
+			}
+		}
+		remove { mEpisodeUnlocked -= value; }
+	}
 	public event Action ConsumablesChangedEvent;
 
 	/// <summary>
@@ -161,7 +180,7 @@ public class FPlayerData
 	}
 
 	/// <summary>
-	/// Starts the player over (gold, lives, levels, consumables, upgrades, flags), keeping only what
+	/// Starts the player over (gold, lives, levels, consumables, upgrades, flags, switches on), keeping only what
 	/// was bought with money: the store purchases and the full game unlock.
 	/// </summary>
 	public void ClearAllExceptPurchases()
@@ -179,6 +198,7 @@ public class FPlayerData
 		NumTimesInUpgradeFlow = 0;
 		TaughtPrizeBox = false;
 		Acquisition_award = false;
+		MusicOn = SoundOn = true;
 		Raise(PlayerGoldChangedEvent);
 		Raise(PlayerLivesChangedEvent);
 		Raise(LevelsUnlockedChangedEvent);
@@ -215,6 +235,12 @@ public class FPlayerData
 	/// How many times the full upgrade flow was shown (see MaxNumTimesInFullUpgradeFlow).
 	/// </summary>
 	public int NumTimesInUpgradeFlow { get; set; }
+
+	/// <summary>
+	/// The player's music and sound switches (the options page sets them; FApp gives them to the sound manager).
+	/// </summary>
+	public bool MusicOn { get; set; } = true;
+	public bool SoundOn { get; set; } = true;
 
 	#region Gold
 
@@ -436,8 +462,8 @@ public class FPlayerData
 	}
 
 	/// <summary>
-	/// Keeps score as the level's best, with the stars it earns in the campaign; returns score when
-	/// it is a new best, else 0 (nothing changes).
+	/// Keeps score as the level's best, with the stars it earns in the campaign; returns the number
+	/// of stars newly reached (0 when it is no new best: nothing changes).
 	/// </summary>
 	public int SetLevelScore(string levelName, int score)
 	{
@@ -446,13 +472,14 @@ public class FPlayerData
 		{
 			return 0;
 		}
+		int stars = record.Stars;
 		record.Score = score;
 		FCampaignLevel level = FApp.CampaignManager.GetLevel(levelName);
 		if (level != null)
 		{
 			record.Stars = Math.Max(record.Stars, level.ComputeStarCountForScore(score));
 		}
-		return score;
+		return record.Stars - stars;
 	}
 
 	/// <summary>
@@ -523,7 +550,8 @@ public class FPlayerData
 			return false;
 		}
 		mEpisodes.Add(episodeName);
-		Raise(EpisodeUnlockedEvent);
+		mEpisodeUnlockUnheard = mEpisodeUnlocked == null;
+		Raise(mEpisodeUnlocked);
 		return true;
 	}
 
@@ -745,6 +773,8 @@ public class FPlayerData
 		Production_Unlock = root.GetAttrib("ProductionUnlock", false);
 		Production_Unlock1 = root.GetAttrib("ProductionUnlock1", false);
 		mStarterPackOffered = root.GetAttrib("StarterPackOffered", false);
+		MusicOn = root.GetAttrib("MusicOn", true);
+		SoundOn = root.GetAttrib("SoundOn", true);
 
 		foreach (XmlNode node in root.ChildNodes)
 		{
@@ -807,6 +837,8 @@ public class FPlayerData
 		root.SetAttribute("ProductionUnlock", Production_Unlock.ToString());
 		root.SetAttribute("ProductionUnlock1", Production_Unlock1.ToString());
 		root.SetAttribute("StarterPackOffered", mStarterPackOffered.ToString());
+		root.SetAttribute("MusicOn", MusicOn.ToString());
+		root.SetAttribute("SoundOn", SoundOn.ToString());
 
 		foreach (KeyValuePair<string, LevelRecord> pair in mLevels)
 		{

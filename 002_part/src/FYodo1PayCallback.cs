@@ -12,55 +12,55 @@ public class FYodo1PayCallback : MonoBehaviour {
 	
 	static public void Yodo1Pay(string product_unlock, string callback) {	
 	
-		if (product_unlock.Equals("com.dordelin.cavemansmash.maxlives") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.maxlives2") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.maxlives3")) {
+		if (product_unlock.Equals("com.example.game.maxlives") ||
+		    product_unlock.Equals("com.example.game.maxlives2") ||
+		    product_unlock.Equals("com.example.game.maxlives3")) {
 			
 			product_unlock = "maxlives";
 		}		
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.startingpower1") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.startingpower2") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.startingpower3")) {
+		else if (product_unlock.Equals("com.example.game.startingpower1") ||
+		    product_unlock.Equals("com.example.game.startingpower2") ||
+		    product_unlock.Equals("com.example.game.startingpower3")) {
 			
 			product_unlock = "startingpower";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.maximumpower4") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.maximumpower5") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.maximumpower6")) {
+		else if (product_unlock.Equals("com.example.game.maximumpower4") ||
+		    product_unlock.Equals("com.example.game.maximumpower5") ||
+		    product_unlock.Equals("com.example.game.maximumpower6")) {
 			
 			product_unlock = "maximumpower";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.turnstyle1") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.turnstyle2") ||
-		    product_unlock.Equals("com.dordelin.cavemansmash.turnstyle3")) {
+		else if (product_unlock.Equals("com.example.game.turnstyle1") ||
+		    product_unlock.Equals("com.example.game.turnstyle2") ||
+		    product_unlock.Equals("com.example.game.turnstyle3")) {
 			
 			product_unlock = "turnstyle";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.storelives")) {
+		else if (product_unlock.Equals("com.example.game.storelives")) {
 			
 			product_unlock = "storelives";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.ultraprops")) {
+		else if (product_unlock.Equals("com.example.game.ultraprops")) {
 			
 			product_unlock = "ultraprops";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.miniproduction")) {
+		else if (product_unlock.Equals("com.example.game.miniproduction")) {
 			
 			product_unlock = "miniproduction";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.superproduction")) {
+		else if (product_unlock.Equals("com.example.game.superproduction")) {
 			
 			product_unlock = "superproduction";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.unlock")) {
+		else if (product_unlock.Equals("com.example.game.unlock")) {
 			
 			product_unlock = "unlock";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.golddoubler")) {
+		else if (product_unlock.Equals("com.example.game.golddoubler")) {
 			
 			product_unlock = "golddoubler";
 		}
-		else if (product_unlock.Equals("com.dordelin.cavemansmash.turns")) {
+		else if (product_unlock.Equals("com.example.game.turns")) {
 			
 			product_unlock = "turns";
 		}
@@ -87,10 +87,10 @@ public class FYodo1PayCallback : MonoBehaviour {
 		jo.Call ("Yodo1ExitGmae", new object[0]);
     }
 	public void Yodo1CallbackSuccess(string callback) {
-		if (callback.Equals("com.dordelin.cavemansmash.turns")) {
+		if (callback.Equals("com.example.game.turns")) {
 			
 			FApp.HUD.PageGameOutOfTurns.MovesPurchaseComplete();
-		} else if (callback.Equals("com.dordelin.cavemansmash.unlock")) {
+		} else if (callback.Equals("com.example.game.unlock")) {
 			
 			FApp.PlayerData.Production_Unlock = true;
 			FApp.PlayerData.Production_Unlock1 = false;
@@ -105,7 +105,7 @@ public class FYodo1PayCallback : MonoBehaviour {
     }
 	
 	public void Yodo1CallbackFailed(string callback) {
-		if (callback.Equals("com.dordelin.cavemansmash.unlock")) {
+		if (callback.Equals("com.example.game.unlock")) {
 			
 			FApp.HUD.PushPage(FApp.HUD.PageMainMenu);
 			FApp.PlayerData.Production_Unlock = false;
