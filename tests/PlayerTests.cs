@@ -42,10 +42,13 @@ public class PlayerTests : AppTest
 		Assert.Equal(5, data.Lives);
 	}
 
-	/// <summary>Plays the level to a win, as the world records it.</summary>
-	private static void Win(string levelName)
+	/// <summary>Plays the level to a win with that score and gold collected, as the world records it (no pages).</summary>
+	internal static void Win(string levelName, int score = 0, int gold = 0)
 	{
 		Assert.True(FApp.LoadWorld(levelName));
+		FApp.World.StartGame();
+		FApp.World.ControlPlayer.Score = score;
+		FApp.World.ControlPlayer.AdjustResourceAmount("Gold", gold);
 		FApp.World.RegisterGame(FWorld.OverStates.Win);
 		FApp.DestroyWorld();
 	}
