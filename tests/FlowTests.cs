@@ -37,6 +37,19 @@ public class FlowTests : AppTest
 		return texts;
 	}
 
+	/// <summary>Every sprite's element name under root.</summary>
+	private static List<string> Elements(FNode root)
+	{
+		List<string> names = new List<string>();
+		for (int i = 0; i < root.ChildCount; i++)
+		{
+			FSprite sprite = root.GetChildAt(i) as FSprite;
+			if (sprite != null && sprite.Element != null) names.Add(sprite.Element.Name);
+			names.AddRange(Elements(root.GetChildAt(i)));
+		}
+		return names;
+	}
+
 	[Fact]
 	public void TheObjectivesPageShowsItsBoostersAndOneOwnedGivesItsEffectInPlay()
 	{
@@ -173,18 +186,6 @@ public class FlowTests : AppTest
 		FMapLevelGridButton next = (FMapLevelGridButton)FApp.HUD.GetNodeByName("Map004");
 		Assert.Equal(Screen.height / 2f, next.GetScreenRect().center.y, 0);
 		Assert.Contains("MapLevelButtonCurrent.png", Elements(next));
-	}
-
-	private static List<string> Elements(FNode root)
-	{
-		List<string> names = new List<string>();
-		for (int i = 0; i < root.ChildCount; i++)
-		{
-			FSprite sprite = root.GetChildAt(i) as FSprite;
-			if (sprite != null && sprite.Element != null) names.Add(sprite.Element.Name);
-			names.AddRange(Elements(root.GetChildAt(i)));
-		}
-		return names;
 	}
 
 	[Fact]
