@@ -42,10 +42,13 @@ public class PlayerTests : AppTest
 		Assert.Equal(5, data.Lives);
 	}
 
-	/// <summary>Plays the level to a win, as the world records it.</summary>
-	private static void Win(string levelName)
+	/// <summary>Plays the level to a win with that score and gold collected, as the world records it (no pages).</summary>
+	internal static void Win(string levelName, int score = 0, int gold = 0)
 	{
 		Assert.True(FApp.LoadWorld(levelName));
+		FApp.World.StartGame();
+		FApp.World.ControlPlayer.Score = score;
+		FApp.World.ControlPlayer.AdjustResourceAmount("Gold", gold);
 		FApp.World.RegisterGame(FWorld.OverStates.Win);
 		FApp.DestroyWorld();
 	}
@@ -77,7 +80,7 @@ public class PlayerTests : AppTest
 	{
 		StartGame();
 		FPlayerData data = FApp.PlayerData;
-		Assert.Equal(2600, data.SetLevelScore("Map001", 2600));
+		Assert.Equal(2, data.SetLevelScore("Map001", 2600));
 		Assert.Equal(0, data.SetLevelScore("Map001", 1200));
 		Assert.Equal(2600, data.GetLevelScore("Map001"));
 		Assert.Equal(2, data.GetLevelStars("Map001"));
@@ -172,7 +175,7 @@ public class PlayerTests : AppTest
 		Assert.Equal(1, completed);
 		Assert.Equal(pack.ItemCount, data.Gold);
 		Run(1.0f);
-		FYodo1PayCallback.Instance.Yodo1CallbackSuccess("com.dordelin.cavemansmash.unlock");
+		FYodo1PayCallback.Instance.Yodo1CallbackSuccess("com.example.game.unlock");
 		Assert.True(data.Production_Unlock && !data.Production_Unlock1);
 		Run(1.0f);
 		Tap(campaign);
