@@ -159,7 +159,8 @@ public class ScreenTests : AppTest
 		int turns = player.GetResourceAmount("Turns");
 		FTile a, b;
 		List<FItem> line = GameTests.FindSwap(true, out a, out b, world.TileMap.Size.x - 1);
-		GameTests.Drag(a, b, 3.0f);
+		GameTests.Drag(a, b);
+		for (int frame = 0; frame < 300 && !player.IsWaitingForMove; frame++) EngineLoop.Step(1.0f / 30.0f);
 		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
 		foreach (FItem item in line) Assert.DoesNotContain(item, world.Items);
 	}

@@ -314,7 +314,7 @@ public class FPagePause : FUIPage
                 }
                 else
                     FYodo1PayCallback.Yodo1Pay("storelives",
-                        "com.dordelin.cavemansmash.storelives");
+                        "com.example.game.storelives");
                 return;
             }
         }
