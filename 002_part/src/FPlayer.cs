@@ -275,8 +275,8 @@ public abstract class FPlayer
 	}
 
 	/// <summary>
-	/// A move costs one of the Turns (while the level counts them); then the objectives are
-	/// checked and the turn ends.
+	/// A move costs one of the Turns (while the level counts them), the tribe may reach a new age;
+	/// then the objectives are checked and the turn ends.
 	/// </summary>
 	protected virtual void EndMove()
 	{
@@ -285,8 +285,23 @@ public abstract class FPlayer
 			AdjustResourceAmount("Turns", -1);
 			FApp.HUD.PageGame.UpdateResources = true;
 		}
+		AdvanceAge();
 		FApp.World.CheckObjectives(false, false, false);
 		EndTurn();
+	}
+
+	/// <summary>
+	/// The tribe reaches each next age, up to the level's AgeLimit, once the level has matched that
+	/// age's UnlockCount of items (the unit panel then shows it reached).
+	/// </summary>
+	protected void AdvanceAge()
+	{
+		List<FAge> ages = FApp.AgeManager.Ages;
+		while (Age + 1 < ages.Count && Age + 1 <= FApp.World.AgeLimit && FApp.World.NumberItemsMatched >= ages[Age + 1].UnlockCount)
+		{
+			++Age;
+			FApp.HUD.PageGame.UpdateResources = true;
+		}
 	}
 
 	protected void EndTurn()
