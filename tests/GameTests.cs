@@ -45,12 +45,12 @@ public class GameTests
 		return nodes;
 	}
 
-	private static List<string> VisibleTexts()
+	internal static List<string> VisibleTexts()
 	{
 		return Visible().FindAll(n => n is FLabel).ConvertAll(n => ((FLabel)n).Text);
 	}
 
-	private static FNode VisibleNamed(string name)
+	internal static FNode VisibleNamed(string name)
 	{
 		FNode node = Visible().Find(n => n.Name == name);
 		Assert.True(node != null, name + " is not on screen");
@@ -66,7 +66,7 @@ public class GameTests
 		Run(1.5f);
 	}
 
-	private static void Tap(FNode node)
+	internal static void Tap(FNode node)
 	{
 		Rect rect = node.GetScreenRect();
 		Tap(new Vector2(rect.center.x - Screen.width / 2f, rect.center.y - Screen.height / 2f));
@@ -193,9 +193,9 @@ public class GameTests
 
 	/// <summary>
 	/// Two neighbouring movable items whose swap makes (or doesn't make) a line of three, found on the
-	/// board as it was filled; returns the items of the line(s) the swap makes.
+	/// board as it was filled (with at least least items in its lines); returns the items of the line(s) the swap makes.
 	/// </summary>
-	internal static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile)
+	internal static List<FItem> FindSwap(bool line, out FTile aTile, out FTile bTile, int least = 3)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = 0; y < map.Size.y; y++)
@@ -211,7 +211,7 @@ public class GameTests
 					lines.AddRange(LineThrough(x + step.x, y + step.y, a, b));
 					aTile = map.GetTile(x, y);
 					bTile = map.GetTile(x + step.x, y + step.y);
-					if ((lines.Count > 0) == line) return lines;
+					if (line ? lines.Count >= least : lines.Count == 0) return lines;
 				}
 			}
 		}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The levels' data at play: the unit panel trains a unit whose power is then used on the board,
+/// each objective kind in a level that is won by playing it, the level-8 offer and age-up.
+/// </summary>
+public class LevelDataTests
+{
+	/// <summary>A fresh game whose progress has reached the level (as winning the ones before it would leave it), on its board.</summary>
+	private static FWorld PlayLevel(string name)
+	{
+		GameTests.StartGame();
+		FCampaignLevel level = FApp.CampaignManager.GetLevel(name);
+		FApp.PlayerData.CurrentLevel = level.ID;
+		for (int id = 1; id <= level.EpisodeID; id++) FApp.PlayerData.UnlockEpisode(FApp.CampaignManager.GetEpisode(id).Name);
+		FApp.PlayerData.Save();
+		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
+		GameTests.Tap(GameTests.VisibleNamed(name));
+		GameTests.Tap(GameTests.VisibleNamed("Action"));
+		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		Assert.Equal(name, FApp.World.Name);
+		return FApp.World;
+	}
+
+	/// <summary>A swap into a line (of four or more when there is one), played until the board settles.</summary>
+	private static void PlayLine()
+	{
+		Assert.False(FApp.World.GameMaybeOver, "the level ended first");
+		FTile a, b;
+		try { GameTests.FindSwap(true, out a, out b, 4); }
+		catch (InvalidOperationException) { GameTests.FindSwap(true, out a, out b); }
+		GameTests.Drag(a, b);
+		Settle();
+	}
+
+	private static void Settle()
+	{
+		FPlayer player = FApp.World.ControlPlayer;
+		for (int frame = 0; frame < 600 && !player.IsWaitingForMove && !FApp.World.GameMaybeOver; frame++) EngineLoop.Step(1.0f / 30.0f);
+	}
+
+	/// <summary>The screen pixel of a tile's centre.</summary>
+	private static Vector2 Pixel(FTile tile)
+	{
+		return (Vector2)FApp.World.GetScreenPosition(tile.Point) + new Vector2(Screen.width / 2f, Screen.height / 2f);
+	}
+
+	/// <summary>Drags from a node of the unit panel to a tile, as a finger does.</summary>
+	private static void DragToTile(FNode node, FTile tile)
+	{
+		Vector2 a = node.GetScreenRect().center, b = Pixel(tile);
+		Input.QueueFrame(new Touch(0, a, TouchPhase.Began));
+		for (int i = 1; i <= 6; i++) Input.QueueFrame(new Touch(0, Vector2.Lerp(a, b, i / 6f), TouchPhase.Moved));
+		Input.QueueFrame(new Touch(0, b, TouchPhase.Ended));
+		GameTests.Run(1.0f);
+	}
+
+	[Fact]
+	public void AUnitIsTrainedFromThePanelWithGatheredResourcesAndItsPowerCollectsTheItemsAroundIt()
+	{
+		FWorld world = PlayLevel("Map006");
+		FPlayer player = world.ControlPlayer;
+		FItemType villager = FApp.ItemTypeManager.GetDefaultType("Villager");
+		FNode entry = GameTests.VisibleNamed("PanelEntryVillager");
+		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) PlayLine();
+		int food = player.GetResourceAmount("Food");
+
+		// A tile without berries: what stands on it is collected as the unit takes its place.
+		FTile tile = world.TileMap.GetTile(3, 3).GetItem().IsType("Berries") ? world.TileMap.GetTile(4, 3) : world.TileMap.GetTile(3, 3);
+		DragToTile(entry, tile);
+		FUnit unit = tile.GetUnit(player.ID);
+		Assert.NotNull(unit);
+		Assert.Equal(food - villager.Cost.GetAmount("Food"), player.GetResourceAmount("Food"));
+		Assert.Equal(1, world.GetAbstractItemTrainCount("Units"));
+
+		while (player.GetResourceAmount("Power") < 1) PlayLine();
+		Settle();
+		List<FItem> around = new List<FItem>();
+		List<FTile> tiles = new List<FTile>();
+		world.GetNeighborTiles(unit.CurrentTile.Point, 1.0f, tiles);
+		foreach (FTile t in tiles) if (t.GetItem() != null && t.GetItem().IsType("Pieces")) around.Add(t.GetItem());
+		int collected = player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold");
+		int power = player.GetResourceAmount("Power");
+		Vector2 at = Pixel(unit.CurrentTile);
+		Input.QueueFrame(new Touch(0, at, TouchPhase.Began));
+		Input.QueueFrame(new Touch(0, at, TouchPhase.Ended));
+		for (int frame = 0; frame < 3; frame++) EngineLoop.Step(1.0f / 30.0f);
+		Assert.Equal(power - 1, player.GetResourceAmount("Power"));
+		Settle();
+		Assert.Equal(1, world.GetAbstractItemPowerCount("Units"));
+		Assert.NotEmpty(around);
+		foreach (FItem item in around) Assert.DoesNotContain(item, world.Items);
+		Assert.True(player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold") >= collected + around.Count);
+	}
+}
