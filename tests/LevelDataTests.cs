@@ -95,4 +95,30 @@ public class LevelDataTests
 		foreach (FItem item in around) Assert.DoesNotContain(item, world.Items);
 		Assert.True(player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold") >= collected + around.Count);
 	}
+
+	[Fact]
+	public void WithProgressAtLevel8TheObjectivesOkGivesTheFourConsumablesAndOpensThePromotePageOnce()
+	{
+		string[] award = { "Meteor", "Heal", "Power", "Wildcard" };
+		PlayLevel("Map008");
+		foreach (string name in award) Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
+		Assert.True(FApp.HUD.PagePromoteItem.OnStage);
+		Assert.True(FApp.PlayerData.Acquisition_award);
+
+		// Started again from the same save: the objectives give nothing more.
+		EngineLoop.Reset();
+		new GameObject("App").AddComponent<FApp>();
+		GameTests.Run(1.0f);
+		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
+		GameTests.Tap(GameTests.VisibleNamed("Map008"));
+		GameTests.Tap(GameTests.VisibleNamed("Action"));
+		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		Assert.Same(FApp.HUD.PageGame, FApp.HUD.TopPage);
+		foreach (string name in award)
+		{
+			Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
+			// The unit panel's tray has each, with its count.
+			Assert.Equal("1", ((FLabel)FApp.HUD.GetNodeByName("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto(name).ID + "Label")).Text);
+		}
+	}
 }
