@@ -25,13 +25,19 @@ public class LevelDataTests
 		return FApp.World;
 	}
 
-	/// <summary>A swap into a line (of four or more when there is one), played until the board settles.</summary>
+	/// <summary>A swap into a line (of four or more when there is one, else the game's hint), played until the board settles.</summary>
 	private static void PlayLine()
 	{
 		Assert.False(FApp.World.GameMaybeOver, "the level ended first");
 		FTile a, b;
 		try { GameTests.FindSwap(true, out a, out b, 4); }
-		catch (InvalidOperationException) { GameTests.FindSwap(true, out a, out b); }
+		catch (InvalidOperationException)
+		{
+			// The move the game itself would hint.
+			FItem other, item = FApp.World.HasAnyMoves(null, out other);
+			a = item.CurrentTile;
+			b = other.CurrentTile;
+		}
 		GameTests.Drag(a, b);
 		Settle();
 	}
@@ -69,7 +75,8 @@ public class LevelDataTests
 		int food = player.GetResourceAmount("Food");
 
 		// A tile without berries: what stands on it is collected as the unit takes its place.
-		FTile tile = world.TileMap.GetTile(3, 3).GetItem().IsType("Berries") ? world.TileMap.GetTile(4, 3) : world.TileMap.GetTile(3, 3);
+		FTile tile = FreeTile(-1);
+		for (int x = 0; x < 8 && tile.GetItem().IsType("Berries"); x++) tile = world.TileMap.GetTile(x, 3);
 		DragToTile(entry, tile);
 		FUnit unit = tile.GetUnit(player.ID);
 		Assert.NotNull(unit);
@@ -120,5 +127,89 @@ public class LevelDataTests
 			// The unit panel's tray has each, with its count.
 			Assert.Equal("1", ((FLabel)FApp.HUD.GetNodeByName("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto(name).ID + "Label")).Text);
 		}
+	}
+
+	/// <summary>
+	/// Plays the level as a player would until it ends: Toots eats a berry beside it, else climbs one
+	/// tile to find more; a hunter is
+	/// trained in a mob's row and throws his spear; without mobs a unit's power is used and
+	/// villagers are trained (two at most); else a line is made.
+	/// </summary>
+	private static void PlayToTheEnd()
+	{
+		FWorld world = FApp.World;
+		FPlayer player = world.ControlPlayer;
+		FItemType villager = FApp.ItemTypeManager.GetDefaultType("Villager"), hunter = FApp.ItemTypeManager.GetDefaultType("Hunter");
+		for (int move = 0; move < 100 && !world.GameMaybeOver; move++)
+		{
+			List<FItem> units = world.Items.FindAll(i => i.Alive && i.Player == player && i is FUnit);
+			FItem mob = world.Items.Find(i => i.Alive && i.IsType("Mobs"));
+			FItem toots = world.Items.Find(i => i.Alive && i.IsType("Toots"));
+			FTile berry = toots == null ? null : Neighbours(toots.CurrentTile).Find(t => t.GetItem() != null && t.GetItem().IsType("Berries"));
+			FItem shooter = mob == null ? null : units.Find(u => u.IsType("Hunter") && u.CurrentTile.Point.y == mob.CurrentTile.Point.y);
+			FTile up = toots == null ? null : FApp.World.TileMap.GetTile(toots.CurrentTile.Point.x, toots.CurrentTile.Point.y + 1);
+			if (berry != null) GameTests.Drag(toots.CurrentTile, berry);
+			else if (up != null && up.GetItem() != null && up.GetItem().IsType("Pieces")) GameTests.Drag(toots.CurrentTile, up);
+			else if (shooter != null && player.GetResourceAmount("Power") > 0) TapTile(shooter.CurrentTile);
+			else if (mob != null && player.CanTrain(hunter) && player.GetResourceAmount("Power") > 0) DragToTile(GameTests.VisibleNamed("PanelEntryHunter"), FreeTile(mob.CurrentTile.Point.y));
+			else if (mob == null && toots == null && units.Count > 0 && player.GetResourceAmount("Power") > 0) TapTile(units[0].CurrentTile);
+			else if (mob == null && toots == null && units.Count < 2 && player.CanTrain(villager)) DragToTile(GameTests.VisibleNamed("PanelEntryVillager"), FreeTile(-1));
+			else PlayLine();
+			Settle();
+		}
+	}
+
+	private static List<FTile> Neighbours(FTile tile)
+	{
+		List<FTile> tiles = new List<FTile>();
+		FApp.World.GetNeighborTiles(tile.Point, 1.0f, tiles);
+		return tiles;
+	}
+
+	/// <summary>A tile of the row (any row for -1) with a plain piece on it, where a unit may be trained.</summary>
+	private static FTile FreeTile(int row)
+	{
+		FTileMap map = FApp.World.TileMap;
+		for (int y = map.Size.y - 2; y >= 1; y--)
+			for (int x = 1; x < map.Size.x - 1; x++)
+				if ((row < 0 || y == row) && map.GetTile(x, y).GetItem() != null && map.GetTile(x, y).GetItem().IsType("Pieces") && !map.GetTile(x, y).ContainsItemsThatPreventTraining()) return map.GetTile(x, y);
+		return map.GetTile(row < 0 ? 0 : map.Size.x - 1, Math.Max(row, 0));
+	}
+
+	private static void TapTile(FTile tile)
+	{
+		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Began));
+		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Ended));
+		GameTests.Run(0.5f);
+	}
+
+	/// <summary>The objective panel's lines, one an objective.</summary>
+	private static List<string> ObjectiveTexts()
+	{
+		List<string> texts = new List<string>();
+		FNode panel = FApp.HUD.GetNodeByName("ObjectivePanel");
+		for (int i = 0; i < panel.ChildCount; i++) if (panel.GetChildAt(i) is FLabel) texts.Add(((FLabel)panel.GetChildAt(i)).Text);
+		return texts;
+	}
+
+	[Theory]
+	[InlineData("Map006")]
+	[InlineData("Map007")]
+	[InlineData("Map008")]
+	[InlineData("Map009")]
+	[InlineData("Map010")]
+	public void ALevelOfEachObjectiveKindIsWonByPlayingItAndItsPanelCountsTowardsTheGoals(string name)
+	{
+		FWorld world = PlayLevel(name);
+		if (FApp.HUD.PagePromoteItem.OnStage) GameTests.Tap(GameTests.VisibleNamed("StoreItemButton"));
+		List<string> start = new List<string>();
+		foreach (FObjective objective in world.Objectives) start.Add(objective.Count.ToString());
+		Assert.Equal(start, ObjectiveTexts());
+
+		PlayToTheEnd();
+		Assert.True(world.GameMaybeOver, "the level is still in play");
+		for (int frame = 0; frame < 600 && !world.GameOver; frame++) EngineLoop.Step(1.0f / 30.0f);
+		Assert.True(world.Won, world.ControlPlayer.GetResourceAmount("Turns") + " " + string.Join(",", ObjectiveTexts()) + " " + FApp.HUD.TopPage);
+		Assert.All(ObjectiveTexts(), text => Assert.Equal("Done!", text));
 	}
 }

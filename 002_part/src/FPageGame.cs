@@ -753,10 +753,11 @@ public class FPageGame : FUIPage
 		}
 	}
 
-	/// <summary>The unit is dropped: trained on the tile under the finger when it is one of the highlighted tiles.</summary>
+	/// <summary>The unit is dropped: trained on the tile under the finger when it is one of the highlighted tiles; the panel's entry is let go.</summary>
 	public void TrainTeamMember(FItemType itemType, FTouch touch)
 	{
 		StopTrainCursor();
+		mUnitPanel.ClearSelection();
 		FWorld world = FApp.World;
 		if (world == null || itemType == null)
 		{
