@@ -42,6 +42,12 @@ public class LevelDataTests
 		Settle();
 	}
 
+	/// <summary>Lines played while the condition holds (sixty at most).</summary>
+	private static void PlayLinesWhile(Func<bool> condition)
+	{
+		for (int move = 0; move < 60 && condition(); move++) PlayLine();
+	}
+
 	private static void Settle()
 	{
 		FPlayer player = FApp.World.ControlPlayer;
@@ -71,7 +77,7 @@ public class LevelDataTests
 		FPlayer player = world.ControlPlayer;
 		FItemType villager = FApp.ItemTypeManager.GetDefaultType("Villager");
 		FNode entry = GameTests.VisibleNamed("PanelEntryVillager");
-		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) PlayLine();
+		PlayLinesWhile(() => player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food"));
 		int food = player.GetResourceAmount("Food");
 
 		// A tile without berries: what stands on it is collected as the unit takes its place.
@@ -83,7 +89,7 @@ public class LevelDataTests
 		Assert.Equal(food - villager.Cost.GetAmount("Food"), player.GetResourceAmount("Food"));
 		Assert.Equal(1, world.GetAbstractItemTrainCount("Units"));
 
-		while (player.GetResourceAmount("Power") < 1) PlayLine();
+		PlayLinesWhile(() => player.GetResourceAmount("Power") < 1);
 		Settle();
 		List<FItem> around = new List<FItem>();
 		List<FTile> tiles = new List<FTile>();
@@ -211,5 +217,25 @@ public class LevelDataTests
 		for (int frame = 0; frame < 600 && !world.GameOver; frame++) EngineLoop.Step(1.0f / 30.0f);
 		Assert.True(world.Won, world.ControlPlayer.GetResourceAmount("Turns") + " " + string.Join(",", ObjectiveTexts()) + " " + FApp.HUD.TopPage);
 		Assert.All(ObjectiveTexts(), text => Assert.Equal("Done!", text));
+	}
+
+	[Fact]
+	public void ReachingTheNextAgeInALevelShowsTheAgeUpDialog()
+	{
+		FWorld world = PlayLevel("Map002");
+		world.GetObjective("Food").Count = int.MaxValue; // the level goes on until the age is reached
+		FPlayer player = world.ControlPlayer;
+		FNode bronze = GameTests.VisibleNamed("PanelEntryBronze");
+		GameTests.Tap(bronze);
+		Assert.Null(FApp.HUD.TopPage as FPageOkDialog);
+		Assert.Contains("Match 30 more to reach the next age.", GameTests.VisibleTexts());
+		GameTests.Run(3.0f); // the popup closes by itself
+
+		PlayLinesWhile(() => world.NumberItemsMatched < FApp.AgeManager.GetAge("Bronze").UnlockCount);
+		Assert.Equal(FApp.AgeManager.GetID("Bronze"), player.Age);
+		GameTests.Tap(bronze);
+		Assert.IsType<FPageOkDialog>(FApp.HUD.TopPage);
+		Assert.Contains("Bronze Age", GameTests.VisibleTexts());
+		Assert.Contains("Your tribe has reached the Bronze Age!", GameTests.VisibleTexts());
 	}
 }
