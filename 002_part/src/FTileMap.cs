@@ -8,7 +8,9 @@ using UnityEngine;
 /// one &lt;Row&gt; per line of the board, the top line first, one character per tile:
 /// '.' a tile of the default terrain, '#' a hole (impassable), '|' a hole items fall through
 /// (impassable, Slide). A line shorter than the board is padded with '.'; missing lines are '.'.
-/// It also draws the tiles on the world's stage, under the items.
+/// An &lt;Item Type="Berries" X="2" Y="3" TriggerName="Target1"/&gt; beside the rows places that item
+/// on its tile under that name (FItem.TriggerName: the level's lessons and triggers find it); the
+/// fill leaves the tile to it. It also draws the tiles on the world's stage, under the items.
 /// </summary>
 public class FTileMap
 {
@@ -79,6 +81,14 @@ public class FTileMap
 			--y;
 		}
 		CreateVisuals();
+		foreach (XmlElement placed in element.GetElementsByTagName("Item"))
+		{
+			FItem item = FApp.World.CreateItem(FApp.ItemTypeManager.GetDefaultType(placed.GetAttrib("Type")), new FPoint2(placed.GetAttrib("X", 0), placed.GetAttrib("Y", 0)));
+			if (item != null)
+			{
+				item.TriggerName = placed.GetAttrib("TriggerName", string.Empty);
+			}
+		}
 	}
 
 	/// <summary>

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The lessons of the first levels as their data sets them, from a fresh start: level 1's swap,
+/// the training, power and wildcard lessons, and the tips a lost level offers.
+/// </summary>
+public class LessonTests
+{
+	/// <summary>The tile of the item the level names so.</summary>
+	private static FTile Named(string triggerName)
+	{
+		FItem item = FApp.World.GetItemByTriggerName(triggerName);
+		Assert.True(item != null, "no item " + triggerName);
+		return item.CurrentTile;
+	}
+
+	[Fact]
+	public void Level1sMovementLessonPointsAtItsTwoItemsOtherSwapsLeaveItAndItsSwapMakesALine()
+	{
+		GameTests.StartGame();
+		GameTests.PlayLevel1();
+		FWorld world = FApp.World;
+		FTile from = Named("SwapFrom"), to = Named("SwapTo");
+		FItem fromItem = from.GetItem();
+		// A hand sweeps from the first item to the second, again and again.
+		FNode hand = FApp.HUD.GetNodeByName("SwipeHand");
+		List<Vector2> path = new List<Vector2>();
+		for (int frame = 0; frame < 60; frame++, EngineLoop.Step(1.0f / 30.0f)) path.Add(hand.Position);
+		Assert.True(hand.OnStage);
+		Assert.Contains(FApp.HUD.PageGame.GlobalToLocal(fromItem.GetScreenPosition()), path);
+		Assert.Contains(FApp.HUD.PageGame.GlobalToLocal(to.GetItem().GetScreenPosition()), path);
+
+		// A swap elsewhere that makes no line: the items go back, and after the lesson's delay the
+		// game hints the lesson's two items again.
+		FTile a, b;
+		GameTests.FindSwap(false, out a, out b);
+		GameTests.Drag(a, b);
+		Assert.Null(FApp.HUD.GetNodeByName("SwipeHand"));
+		GameTests.Run(world.TeachingDelay + 0.5f);
+		Assert.True(fromItem.Hinting && to.GetItem().Hinting);
+
+		// The lesson's swap: its first item goes in a line, scoring.
+		GameTests.Drag(from, to);
+		GameTests.Run(2.0f);
+		Assert.DoesNotContain(fromItem, world.Items);
+		Assert.True(world.ControlPlayer.Score > 0);
+		Assert.Null(world.GetItemByTriggerName("SwapFrom"));
+	}
+}
