@@ -49,4 +49,42 @@ public class LessonTests
 		Assert.True(world.ControlPlayer.Score > 0);
 		Assert.Null(world.GetItemByTriggerName("SwapFrom"));
 	}
+
+	/// <summary>The wildcard lesson as the player follows it: each step's popup, a tile it refuses, then its target.</summary>
+	internal static void FollowTheWildcardLesson()
+	{
+		FWorld world = FApp.World;
+		FTile target = Named(FPageGame.cWildcardLessonTarget);
+		Assert.Contains("Open your items here.", GameTests.VisibleTexts());
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableActivator"));
+		Assert.Contains("Press the wildcard.", GameTests.VisibleTexts());
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto("Wildcard").ID));
+		Assert.Contains("Use it!", GameTests.VisibleTexts());
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableUse"));
+		Assert.True(world.WildcardActive);
+		Assert.Contains("Put the wildcard here to make a match.", GameTests.VisibleTexts());
+		LevelDataTests.TapTile(world.TileMap.GetTile(target.Point.x, target.Point.y + 3));
+		Assert.True(world.WildcardActive);
+		LevelDataTests.TapTile(target);
+	}
+
+	[Fact]
+	public void TheWildcardLessonStartsWhereTheWildcardIsGivenAndEndsWhenItIsPlacedOnItsTarget()
+	{
+		FWorld world = LevelDataTests.PlayLevel("Map008");
+		FPageGame page = FApp.HUD.PageGame;
+		// It waits for the page that shows the wildcard given.
+		Assert.False(page.TeachingWildcard);
+		GameTests.Tap(GameTests.VisibleNamed("StoreItemButton"));
+		Assert.Equal(FWildcardTeachingStates.WildcardPanelClosed, page.TeachingWildcardState);
+
+		FollowTheWildcardLesson();
+		Assert.False(page.TeachingWildcard);
+		Assert.False(world.WildcardActive);
+		GameTests.Run(2.0f);
+		// The wildcard made its line with the target, and is spent.
+		Assert.Null(world.GetItemByTriggerName(FPageGame.cWildcardLessonTarget));
+		Assert.Equal(0, FApp.PlayerData.GetConsumableAmount("Wildcard"));
+		Assert.True(world.ControlPlayer.Score > 0);
+	}
 }

@@ -10,7 +10,7 @@ using Xunit;
 public class LevelDataTests
 {
 	/// <summary>A fresh game whose progress has reached the level (as winning the ones before it would leave it), on its board.</summary>
-	private static FWorld PlayLevel(string name)
+	internal static FWorld PlayLevel(string name)
 	{
 		GameTests.StartGame();
 		FCampaignLevel level = FApp.CampaignManager.GetLevel(name);
@@ -176,7 +176,7 @@ public class LevelDataTests
 		return map.GetTile(row < 0 ? 0 : map.Size.x - 1, Math.Max(row, 0));
 	}
 
-	private static void TapTile(FTile tile)
+	internal static void TapTile(FTile tile)
 	{
 		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Began));
 		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Ended));
@@ -202,6 +202,7 @@ public class LevelDataTests
 	{
 		FWorld world = PlayLevel(name);
 		if (FApp.HUD.PagePromoteItem.OnStage) GameTests.Tap(GameTests.VisibleNamed("StoreItemButton"));
+		if (FApp.HUD.PageGame.TeachingWildcard) LessonTests.FollowTheWildcardLesson();
 		List<string> start = new List<string>();
 		foreach (FObjective objective in world.Objectives) start.Add(objective.Count.ToString());
 		Assert.Equal(start, ObjectiveTexts());

@@ -73,6 +73,8 @@ public class FPageGame : FUIPage
 	protected float mFlyoffTimer;
 	protected List<FBonusItemEntry> mItemBonus = new List<FBonusItemEntry>();
 	protected FWildcardTeachingStates mTeachingWildcardState = FWildcardTeachingStates.None;
+	/// <summary>The level teaches the wildcard (it has the lesson's target), which starts once the player owns one.</summary>
+	protected bool mWildcardLessonDue;
 
 	/// <summary>The item a level's wildcard lesson has the wildcard replace (its TriggerName on the map).</summary>
 	public const string cWildcardLessonTarget = "WildcardTarget";
@@ -395,6 +397,7 @@ public class FPageGame : FUIPage
 		StopTapAndSwipeTeaching();
 		StopTrainCursor();
 		mTeachingWildcardState = FWildcardTeachingStates.None;
+		mWildcardLessonDue = false;
 		CloseTeachingPopup();
 		RemoveChild(mWildcardBanner);
 		RemoveChild(mDarkenBoard);
@@ -451,6 +454,13 @@ public class FPageGame : FUIPage
 			{
 				TeachWildcardTarget();
 			}
+		}
+		// The wildcard lesson waits for a wildcard and the board on top: the objectives page gives
+		// the first one as play begins, under the page that shows it.
+		if (mWildcardLessonDue && world.Active && FApp.HUD.TopPage == this && FApp.PlayerData.GetConsumableAmount("Wildcard") > 0)
+		{
+			mWildcardLessonDue = false;
+			StartTeachingWildcard();
 		}
 		if (TeachingWildcard)
 		{
@@ -564,10 +574,7 @@ public class FPageGame : FUIPage
 		{
 			StartTapAndSwipeTeaching(world.GetItemByTriggerName(world.TeachMovementTarget1), world.GetItemByTriggerName(world.TeachMovementTarget2));
 		}
-		if (world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady)
-		{
-			StartTeachingWildcard();
-		}
+		mWildcardLessonDue = world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady;
 	}
 
 	/// <summary>The level is over: nothing more is taught or placed, and the panels show the last of it.</summary>
@@ -1207,13 +1214,14 @@ public class FPageGame : FUIPage
 		}
 	}
 
-	/// <summary>After that delay, a popup points at the wildcard in the open consumable panel.</summary>
+	/// <summary>After that delay, a popup points at the wildcard in the open consumable panel, raised above the blocking collider.</summary>
 	public void TeachWildcardInitialPopupDelayed(float delay)
 	{
 		if (mTeachingWildcardState == FWildcardTeachingStates.WildcardPanelStartedOpen)
 		{
 			mTeachingWildcardState = FWildcardTeachingStates.WildcardPanelOpen;
 		}
+		mUnitPanel.CheckForTeachingWildcardColliders();
 		ShowTeachingPopup(mUnitPanel.GetWildcard(false), "Game.Lesson.PickWildcard", delay);
 	}
 
