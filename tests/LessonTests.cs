@@ -87,4 +87,49 @@ public class LessonTests
 		Assert.Equal(0, FApp.PlayerData.GetConsumableAmount("Wildcard"));
 		Assert.True(world.ControlPlayer.Score > 0);
 	}
+
+	[Fact]
+	public void TheTrainingLessonPointsAtItsEntryOnceTheUnitIsAffordableAndEndsWithAUnitTrained()
+	{
+		FWorld world = LevelDataTests.PlayLevel("Map006");
+		FPlayer player = world.ControlPlayer;
+		FItemType villager = FApp.ItemTypeManager.GetDefaultType("Villager");
+		const string lesson = "Drag a unit from here onto the board.";
+		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
+		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) LevelDataTests.PlayLine();
+		GameTests.Run(1.0f);
+		Assert.Contains(lesson, GameTests.VisibleTexts());
+
+		LevelDataTests.DragToTile(GameTests.VisibleNamed("PanelEntryVillager"), LevelDataTests.FreeTile(-1));
+		Assert.Equal(1, world.GetAbstractItemTrainCount("Units"));
+		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
+		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) LevelDataTests.PlayLine();
+		GameTests.Run(1.0f);
+		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
+	}
+
+	[Fact]
+	public void ThePowerLessonRefusesSwapsUntilItsUnitsPowerIsUsed()
+	{
+		FWorld world = LevelDataTests.PlayLevel("Map007");
+		FPlayer player = world.ControlPlayer;
+		const string lesson = "Tap your unit to use its power.";
+		Assert.Contains(lesson, GameTests.VisibleTexts());
+		int turns = player.GetResourceAmount("Turns");
+		FTile a, b;
+		GameTests.FindSwap(true, out a, out b);
+		FItem item = a.GetItem();
+		GameTests.Drag(a, b);
+		Assert.Same(item, a.GetItem());
+		Assert.Equal(turns, player.GetResourceAmount("Turns"));
+		Assert.Contains(lesson, GameTests.VisibleTexts());
+
+		LevelDataTests.TapTile(Named("PowerUnit"));
+		Assert.Equal(0, player.GetResourceAmount("Power"));
+		Assert.False(world.TeachPower);
+		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
+		LevelDataTests.Settle();
+		LevelDataTests.PlayLine();
+		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
+	}
 }

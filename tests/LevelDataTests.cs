@@ -26,7 +26,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>A swap into a line (of four or more when there is one, else the game's hint), played until the board settles.</summary>
-	private static void PlayLine()
+	internal static void PlayLine()
 	{
 		Assert.False(FApp.World.GameMaybeOver, "the level ended first");
 		FTile a, b;
@@ -42,7 +42,7 @@ public class LevelDataTests
 		Settle();
 	}
 
-	private static void Settle()
+	internal static void Settle()
 	{
 		FPlayer player = FApp.World.ControlPlayer;
 		for (int frame = 0; frame < 600 && !player.IsWaitingForMove && !FApp.World.GameMaybeOver; frame++) EngineLoop.Step(1.0f / 30.0f);
@@ -55,7 +55,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>Drags from a node of the unit panel to a tile, as a finger does.</summary>
-	private static void DragToTile(FNode node, FTile tile)
+	internal static void DragToTile(FNode node, FTile tile)
 	{
 		Vector2 a = node.GetScreenRect().center, b = Pixel(tile);
 		Input.QueueFrame(new Touch(0, a, TouchPhase.Began));
@@ -167,7 +167,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>A tile of the row (any row for -1) with a plain piece on it, where a unit may be trained.</summary>
-	private static FTile FreeTile(int row)
+	internal static FTile FreeTile(int row)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = map.Size.y - 2; y >= 1; y--)

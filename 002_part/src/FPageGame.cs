@@ -75,6 +75,8 @@ public class FPageGame : FUIPage
 	protected FWildcardTeachingStates mTeachingWildcardState = FWildcardTeachingStates.None;
 	/// <summary>The level teaches the wildcard (it has the lesson's target), which starts once the player owns one.</summary>
 	protected bool mWildcardLessonDue;
+	/// <summary>The level teaches training (FWorld.TeachTrain) and no unit has been trained yet.</summary>
+	protected bool mTrainLessonDue;
 
 	/// <summary>The item a level's wildcard lesson has the wildcard replace (its TriggerName on the map).</summary>
 	public const string cWildcardLessonTarget = "WildcardTarget";
@@ -398,6 +400,7 @@ public class FPageGame : FUIPage
 		StopTrainCursor();
 		mTeachingWildcardState = FWildcardTeachingStates.None;
 		mWildcardLessonDue = false;
+		mTrainLessonDue = false;
 		CloseTeachingPopup();
 		RemoveChild(mWildcardBanner);
 		RemoveChild(mDarkenBoard);
@@ -465,6 +468,12 @@ public class FPageGame : FUIPage
 		if (TeachingWildcard)
 		{
 			UpdateWildcardLesson();
+		}
+		// The training lesson points at its unit's entry whenever the player can pay for that unit.
+		FUIUnitPanelEntry trainEntry = mTrainLessonDue ? mUnitPanel.GetEntry(world.TeachTrainIndex) as FUIUnitPanelEntry : null;
+		if (trainEntry != null && !mPopups.Contains(mTeachingPopup) && FApp.HUD.TopPage == this && player.CanTrain(trainEntry.ItemType))
+		{
+			ShowTeachingPopup(trainEntry, "Game.Lesson.Train", 0.0f);
 		}
 
 		UpdateFlyoffs(Time.deltaTime);
@@ -575,6 +584,13 @@ public class FPageGame : FUIPage
 			StartTapAndSwipeTeaching(world.GetItemByTriggerName(world.TeachMovementTarget1), world.GetItemByTriggerName(world.TeachMovementTarget2));
 		}
 		mWildcardLessonDue = world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady;
+		mTrainLessonDue = world.TeachTrain && mUnitPanelOn && mUnitPanelReady;
+		// The power lesson: only the named unit can be pressed (FWorld), until its power is used.
+		FItem powerUnit = world.TeachPower ? world.GetItemByTriggerName(world.TeachPowerTarget1) : null;
+		if (powerUnit != null)
+		{
+			ShowTeachingPopup(powerUnit.MainVisual, "Game.Lesson.Power", 0.5f);
+		}
 	}
 
 	/// <summary>The level is over: nothing more is taught or placed, and the panels show the last of it.</summary>
@@ -694,11 +710,17 @@ public class FPageGame : FUIPage
 		{
 			return;
 		}
-		if (!TeachingWildcard)
+		if (!TeachingWildcard && !FApp.World.TeachPower)
 		{
 			ClearPopups(null, false);
 		}
+		int power = FApp.World.ControlPlayer.GetResourceAmount("Power");
 		FApp.World.TapStart(BoardPoint(touch));
+		if (FApp.World.TeachPower && FApp.World.ControlPlayer.GetResourceAmount("Power") < power)
+		{
+			FApp.World.TeachPower = false;
+			CloseTeachingPopup();
+		}
 	}
 
 	protected void HandleBoardMove(FUICollider collider, FTouch touch)
@@ -778,6 +800,11 @@ public class FPageGame : FUIPage
 		}
 		FApp.SoundManager.PlaySoundSet("UITrainUnit");
 		UpdateResources = true;
+		if (mTrainLessonDue)
+		{
+			mTrainLessonDue = false;
+			CloseTeachingPopup();
+		}
 	}
 
 	#endregion

@@ -722,6 +722,8 @@ public class FWorld : MonoBehaviour
 				TeachAgeUp = element.GetAttrib( "TeachAgeUp", false );
 				TeachTrain = element.GetAttrib( "TeachTrain", false );
 				TeachTrainIndex = element.GetAttrib( "TeachTrainIndex", 0 );
+				TeachPower = element.GetAttrib( "TeachPower", false );
+				TeachPowerTarget1 = element.GetAttrib( "TeachPowerTarget1", string.Empty );
 				ManualUnitPowersEnabled = element.GetAttrib( "ManualUnitPowersEnabled", true );
 				AllowAutoPopTips = element.GetAttrib( "AllowAutoPopTips", true );
 
