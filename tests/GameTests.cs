@@ -30,7 +30,7 @@ public class GameTests
 	}
 
 	/// <summary>Every visible node on the stages, depth first.</summary>
-	private static List<FNode> Visible()
+	internal static List<FNode> Visible()
 	{
 		List<FNode> nodes = new List<FNode>();
 		Stack<FNode> open = new Stack<FNode>();

@@ -132,4 +132,73 @@ public class LessonTests
 		LevelDataTests.PlayLine();
 		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
 	}
+
+	/// <summary>A line, the first the board offers, played until the board settles.</summary>
+	private static void Move()
+	{
+		FTile a, b;
+		GameTests.FindSwap(true, out a, out b);
+		GameTests.Drag(a, b);
+		LevelDataTests.Settle();
+	}
+
+	/// <summary>That many moves; the texts seen on the screen after each.</summary>
+	private static List<string> Moves(int count)
+	{
+		List<string> seen = new List<string>();
+		for (int move = 0; move < count; move++)
+		{
+			Move();
+			seen.AddRange(GameTests.VisibleTexts());
+		}
+		return seen;
+	}
+
+	/// <summary>Map007 lost: two moves, then its last turn (the rest cut) with one of its two powers used (its lesson's), and no more turns taken.</summary>
+	private static void LoseMap007()
+	{
+		FPlayer player = FApp.World.ControlPlayer;
+		LevelDataTests.TapTile(Named("PowerUnit"));
+		Move();
+		Move();
+		player.AdjustResourceAmount("Turns", 1 - player.GetResourceAmount("Turns"));
+		Move();
+		GameTests.Run(4.0f);
+		GameTests.Tap(GameTests.VisibleNamed("Button0"));
+		GameTests.Run(2.0f);
+		Assert.Same(FApp.HUD.PageGameOver, FApp.HUD.TopPage);
+	}
+
+	[Fact]
+	public void ALevelLostThreeTimesOffersItsTipInPlayUnlessTheUserConfigSaysNot()
+	{
+		const string tip = "Lines of four or five give power.";
+		LevelDataTests.PlayLevel("Map007");
+		for (int attempt = 1; attempt <= 3; attempt++)
+		{
+			LoseMap007();
+			// The game-over page offers the level's fail tips as they fall due (FailAttempts 2 and 3,
+			// the loss being counted once the page is up).
+			if (attempt == 1) Assert.Contains("Try again: every level can be won.", GameTests.VisibleTexts());
+			if (attempt == 2) Assert.Contains("Pick a booster before you start: it makes every match of its resource count for more.", GameTests.VisibleTexts());
+			GameTests.Tap(GameTests.Visible().Find(n => n is FLabel && ((FLabel)n).Text == "Replay Level"));
+			GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		}
+		Assert.Equal(3, FApp.PlayerData.GetLevelInfo("Map007", true).Attempts);
+		LevelDataTests.TapTile(Named("PowerUnit"));
+		// The tip pops up once the level has passed its first rounds (FWorld.cMinTurnsBeforeFirstAutoTip).
+		Assert.True(Moves(5).Contains(tip));
+
+		// The same, started again with the user's config saying no.
+		System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, FApp.UserConfigFilename), "<Config DontAutoPopTips=\"true\"/>");
+		EngineLoop.Reset();
+		new GameObject("App").AddComponent<FApp>();
+		GameTests.Run(1.0f);
+		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
+		GameTests.Tap(GameTests.VisibleNamed("Map007"));
+		GameTests.Tap(GameTests.VisibleNamed("Action"));
+		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		LevelDataTests.TapTile(Named("PowerUnit"));
+		Assert.DoesNotContain(tip, Moves(5));
+	}
 }

@@ -227,7 +227,8 @@ public class FPageGame : FUIPage
 			PlacePanel(mUnitPanelHolder, new Vector2(w - 20, 100), Sides.CenterX, 0, Sides.Bottom, 10);
 		}
 		PlacePanel(mPauseButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -10);
-		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Bottom, 10);
+		// In portrait the tip button sits under the pause button: the unit panel's consumables take the bottom-left corner.
+		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -140);
 		if (wide)
 		{
 			mPauseButton.AddSimpleConstraintY(72, null, Sides.Bottom, Sides.Bottom, 10);
