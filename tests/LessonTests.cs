@@ -96,14 +96,14 @@ public class LessonTests
 		FItemType villager = FApp.ItemTypeManager.GetDefaultType("Villager");
 		const string lesson = "Drag a unit from here onto the board.";
 		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
-		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) LevelDataTests.PlayLine();
+		for (int move = 0; move < 60 && player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food"); move++) LevelDataTests.PlayLine();
 		GameTests.Run(1.0f);
 		Assert.Contains(lesson, GameTests.VisibleTexts());
 
 		LevelDataTests.DragToTile(GameTests.VisibleNamed("PanelEntryVillager"), LevelDataTests.FreeTile(-1));
 		Assert.Equal(1, world.GetAbstractItemTrainCount("Units"));
 		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
-		while (player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food")) LevelDataTests.PlayLine();
+		for (int move = 0; move < 60 && player.GetResourceAmount("Food") < villager.Cost.GetAmount("Food"); move++) LevelDataTests.PlayLine();
 		GameTests.Run(1.0f);
 		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
 	}
@@ -128,18 +128,19 @@ public class LessonTests
 		Assert.Equal(0, player.GetResourceAmount("Power"));
 		Assert.False(world.TeachPower);
 		Assert.DoesNotContain(lesson, GameTests.VisibleTexts());
-		LevelDataTests.Settle();
-		LevelDataTests.PlayLine();
+		Move();
 		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
 	}
 
-	/// <summary>A line, the first the board offers, played until the board settles.</summary>
+	/// <summary>Once the board has settled, a line (the first the board offers), played until it settles again.</summary>
 	private static void Move()
 	{
+		Action settle = () => { for (int frame = 0; frame < 600 && !FApp.World.ControlPlayer.IsWaitingForMove && !FApp.World.GameMaybeOver; frame++) EngineLoop.Step(1.0f / 30.0f); };
 		FTile a, b;
+		settle();
 		GameTests.FindSwap(true, out a, out b);
 		GameTests.Drag(a, b);
-		LevelDataTests.Settle();
+		settle();
 	}
 
 	/// <summary>That many moves; the texts seen on the screen after each.</summary>

@@ -42,7 +42,7 @@ public class LevelDataTests
 		Settle();
 	}
 
-	internal static void Settle()
+	private static void Settle()
 	{
 		FPlayer player = FApp.World.ControlPlayer;
 		for (int frame = 0; frame < 600 && !player.IsWaitingForMove && !FApp.World.GameMaybeOver; frame++) EngineLoop.Step(1.0f / 30.0f);
