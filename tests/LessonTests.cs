@@ -82,6 +82,8 @@ public class LessonTests
 		Assert.False(page.TeachingWildcard);
 		Assert.False(world.WildcardActive);
 		GameTests.Run(2.0f);
+		// The consumable panel it opened has closed again, off the board.
+		Assert.False(((FUIUnitPanel)FApp.HUD.GetNodeByName("UIUnitPanel")).ConsumablePanelOpen);
 		// The wildcard made its line with the target, and is spent.
 		Assert.Null(world.GetItemByTriggerName(FPageGame.cWildcardLessonTarget));
 		Assert.Equal(0, FApp.PlayerData.GetConsumableAmount("Wildcard"));

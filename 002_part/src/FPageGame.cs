@@ -227,8 +227,9 @@ public class FPageGame : FUIPage
 			PlacePanel(mUnitPanelHolder, new Vector2(w - 20, 100), Sides.CenterX, 0, Sides.Bottom, 10);
 		}
 		PlacePanel(mPauseButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -10);
-		// In portrait the tip button sits under the pause button: the unit panel's consumables take the bottom-left corner.
-		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -140);
+		// In portrait the tip button sits under the resource panel, clear of the top row's tiles: the
+		// unit panel's consumables take the bottom-left corner.
+		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -136);
 		if (wide)
 		{
 			mPauseButton.AddSimpleConstraintY(72, null, Sides.Bottom, Sides.Bottom, 10);
@@ -1279,7 +1280,7 @@ public class FPageGame : FUIPage
 		}
 	}
 
-	/// <summary>The wildcard has been placed: the lesson is over.</summary>
+	/// <summary>The wildcard has been placed: the lesson is over, and the consumable panel closes as after any use (the lesson kept it open).</summary>
 	public void StopTeachingWildcard()
 	{
 		mTeachingWildcardState = FWildcardTeachingStates.None;
@@ -1291,6 +1292,7 @@ public class FPageGame : FUIPage
 		if (mUnitPanel.OnStage)
 		{
 			mUnitPanel.CheckForTeachingWildcardColliders();
+			mUnitPanel.CloseConsumables(false, LayoutStyle != LayoutStyles.Wide);
 		}
 	}
 
