@@ -10,7 +10,7 @@ using Xunit;
 public class LevelDataTests
 {
 	/// <summary>A fresh game whose progress has reached the level (as winning the ones before it would leave it), on its board.</summary>
-	private static FWorld PlayLevel(string name)
+	internal static FWorld PlayLevel(string name)
 	{
 		GameTests.StartGame();
 		FCampaignLevel level = FApp.CampaignManager.GetLevel(name);
@@ -26,7 +26,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>A swap into a line (of four or more when there is one, else the game's hint), played until the board settles.</summary>
-	private static void PlayLine()
+	internal static void PlayLine()
 	{
 		Assert.False(FApp.World.GameMaybeOver, "the level ended first");
 		FTile a, b;
@@ -61,7 +61,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>Drags from a node of the unit panel to a tile, as a finger does.</summary>
-	private static void DragToTile(FNode node, FTile tile)
+	internal static void DragToTile(FNode node, FTile tile)
 	{
 		Vector2 a = node.GetScreenRect().center, b = Pixel(tile);
 		Input.QueueFrame(new Touch(0, a, TouchPhase.Began));
@@ -173,7 +173,7 @@ public class LevelDataTests
 	}
 
 	/// <summary>A tile of the row (any row for -1) with a plain piece on it, where a unit may be trained.</summary>
-	private static FTile FreeTile(int row)
+	internal static FTile FreeTile(int row)
 	{
 		FTileMap map = FApp.World.TileMap;
 		for (int y = map.Size.y - 2; y >= 1; y--)
@@ -182,7 +182,7 @@ public class LevelDataTests
 		return map.GetTile(row < 0 ? 0 : map.Size.x - 1, Math.Max(row, 0));
 	}
 
-	private static void TapTile(FTile tile)
+	internal static void TapTile(FTile tile)
 	{
 		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Began));
 		Input.QueueFrame(new Touch(0, Pixel(tile), TouchPhase.Ended));
@@ -208,6 +208,7 @@ public class LevelDataTests
 	{
 		FWorld world = PlayLevel(name);
 		if (FApp.HUD.PagePromoteItem.OnStage) GameTests.Tap(GameTests.VisibleNamed("StoreItemButton"));
+		if (FApp.HUD.PageGame.TeachingWildcard) LessonTests.FollowTheWildcardLesson();
 		List<string> start = new List<string>();
 		foreach (FObjective objective in world.Objectives) start.Add(objective.Count.ToString());
 		Assert.Equal(start, ObjectiveTexts());

@@ -73,6 +73,10 @@ public class FPageGame : FUIPage
 	protected float mFlyoffTimer;
 	protected List<FBonusItemEntry> mItemBonus = new List<FBonusItemEntry>();
 	protected FWildcardTeachingStates mTeachingWildcardState = FWildcardTeachingStates.None;
+	/// <summary>The level teaches the wildcard (it has the lesson's target), which starts once the player owns one.</summary>
+	protected bool mWildcardLessonDue;
+	/// <summary>The level teaches training (FWorld.TeachTrain) and no unit has been trained yet.</summary>
+	protected bool mTrainLessonDue;
 
 	/// <summary>The item a level's wildcard lesson has the wildcard replace (its TriggerName on the map).</summary>
 	public const string cWildcardLessonTarget = "WildcardTarget";
@@ -223,7 +227,9 @@ public class FPageGame : FUIPage
 			PlacePanel(mUnitPanelHolder, new Vector2(w - 20, 100), Sides.CenterX, 0, Sides.Bottom, 10);
 		}
 		PlacePanel(mPauseButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -10);
-		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Bottom, 10);
+		// In portrait the tip button sits under the resource panel, clear of the top row's tiles: the
+		// unit panel's consumables take the bottom-left corner.
+		PlacePanel(mTipButton, new Vector2(72, 72), Sides.Left, 10, Sides.Top, -136);
 		if (wide)
 		{
 			mPauseButton.AddSimpleConstraintY(72, null, Sides.Bottom, Sides.Bottom, 10);
@@ -426,6 +432,8 @@ public class FPageGame : FUIPage
 		StopTapAndSwipeTeaching();
 		StopTrainCursor();
 		mTeachingWildcardState = FWildcardTeachingStates.None;
+		mWildcardLessonDue = false;
+		mTrainLessonDue = false;
 		CloseTeachingPopup();
 		RemoveChild(mWildcardBanner);
 		RemoveChild(mDarkenBoard);
@@ -483,9 +491,22 @@ public class FPageGame : FUIPage
 				TeachWildcardTarget();
 			}
 		}
+		// The wildcard lesson waits for a wildcard and the board on top: the objectives page gives
+		// the first one as play begins, under the page that shows it.
+		if (mWildcardLessonDue && world.Active && FApp.HUD.TopPage == this && FApp.PlayerData.GetConsumableAmount("Wildcard") > 0)
+		{
+			mWildcardLessonDue = false;
+			StartTeachingWildcard();
+		}
 		if (TeachingWildcard)
 		{
 			UpdateWildcardLesson();
+		}
+		// The training lesson points at its unit's entry whenever the player can pay for that unit.
+		FUIUnitPanelEntry trainEntry = mTrainLessonDue ? mUnitPanel.GetEntry(world.TeachTrainIndex) as FUIUnitPanelEntry : null;
+		if (trainEntry != null && !mPopups.Contains(mTeachingPopup) && FApp.HUD.TopPage == this && player.CanTrain(trainEntry.ItemType))
+		{
+			ShowTeachingPopup(trainEntry, "Game.Lesson.Train", 0.0f);
 		}
 
 		UpdateFlyoffs(Time.deltaTime);
@@ -595,9 +616,13 @@ public class FPageGame : FUIPage
 		{
 			StartTapAndSwipeTeaching(world.GetItemByTriggerName(world.TeachMovementTarget1), world.GetItemByTriggerName(world.TeachMovementTarget2));
 		}
-		if (world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady)
+		mWildcardLessonDue = world.GetItemByTriggerName(cWildcardLessonTarget) != null && mUnitPanelOn && mUnitPanelReady;
+		mTrainLessonDue = world.TeachTrain && mUnitPanelOn && mUnitPanelReady;
+		// The power lesson: only the named unit can be pressed (FWorld), until its power is used.
+		FItem powerUnit = world.TeachPower ? world.GetItemByTriggerName(world.TeachPowerTarget1) : null;
+		if (powerUnit != null)
 		{
-			StartTeachingWildcard();
+			ShowTeachingPopup(powerUnit.MainVisual, "Game.Lesson.Power", 0.5f);
 		}
 	}
 
@@ -718,11 +743,17 @@ public class FPageGame : FUIPage
 		{
 			return;
 		}
-		if (!TeachingWildcard)
+		if (!TeachingWildcard && !FApp.World.TeachPower)
 		{
 			ClearPopups(null, false);
 		}
+		int power = FApp.World.ControlPlayer.GetResourceAmount("Power");
 		FApp.World.TapStart(BoardPoint(touch));
+		if (FApp.World.TeachPower && FApp.World.ControlPlayer.GetResourceAmount("Power") < power)
+		{
+			FApp.World.TeachPower = false;
+			CloseTeachingPopup();
+		}
 	}
 
 	protected void HandleBoardMove(FUICollider collider, FTouch touch)
@@ -802,6 +833,11 @@ public class FPageGame : FUIPage
 		}
 		FApp.SoundManager.PlaySoundSet("UITrainUnit");
 		UpdateResources = true;
+		if (mTrainLessonDue)
+		{
+			mTrainLessonDue = false;
+			CloseTeachingPopup();
+		}
 	}
 
 	#endregion
@@ -1238,13 +1274,14 @@ public class FPageGame : FUIPage
 		}
 	}
 
-	/// <summary>After that delay, a popup points at the wildcard in the open consumable panel.</summary>
+	/// <summary>After that delay, a popup points at the wildcard in the open consumable panel, raised above the blocking collider.</summary>
 	public void TeachWildcardInitialPopupDelayed(float delay)
 	{
 		if (mTeachingWildcardState == FWildcardTeachingStates.WildcardPanelStartedOpen)
 		{
 			mTeachingWildcardState = FWildcardTeachingStates.WildcardPanelOpen;
 		}
+		mUnitPanel.CheckForTeachingWildcardColliders();
 		ShowTeachingPopup(mUnitPanel.GetWildcard(false), "Game.Lesson.PickWildcard", delay);
 	}
 
@@ -1274,7 +1311,7 @@ public class FPageGame : FUIPage
 		}
 	}
 
-	/// <summary>The wildcard has been placed: the lesson is over.</summary>
+	/// <summary>The wildcard has been placed: the lesson is over, and the consumable panel closes as after any use (the lesson kept it open).</summary>
 	public void StopTeachingWildcard()
 	{
 		mTeachingWildcardState = FWildcardTeachingStates.None;
@@ -1286,6 +1323,7 @@ public class FPageGame : FUIPage
 		if (mUnitPanel.OnStage)
 		{
 			mUnitPanel.CheckForTeachingWildcardColliders();
+			mUnitPanel.CloseConsumables(false, LayoutStyle != LayoutStyles.Wide);
 		}
 	}
 
