@@ -269,7 +269,7 @@ public class FPageGame : FUIPage
 		FWorld world = FApp.World;
 		float left = -Futile.Screen.HalfWidth, right = Futile.Screen.HalfWidth;
 		float top = Futile.Screen.HalfHeight, bottom = -Futile.Screen.HalfHeight;
-		foreach (FNode panel in new FNode[] { mScorePanel, mTurnPanel, mResourcePanel, mPowerPanel, mObjectivePanel, mUnitPanelHolder })
+		foreach (FNode panel in new FNode[] { mScorePanel, mTurnPanel, mResourcePanel, mPowerPanel, mObjectivePanel, mUnitPanelHolder, mTipButton })
 		{
 			if (panel.Container != this) continue;
 			if (panel == mUnitPanelHolder) bottom = Mathf.Max(bottom, panel.Extents.yMax);
