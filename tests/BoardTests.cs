@@ -79,7 +79,7 @@ public class BoardTests
 	public void UndoPutsBackTheBoardTheScoreAndTheTurns()
 	{
 		GameTests.StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		FWorld world = FApp.World;
 		world.GetObjective("Score").Count = int.MaxValue; // no cascade wins the level here
 		FPlayer player = world.ControlPlayer;

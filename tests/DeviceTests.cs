@@ -52,7 +52,7 @@ public class DeviceTests : AppTest
 	public void PauseDuringALevelSavesThePlayerAndResumeReadsTheConfigAgain()
 	{
 		StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		Assert.NotNull(FApp.World);
 		string save = Path.Combine(Application.persistentDataPath, FProfileManager.ActiveProfile.Filename);
 		File.Delete(save);

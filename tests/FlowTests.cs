@@ -85,7 +85,7 @@ public class FlowTests : AppTest
 	public void ASecondResultPageInOneRunShowsItsOwnLevel()
 	{
 		StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		FPlayer player = FApp.World.ControlPlayer;
 		player.AdjustResourceAmount("Turns", -player.GetResourceAmount("Turns")); // no turn bonus: one star
 		WinInPlay(1200);

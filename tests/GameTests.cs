@@ -96,11 +96,11 @@ public class GameTests
 		return texts;
 	}
 
-	/// <summary>From the main menu through the meta map and level 1's objectives to the board in play.</summary>
-	internal static void PlayLevel1()
+	/// <summary>From the main menu through the meta map and a level's objectives to its board in play.</summary>
+	internal static void PlayLevel(string name)
 	{
 		Tap(VisibleNamed("Campaign"));
-		Tap(VisibleNamed("Map001"));
+		Tap(VisibleNamed(name));
 		Tap(VisibleNamed("Action"));
 		Tap(VisibleNamed("PageObjectivesOkButton"));
 	}
@@ -159,7 +159,7 @@ public class GameTests
 	public void ASwapIntoALineScoresAndCostsATurnAndOneWithoutALineSwapsBack()
 	{
 		StartGame();
-		PlayLevel1();
+		PlayLevel("Map001");
 		FWorld world = FApp.World;
 		FPlayer player = world.ControlPlayer;
 		int turns = player.GetResourceAmount("Turns");

@@ -21,7 +21,7 @@ public class LessonTests
 	public void Level1sMovementLessonPointsAtItsTwoItemsOtherSwapsLeaveItAndItsSwapMakesALine()
 	{
 		GameTests.StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		FWorld world = FApp.World;
 		FTile from = Named("SwapFrom"), to = Named("SwapTo");
 		FItem fromItem = from.GetItem();
@@ -197,10 +197,7 @@ public class LessonTests
 		EngineLoop.Reset();
 		new GameObject("App").AddComponent<FApp>();
 		GameTests.Run(1.0f);
-		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
-		GameTests.Tap(GameTests.VisibleNamed("Map007"));
-		GameTests.Tap(GameTests.VisibleNamed("Action"));
-		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		GameTests.PlayLevel("Map007");
 		LevelDataTests.TapTile(Named("PowerUnit"));
 		Assert.DoesNotContain(tip, Moves(5));
 	}

@@ -17,10 +17,7 @@ public class LevelDataTests
 		FApp.PlayerData.CurrentLevel = level.ID;
 		for (int id = 1; id <= level.EpisodeID; id++) FApp.PlayerData.UnlockEpisode(FApp.CampaignManager.GetEpisode(id).Name);
 		FApp.PlayerData.Save();
-		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
-		GameTests.Tap(GameTests.VisibleNamed(name));
-		GameTests.Tap(GameTests.VisibleNamed("Action"));
-		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		GameTests.PlayLevel(name);
 		Assert.Equal(name, FApp.World.Name);
 		return FApp.World;
 	}
@@ -122,10 +119,7 @@ public class LevelDataTests
 		EngineLoop.Reset();
 		new GameObject("App").AddComponent<FApp>();
 		GameTests.Run(1.0f);
-		GameTests.Tap(GameTests.VisibleNamed("Campaign"));
-		GameTests.Tap(GameTests.VisibleNamed("Map008"));
-		GameTests.Tap(GameTests.VisibleNamed("Action"));
-		GameTests.Tap(GameTests.VisibleNamed("PageObjectivesOkButton"));
+		GameTests.PlayLevel("Map008");
 		Assert.Same(FApp.HUD.PageGame, FApp.HUD.TopPage);
 		foreach (string name in award)
 		{

@@ -21,7 +21,7 @@ public class RulesTests
 	public void ATurnIsSpentOnlyOnceTheCascadeEndsAndAWinOnTheLastTurnIsAWin()
 	{
 		GameTests.StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		FWorld world = FApp.World;
 		FPlayer player = world.ControlPlayer;
 		player.AdjustResourceAmount("Turns", 1 - player.GetResourceAmount("Turns"));
@@ -49,7 +49,7 @@ public class RulesTests
 	public void APrizeBoxTapAndAPlacedWildcardCostNoTurnAndAWildcardNeedsOneOwned()
 	{
 		GameTests.StartGame();
-		GameTests.PlayLevel1();
+		GameTests.PlayLevel("Map001");
 		FWorld world = FApp.World;
 		world.GetObjective("Score").Count = int.MaxValue; // no cascade wins the level here
 		FPlayer player = world.ControlPlayer;

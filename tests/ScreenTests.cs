@@ -138,10 +138,7 @@ public class ScreenTests : AppTest
 		StartGame();
 		FHUD hud = FApp.HUD;
 		FApp.PlayerData.CurrentLevel = 1;
-		Tap(hud.GetNodeByName("Campaign"));
-		Tap(hud.GetNodeByName("Map002"));
-		Tap(hud.GetNodeByName("Action"));
-		Tap(hud.GetNodeByName("PageObjectivesOkButton"));
+		GameTests.PlayLevel("Map002");
 		FWorld world = FApp.World;
 		Assert.Equal("Map002", world.Name);
 		Assert.Equal(8, world.TileMap.Size.x);
