@@ -17,13 +17,15 @@ using UnityEngine;
 /// screen print once the frames it takes have run. Points are screen pixels from the bottom-left
 /// corner, y up, as the print shows them. What the device sends: `back` (the back key, then the
 /// print), `pause` and `resume` (to the background and back), `send OBJECT METHOD [ARGUMENT]` (the
-/// platform's message to an object of the scene, on the next frame).
+/// platform's message to an object of the scene, on the next frame; not to the billing callback's).
 ///
 ///   dotnet run --project host -- [StartClass] [--seconds N] [--fps N]
 /// </summary>
 public static class Program
 {
 	private const string cDefaultStartClass = "FApp";
+	/// <summary>The billing callback's scene object, which `send` does not reach.</summary>
+	private const string cBillingCallbackObject = "zFYodo1PayCallback";
 
 	private static readonly Dictionary<string, Action<string[]>> sCommands = new Dictionary<string, Action<string[]>>();
 	private static readonly BlockingCollection<string> sInput = new BlockingCollection<string>();
@@ -88,6 +90,12 @@ public static class Program
 		sCommands["send"] = words =>
 		{
 			string objectName = words[1], method = words[2];
+			// A payment's answer comes only from the billing stand-in, which answers unpaid.
+			if (objectName == cBillingCallbackObject)
+			{
+				Console.WriteLine("host: send does not reach " + objectName + ": billing answers come only from the store");
+				return;
+			}
 			EngineLoop.Post(() =>
 			{
 				GameObject target = GameObject.Find(objectName);

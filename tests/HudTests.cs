@@ -89,4 +89,26 @@ public class HudTests : AppTest
 		FApp.PlayerData.UnlockEpisode("Episode2");
 		Assert.True(level4.IsUnlocked);
 	}
+
+	[Fact]
+	public void TheMapLeftByItsHomeButtonOrTheBackKeyTakesTapsWhenShownAgain()
+	{
+		StartGame();
+		FHUD hud = FApp.HUD;
+		Tap(hud.GetNodeByName("Campaign"));
+		foreach (bool backKey in new[] { false, true })
+		{
+			if (backKey) Input.QueueKey(KeyCode.Escape);
+			else Tap(Named(hud.PageMetaMap, "BackButton")[0]);
+			Run(1.0f);
+			Assert.Same(hud.PageMainMenu, hud.TopPage);
+
+			// The menu took the map off while it went out; shown again, a tap on level 1 opens its dialog.
+			Tap(hud.GetNodeByName("Campaign"));
+			Tap(hud.GetNodeByName("Map001"));
+			Assert.IsType<FPageMetaMapButtonOverlay>(hud.TopPage);
+			hud.PopPage();
+			Run(1.0f);
+		}
+	}
 }

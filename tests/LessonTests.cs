@@ -134,14 +134,18 @@ public class LessonTests
 		Assert.Equal(turns - 1, player.GetResourceAmount("Turns"));
 	}
 
-	/// <summary>Once the board has settled, a line (the first the board offers), played until it settles again.</summary>
+	/// <summary>
+	/// Once the board has settled, a line (the first the board offers), played until it settles again;
+	/// the drag starts off a unit, as a touch on a unit with power to spend uses its power.
+	/// </summary>
 	private static void Move()
 	{
 		Action settle = () => { for (int frame = 0; frame < 600 && !FApp.World.ControlPlayer.IsWaitingForMove && !FApp.World.GameMaybeOver; frame++) EngineLoop.Step(1.0f / 30.0f); };
 		FTile a, b;
 		settle();
 		GameTests.FindSwap(true, out a, out b);
-		GameTests.Drag(a, b);
+		if (a.GetItem() is FUnit) GameTests.Drag(b, a);
+		else GameTests.Drag(a, b);
 		settle();
 	}
 

@@ -94,7 +94,7 @@ public class PlayerTests : AppTest
 		data.OwnUpgrade("ExtraTurns1");
 		data.UnlockEpisode("Episode2");
 		data.AddNonConsumableIAP("golddoubler");
-		data.Production_Unlock = true;
+		FYodo1PayCallback.Instance.Yodo1CallbackSuccess("com.example.game.unlock");
 		string guid = data.PlayerGuid;
 		DateTime nextLife = data.LifeRegenTime;
 

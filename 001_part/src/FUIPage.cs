@@ -139,11 +139,17 @@ public class FUIPage : FNode
 		base.HandleAddedToStage();
 	}
 
-	/// <summary>Stops the per-frame HandleUpdate and a running transition (its hook is not called).</summary>
+	/// <summary>
+	/// Stops the per-frame HandleUpdate and a running transition: one coming in stops where it is, one
+	/// going out ends its exit (OnCompleteTransitionOut and SignalTransitionedOut).
+	/// </summary>
 	public override void HandleRemovedFromStage()
 	{
-		if (mTransition != null) mTransition.Stop();
+		Transition transition = mTransition;
+		bool goingOut = transition != null && transition.Running && !transition.ComingIn;
+		if (transition != null) transition.Stop();
 		base.HandleRemovedFromStage();
+		if (goingOut) HandleTransitionComplete(transition, transition.Tween);
 	}
 
 	/// <summary>The Android back key: true when the page handled it. Here the page goes out the way it came in.</summary>
