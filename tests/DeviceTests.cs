@@ -67,6 +67,30 @@ public class DeviceTests : AppTest
 	}
 
 	[Fact]
+	public void GoingToTheBackgroundInPlayOpensThePausePageButNotOverTheObjectives()
+	{
+		StartGame();
+		FHUD hud = FApp.HUD;
+		Tap(hud.GetNodeByName("Campaign"));
+		Tap(hud.GetNodeByName("Map001"));
+		Tap(hud.GetNodeByName("Action"));
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		Run(1.0f);
+		Assert.Same(hud.PageObjectives, hud.TopPage);
+
+		Tap(hud.GetNodeByName("PageObjectivesOkButton"));
+		EngineLoop.Pause(true);
+		EngineLoop.Pause(false);
+		Run(1.0f);
+		Assert.Same(hud.PagePause, hud.TopPage);
+		Assert.True(FApp.World.Paused);
+		Tap(Named(hud.PagePause, "Resume")[0]);
+		Assert.Same(hud.PageGame, hud.TopPage);
+		Assert.False(FApp.World.Paused);
+	}
+
+	[Fact]
 	public void TheAppsAskToRateLinkOpensTheRatePageAndEachButtonClosesIt()
 	{
 		StartGame();

@@ -215,6 +215,20 @@ public class LevelDataTests
 	}
 
 	[Fact]
+	public void PlaySixTurnsCountsEachTurnAsItEndsAndIsDoneOnTheSixth()
+	{
+		FWorld world = PlayLevel("Map010");
+		for (int move = 1; move <= 6; move++)
+		{
+			PlayLine();
+			GameTests.Run(0.5f);
+			Assert.Equal(move == 6 ? "Done!" : (6 - move).ToString(), ObjectiveTexts()[1]);
+		}
+		// Toots has not eaten its three berries: play goes on.
+		Assert.False(world.GameMaybeOver);
+	}
+
+	[Fact]
 	public void ReachingTheNextAgeInALevelShowsTheAgeUpDialog()
 	{
 		FWorld world = PlayLevel("Map002");

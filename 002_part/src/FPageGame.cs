@@ -601,6 +601,7 @@ public class FPageGame : FUIPage
 			return;
 		}
 		world.StartGame();
+		Yodo1Manage.Yodo1_Pause = true;
 		// The objectives start unevaluated (FObjective.StartGame); weigh them now, so the panel shows
 		// what is left from the start (500 to score, not 501).
 		world.CheckObjectives(false, false);

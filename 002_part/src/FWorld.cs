@@ -3389,6 +3389,12 @@ public class FWorld : MonoBehaviour
 		if ( mTurnPlayerID >= mPlayers.Count ) {
 			mTurnPlayerID = 0;
 			++NumberRounds;
+			// The round just finished counts now: a rounds objective may end the level on its last turn.
+			CheckObjectives( false, false );
+			if ( QueuedOver ) {
+				StartFinishSequence( mQueueFinishState );
+				return;
+			}
 			UpdatePrizeboxes();
 			UpdateTips();
 			DoTipAutoPopCheck();
