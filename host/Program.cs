@@ -143,7 +143,8 @@ public static class Program
 
 	/// <summary>
 	/// Prints every visible node of the stages, bottom stage first, indented by depth: its type, name,
-	/// rectangle in screen pixels (x, y of the bottom-left corner, width x height) and what it shows.
+	/// rectangle in screen pixels (x, y of the bottom-left corner, width x height), what it shows and
+	/// its alpha when it is see-through.
 	/// </summary>
 	private static void PrintScreen()
 	{
@@ -159,6 +160,7 @@ public static class Program
 			+ string.Format(CultureInfo.InvariantCulture, "[{0:0.#},{1:0.#} {2:0.#}x{3:0.#}]", rect.x, rect.y, rect.width, rect.height);
 		string description = node.Describe();
 		if (description != null) line += " " + description;
+		if (node.Alpha < 1.0f) line += string.Format(CultureInfo.InvariantCulture, " alpha {0:0.##}", node.Alpha);
 		Console.WriteLine(line);
 		for (int i = 0; i < node.ChildCount; i++) PrintNode(node.GetChildAt(i), depth + 1);
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -111,7 +112,11 @@ public class LevelDataTests
 	{
 		string[] award = { "Meteor", "Heal", "Power", "Wildcard" };
 		PlayLevel("Map008");
-		foreach (string name in award) Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
+		foreach (string name in award)
+		{
+			Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
+			Assert.Equal("1", TrayCount(name));
+		}
 		Assert.True(FApp.HUD.PagePromoteItem.OnStage);
 		Assert.True(FApp.PlayerData.Acquisition_award);
 
@@ -124,9 +129,74 @@ public class LevelDataTests
 		foreach (string name in award)
 		{
 			Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
-			// The unit panel's tray has each, with its count.
-			Assert.Equal("1", ((FLabel)FApp.HUD.GetNodeByName("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto(name).ID + "Label")).Text);
+			Assert.Equal("1", TrayCount(name));
 		}
+	}
+
+	/// <summary>The count the unit panel's tray shows of a consumable.</summary>
+	private static string TrayCount(string name)
+	{
+		return ((FLabel)FApp.HUD.GetNodeByName("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto(name).ID + "Label")).Text;
+	}
+
+	/// <summary>Map008 with its award, its wildcard lesson followed: the tray holds a Meteor, a Heal and a Power.</summary>
+	private static FWorld PlayMap008AfterItsLesson()
+	{
+		FWorld world = PlayLevel("Map008");
+		GameTests.Tap(GameTests.VisibleNamed("StoreItemButton"));
+		LessonTests.FollowTheWildcardLesson();
+		Settle();
+		return world;
+	}
+
+	/// <summary>One of the consumable used from the tray, as a finger does: the tray, its button, Use.</summary>
+	private static void UseFromTheTray(string name)
+	{
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableActivator"));
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableButton" + FApp.ConsumableManager.GetConsumableProto(name).ID));
+		GameTests.Tap(GameTests.VisibleNamed("ConsumableUse"));
+		Settle();
+		Assert.Equal(0, FApp.PlayerData.GetConsumableAmount(name));
+		Assert.Equal("0", TrayCount(name));
+	}
+
+	[Fact]
+	public void ThePowerConsumableAddsAPowerToThePanel()
+	{
+		FWorld world = PlayMap008AfterItsLesson();
+		world.ControlPlayer.AdjustResourceAmount("Power", 1 - world.ControlPlayer.GetResourceAmount("Power"));
+		UseFromTheTray("Power");
+		Assert.Equal(2, world.ControlPlayer.GetResourceAmount("Power"));
+		FNode panel = FApp.HUD.GetNodeByName("PowerPanel");
+		Assert.Equal(1.0f, panel.GetChildAt(1).Alpha);
+		Assert.True(panel.GetChildAt(2).Alpha < 1.0f);
+	}
+
+	[Fact]
+	public void TheHealConsumableHealsAHurtUnit()
+	{
+		FWorld world = PlayMap008AfterItsLesson();
+		DragToTile(GameTests.VisibleNamed("PanelEntryHunter"), FreeTile(-1));
+		FItem hunter = world.Items.Find(i => i.Alive && i.IsType("Hunter"));
+		hunter.Hitpoints = 1;
+		UseFromTheTray("Heal");
+		Assert.Equal(hunter.MaximumHitpoints, hunter.Hitpoints);
+	}
+
+	[Fact]
+	public void TheMeteorStrikesTheBoard()
+	{
+		FWorld world = PlayMap008AfterItsLesson();
+		FPlayer player = world.ControlPlayer;
+		Func<int> mobHitpoints = () => world.Items.FindAll(i => i.Alive && i.IsType("Mobs")).ConvertAll(i => i.Hitpoints).Sum();
+		Func<int> collected = () => player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold");
+		int hitpoints = mobHitpoints(), pieces = collected();
+		UseFromTheTray("Meteor");
+		Assert.True(mobHitpoints() < hitpoints || collected() > pieces, "nothing was struck");
+		// The board fills again.
+		for (int y = 0; y < world.TileMap.Size.y; y++)
+			for (int x = 0; x < world.TileMap.Size.x; x++)
+				Assert.NotNull(world.TileMap.GetTile(x, y).GetItem());
 	}
 
 	/// <summary>

@@ -2,9 +2,11 @@ using System;
 using System.Xml;
 
 /// <summary>
-/// A kind of consumable the player keeps a stock of (the wildcard used in play, the boosters
-/// chosen before a level), as read from Resources/Data/Consumables.xml:
-/// &lt;Consumable Name="BoostFood" BuyAmount="3" BoostAmount="1"/&gt;. Its texts are
+/// A kind of consumable the player keeps a stock of (the wildcard and the others used in play, the
+/// boosters chosen before a level), as read from Resources/Data/Consumables.xml:
+/// &lt;Consumable Name="BoostFood" BuyAmount="3" BoostAmount="1"/&gt;. One used in play may give
+/// the player a resource (Gives, GiveAmount) or use a power as a unit does (a &lt;Power&gt; child,
+/// see FPowerEntry). Its texts are
 /// "Consumable.&lt;Name&gt;.VisibleName" and "Consumable.&lt;Name&gt;.Details".
 /// </summary>
 public class FConsumableProto
@@ -36,6 +38,19 @@ public class FConsumableProto
 	/// </summary>
 	public string Resource { get; protected set; }
 
+	/// <summary>
+	/// The resource of the player one used in play adds GiveAmount to (e.g. Power); empty for none.
+	/// </summary>
+	public string Gives { get; protected set; }
+
+	public int GiveAmount { get; protected set; }
+
+	/// <summary>
+	/// The power one used in play applies, as a unit's does: its tool on the items its Target
+	/// reaches; null for none.
+	/// </summary>
+	public FPowerEntry Power { get; protected set; }
+
 	public string VisibleName
 	{
 		get { return FLoc.GetString("Consumable." + Name + ".VisibleName"); }
@@ -59,6 +74,9 @@ public class FConsumableProto
 		BoostAmount = element.GetAttrib("BoostAmount", 0);
 		Cost = element.GetAttrib("Cost", 0);
 		Resource = element.GetAttrib("Resource", string.Empty);
+		Gives = element.GetAttrib("Gives", string.Empty);
+		GiveAmount = element.GetAttrib("GiveAmount", 1);
+		Power = (element["Power"] != null) ? new FPowerEntry(element["Power"]) : null;
 		VisualDefinition = FVisualDefinition.CreateFromXmlNode(element["Visual"]);
 	}
 

@@ -258,6 +258,8 @@ public abstract class FPlayer
 			EndMove();
 			break;
 		case TurnStates.Powers:
+		case TurnStates.Consumables:
+			// What a power or a consumable took leaves gaps: the board refills.
 			mPowerUnit = null;
 			mTurnState = TurnStates.Refill;
 			FApp.World.MatchManager.Start(FApp.World.MatchDelayAfterPlayerTurn);

@@ -593,7 +593,8 @@ public class FPlayerData
 
 	/// <summary>
 	/// Adds amount of the consumable (a negative amount uses some; the stock never goes below 0).
-	/// notify raises ConsumablesChangedEvent; save queues a save.
+	/// Every change raises ConsumablesChangedEvent, so what shows the stock shows it, whatever
+	/// notify says; save queues a save.
 	/// </summary>
 	public void AddConsumable(string name, int amount, bool notify, bool save)
 	{
@@ -602,10 +603,7 @@ public class FPlayerData
 			return;
 		}
 		mConsumables[name] = Math.Max(0, GetConsumableAmount(name) + amount);
-		if (notify)
-		{
-			Raise(ConsumablesChangedEvent);
-		}
+		Raise(ConsumablesChangedEvent);
 		if (save)
 		{
 			Save();

@@ -56,7 +56,7 @@ public class FUnit : FItem
 			return FPowerResults.FailNoPower;
 		}
 		FPowerReadyEntry ready = new FPowerReadyEntry(pe);
-		CollectTargets(pe, ready.Targets);
+		CollectTargets(pe, CurrentTile.Point, Player, this, ready.Targets);
 		if (ready.Targets.Count <= 0)
 		{
 			return FPowerResults.FailNoTarget;
@@ -73,22 +73,23 @@ public class FUnit : FItem
 	}
 
 	/// <summary>
-	/// The items the power reaches: on its target tiles within the tool's range, of its ItemType,
-	/// that take the tool; an attack spares the unit's own side.
+	/// The items a power used by player from point reaches: on its target tiles within the tool's
+	/// range, of its ItemType, that take the tool; an attack spares the player's own side. unit: the
+	/// unit using it, never hit itself; null for a consumable.
 	/// </summary>
-	protected void CollectTargets(FPowerEntry pe, List<FItem> targets)
+	public static void CollectTargets(FPowerEntry pe, FPoint2 point, FPlayer player, FUnit unit, List<FItem> targets)
 	{
-		FItemType tool = pe.GetToolType(this);
+		FItemType tool = pe.GetToolType(unit);
 		if (tool == null)
 		{
 			return;
 		}
 		List<FTile> tiles = new List<FTile>();
-		FApp.World.CalculatePowerTiles(pe.Target, tiles, CurrentTile.Point, tool.MaximumRange);
+		FApp.World.CalculatePowerTiles(pe.Target, tiles, point, tool.MaximumRange);
 		for (int i = 0; i < tiles.Count; ++i)
 		{
 			FItem item = tiles[i].GetItem();
-			if (item == null || item == this || targets.Contains(item))
+			if (item == null || item == unit || targets.Contains(item))
 			{
 				continue;
 			}
@@ -96,11 +97,11 @@ public class FUnit : FItem
 			{
 				continue;
 			}
-			if (pe.Action == FPowerEntry.Actions.Attack && item.Player == Player)
+			if (pe.Action == FPowerEntry.Actions.Attack && item.Player == player)
 			{
 				continue;
 			}
-			if (item.CanApplyTool(tool, this, true))
+			if (item.CanApplyTool(tool, unit, unit != null))
 			{
 				targets.Add(item);
 			}
