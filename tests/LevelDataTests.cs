@@ -93,7 +93,7 @@ public class LevelDataTests
 		List<FTile> tiles = new List<FTile>();
 		world.GetNeighborTiles(unit.CurrentTile.Point, 1.0f, tiles);
 		foreach (FTile t in tiles) if (t.GetItem() != null && t.GetItem().IsType("Pieces")) around.Add(t.GetItem());
-		int collected = player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold");
+		int collected = Collected(player);
 		int power = player.GetResourceAmount("Power");
 		Vector2 at = Pixel(unit.CurrentTile);
 		Input.QueueFrame(new Touch(0, at, TouchPhase.Began));
@@ -104,7 +104,7 @@ public class LevelDataTests
 		Assert.Equal(1, world.GetAbstractItemPowerCount("Units"));
 		Assert.NotEmpty(around);
 		foreach (FItem item in around) Assert.DoesNotContain(item, world.Items);
-		Assert.True(player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold") >= collected + around.Count);
+		Assert.True(Collected(player) >= collected + around.Count);
 	}
 
 	[Fact]
@@ -131,6 +131,12 @@ public class LevelDataTests
 			Assert.Equal(1, FApp.PlayerData.GetConsumableAmount(name));
 			Assert.Equal("1", TrayCount(name));
 		}
+	}
+
+	/// <summary>All the player has collected of the four resources the pieces give.</summary>
+	private static int Collected(FPlayer player)
+	{
+		return player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold");
 	}
 
 	/// <summary>The count the unit panel's tray shows of a consumable.</summary>
@@ -189,10 +195,9 @@ public class LevelDataTests
 		FWorld world = PlayMap008AfterItsLesson();
 		FPlayer player = world.ControlPlayer;
 		Func<int> mobHitpoints = () => world.Items.FindAll(i => i.Alive && i.IsType("Mobs")).ConvertAll(i => i.Hitpoints).Sum();
-		Func<int> collected = () => player.GetCollectedResourceAmount("Food") + player.GetCollectedResourceAmount("Wood") + player.GetCollectedResourceAmount("Stone") + player.GetCollectedResourceAmount("Gold");
-		int hitpoints = mobHitpoints(), pieces = collected();
+		int hitpoints = mobHitpoints(), pieces = Collected(player);
 		UseFromTheTray("Meteor");
-		Assert.True(mobHitpoints() < hitpoints || collected() > pieces, "nothing was struck");
+		Assert.True(mobHitpoints() < hitpoints || Collected(player) > pieces, "nothing was struck");
 		// The board fills again.
 		for (int y = 0; y < world.TileMap.Size.y; y++)
 			for (int x = 0; x < world.TileMap.Size.x; x++)
