@@ -109,4 +109,21 @@ public class FrameworkTests
 		EngineLoop.Step(2.0f);
 		Assert.Equal(new[] { "a", "b", "c", "stopped" }, log);
 	}
+
+	/// <summary>A line's vertex colours follow a change of its own alpha on the next frame.</summary>
+	[Fact]
+	public void LineTakesItsNewAlphaOnTheNextFrame()
+	{
+		FStage stage = FreshStage(640, 960);
+		FLineNode line = new FLineNode(4.0f);
+		line.AddPoint(new Vector2(0, 0), Color.white);
+		line.AddPoint(new Vector2(100, 0), Color.white);
+		stage.AddChild(line);
+		EngineLoop.Step(0.02f);
+		Assert.Equal(1.0f, stage.RenderLayer.colors[0].a);
+
+		line.Alpha = 0.5f;
+		EngineLoop.Step(0.02f);
+		Assert.Equal(0.5f, stage.RenderLayer.colors[0].a);
+	}
 }

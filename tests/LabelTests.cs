@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -61,5 +64,26 @@ public class LabelTests
 
         Assert.InRange(label.TextWidth, 100.0f, 200.0f);
         Assert.InRange(label.TextHeight, 100.0f, 200.0f);
+    }
+
+    /// <summary>A label of an SDF font has a shader again on the frame after its outline changes.</summary>
+    [Fact]
+    public void SdfLabelGetsAShaderBackAfterItsOutlineChanges()
+    {
+        EngineLoop.Reset();
+        FStage stage = Futile.GetStage("LabelTest");
+        Futile.AtlasManager.GetFontWithName(FLabel.Fonts.DimboBody);
+        XmlDocument metrics = new XmlDocument();
+        metrics.LoadXml("<Font name=\"Sdf\" size=\"64\" lineHeight=\"68\" ascent=\"50\" descent=\"14\" advance=\"30\" sdf=\"true\"/>");
+        Dictionary<string, FFont> fonts = (Dictionary<string, FFont>)typeof(FAtlasManager).GetField("mFonts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Futile.AtlasManager);
+        fonts["Sdf"] = new FFont(metrics.DocumentElement, Futile.AtlasManager.GetElementWithName("Fonts/Sdf", false));
+        FLabel label = new FLabel("Sdf", "Outlined");
+        stage.AddChild(label);
+        EngineLoop.Step(0.02f);
+
+        label.OutlineColor = Color.red;
+        EngineLoop.Step(0.02f);
+
+        Assert.NotNull(typeof(FQuadNode).GetField("mShader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(label));
     }
 }

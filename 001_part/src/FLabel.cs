@@ -397,13 +397,17 @@ public class FLabel : FQuadNode
     }
 
     /// <summary>
-    /// Only non-SDF fonts get a shader here; for SDF fonts mShader is left as it is.
+    /// Non-SDF fonts share the default shader; SDF fonts get theirs for the current SDF settings.
     /// </summary>
     protected void UpdateShader()
     {
         if (!mFont.UseSDF)
         {
             mShader = FShader.DefaultShader;
+        }
+        else
+        {
+            mShader = FFontMaterialManager.GetFutileShader(mSDFInfo);
         }
     }
 

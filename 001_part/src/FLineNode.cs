@@ -71,7 +71,7 @@ public class FLineNode : FQuadNode
 
     public override void RedrawInternal(bool shouldForceDirty, bool shouldUpdateDepth, bool wasMatrixDirty, bool wasAlphaDirty)
     {
-        if (wasMatrixDirty || shouldForceDirty || shouldUpdateDepth) mIsMeshDirty = true;
+        if (wasMatrixDirty || wasAlphaDirty || shouldForceDirty || shouldUpdateDepth) mIsMeshDirty = true;
 
         if (mIsMeshDirty) PopulateRenderLayer();
     }
@@ -229,14 +229,15 @@ public class FLineNode : FQuadNode
                 t++;
             }
 
+            Color concatenatedColor = mConcatenatedColor.CloneWithMultipliedAlpha(mConcatenatedAlpha);
             for (int q = 0; q < mNumberOfQuadsNeeded; q++)
             {
                 // mColors needs one entry per point; each segment fades from its start colour to
                 // its end colour.
-                colors[(atlasIndex + q) * 4] = mColors[q] * mConcatenatedColor;
-                colors[(atlasIndex + q) * 4 + 1] = mColors[q] * mConcatenatedColor;
-                colors[(atlasIndex + q) * 4 + 2] = mColors[q + 1] * mConcatenatedColor;
-                colors[(atlasIndex + q) * 4 + 3] = mColors[q + 1] * mConcatenatedColor;
+                colors[(atlasIndex + q) * 4] = mColors[q] * concatenatedColor;
+                colors[(atlasIndex + q) * 4 + 1] = mColors[q] * concatenatedColor;
+                colors[(atlasIndex + q) * 4 + 2] = mColors[q + 1] * concatenatedColor;
+                colors[(atlasIndex + q) * 4 + 3] = mColors[q + 1] * concatenatedColor;
             }
 
             mySpriteAtlas.HandleVertsChange();
