@@ -111,4 +111,21 @@ public class HudTests : AppTest
 			Run(1.0f);
 		}
 	}
+
+	/// <summary>With no level loaded, the result page shows as a loss and the unit panel goes on a stage without its lists.</summary>
+	[Fact]
+	public void TheResultPageAndTheUnitPanelShowWithNoLevelLoaded()
+	{
+		StartGame();
+		Assert.Null(FApp.World);
+		FApp.HUD.PushPage(FApp.HUD.PageGameOver);
+		Run(1.0f);
+		Assert.Same(FApp.HUD.PageGameOver, FApp.HUD.TopPage);
+
+		FUIUnitPanel panel = new FUIUnitPanel();
+		panel.Layout(FNode.LayoutStyles.Portrait);
+		FApp.HUD.UIStage.AddChild(panel);
+		Run(1.0f);
+		Assert.Null(panel.ConsumableButton);
+	}
 }

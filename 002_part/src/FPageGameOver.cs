@@ -760,7 +760,7 @@ public class FPageGameOver : FUIPage
 
 		if(mMultiUseBox != null)
 		{
-			mMultiUseBox.SetState(level, FApp.World.GameFinishState);
+			mMultiUseBox.SetState(level, FApp.World != null ? FApp.World.GameFinishState : FWorld.OverStates.None);
 		}
 		
 		// This must run after Layout, because the animation captures each node's current position

@@ -597,7 +597,7 @@ public class FUIUnitPanel : FNode
     {
         // This is skipped until layout has built one button per prototype, because the indexed
         // lists below would not line up before then.
-        if (mConsumableButtons.Count != FApp.ConsumableManager.NumberConsumableProtos) { return; }
+        if (mConsumableButtons == null || mConsumableButtons.Count != FApp.ConsumableManager.NumberConsumableProtos) { return; }
 
         int totalconsumeAmt = FApp.PlayerData.GetTotalConsumableAmount();
         if (totalconsumeAmt > 99) { mConsumableActivator.SetText(FLoc.GetString("AmountOneHundredOrMore")); }

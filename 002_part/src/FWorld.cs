@@ -2702,7 +2702,7 @@ public class FWorld : MonoBehaviour
 				mSelectedUnitPowerResult = unit.PrimePower( FPowerEntry.Modes.Manual );
 				
 				if ( ( mSelectedUnitPowerResult == FUnit.FPowerResults.Success ) && unit.UseManualPower( null, null ) ) {
-					controlPlayer.WaitForPowers( mSelectedUnit );
+					controlPlayer.WaitForPowers( unit );
 					ClearAllSelection();
 					return;
 				}
