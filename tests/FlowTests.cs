@@ -38,7 +38,7 @@ public class FlowTests : AppTest
 	}
 
 	/// <summary>Every sprite's element name under root.</summary>
-	private static List<string> Elements(FNode root)
+	internal static List<string> Elements(FNode root)
 	{
 		List<string> names = new List<string>();
 		for (int i = 0; i < root.ChildCount; i++)

@@ -4,7 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Where the pages put what they show and what a tap there does: the dialogs that scale in, the
-/// store's list, the options' switches and a board wider than the screen's design.
+/// store's list and a tile of it filled again, the options' switches and a board wider than the
+/// screen's design.
 /// </summary>
 public class ScreenTests : AppTest
 {
@@ -112,6 +113,24 @@ public class ScreenTests : AppTest
 		Tap(Named(pouch, "StoreItemButton")[0]);
 		Assert.Equal(pack.StoreID, billing.Unpaid);
 		Assert.Equal(0, FApp.PlayerData.Gold);
+	}
+
+	[Fact]
+	public void AStoreTileFilledAgainShowsOnlyItsNewItem()
+	{
+		StartGame();
+		Vector2 size = new Vector2(640, 260);
+		FStoreItem tile = new FStoreItem();
+		tile.Name = "Tile";
+		// Locked until level 4, the upgrade shows the checkmark.
+		tile.InitializeUpgrade(FUpgradeManager.GetUpgrade("ExtraTurns1"), size);
+		FNode panel = Named(tile, "StoreItemPanel")[0];
+		Assert.Contains("Checkmark.png", FlowTests.Elements(panel));
+
+		tile.InitializeConsumable(FApp.ConsumableManager.GetConsumableProto("Meteor"), size);
+		Assert.Equal(new[] { "ButtonInternal.png", "IconMeteor.png" }, FlowTests.Elements(panel));
+		tile.InitializeIAP(FIAPManager.GetPack("Miniproduction"), size);
+		Assert.Equal(new[] { "ButtonInternal.png", "PurchaseGold02.png" }, FlowTests.Elements(panel));
 	}
 
 	[Fact]

@@ -149,7 +149,8 @@ public class FStoreItem : FUIScrollListItem
         string mPackIcon = string.IsNullOrEmpty(pack.Icon) ? "PurchaseGold02.png" : pack.Icon;
         if (!mPackIcon.EndsWith(".png"))
             mPackIcon += ".png";
-        // Replaces mItemVisual without releasing the previous one, unlike SetVisual.
+        // Releases the previous visual first, as SetVisual does.
+        FVisualDefinition.ReleaseNode(mItemVisual);
         mItemVisual = new FSprite("StoreIAPVisual", mPackIcon);
         mItemVisual.AddSimpleConstraintX(FStoreItem.mItemPicSize, null, FNode.Sides.Center, FNode.Sides.Center);
         mItemVisual.AddSimpleConstraintY(FStoreItem.mItemPicSize, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 30f);
@@ -190,6 +191,7 @@ public class FStoreItem : FUIScrollListItem
 		mName.Text = pc.VisibleName;
 
 		mConsumable = pc;
+		mPanel.RemoveChild(mOwnedCheckmark);
 		mCostButton.Color = Color.white;
 	}
 
