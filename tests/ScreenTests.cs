@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Where the pages put what they show and what a tap there does: the dialogs that scale in, the
-/// store's list and a tile of it filled again, the options' switches and a board wider than the
-/// screen's design.
+/// store's list and a tile of it filled again, the news list, the options' switches and a board
+/// wider than the screen's design.
 /// </summary>
 public class ScreenTests : AppTest
 {
@@ -131,6 +132,32 @@ public class ScreenTests : AppTest
 		Assert.Equal(new[] { "ButtonInternal.png", "IconMeteor.png" }, FlowTests.Elements(panel));
 		tile.InitializeIAP(FIAPManager.GetPack("Miniproduction"), size);
 		Assert.Equal(new[] { "ButtonInternal.png", "PurchaseGold02.png" }, FlowTests.Elements(panel));
+	}
+
+	[Fact]
+	public void TheNewsDialogListsItsItemsOneUnderTheOther()
+	{
+		StartGame();
+		// A second item besides the one of the data (read on first use).
+		FNewsManager.GetNumNewsItems();
+		List<FNewsItem> news = (List<FNewsItem>)typeof(FNewsManager).GetField("sItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		news.Add(new FNewsItem("Second", "More news.", string.Empty));
+		try
+		{
+			FPageNews page = new FPageNews();
+			page.Initialize();
+			FApp.HUD.PushPage(page);
+			Run(1.0f);
+
+			FUIScrollList list = page.FindNodeOfType<FUIScrollList>();
+			Assert.Equal(2, list.GetNumItems());
+			Assert.True(list.GetItem(1).Visible);
+			Assert.True(list.GetItem(1).GetScreenRect().yMax < list.GetItem(0).GetScreenRect().yMin + 0.5f, "the second item lies under the first");
+		}
+		finally
+		{
+			news.RemoveAt(news.Count - 1);
+		}
 	}
 
 	[Fact]

@@ -104,15 +104,17 @@ public class FPageNews : FUIPage
 		// Anchored 30 above the dialog's bottom edge; at 510 high it sits below the 64-point
 		// title.
 		mScrollList.AddSimpleConstraintY(mScrollListSize.y, null, Sides.Bottom, Sides.Bottom, 30);
+		mDialog.AddChild(mScrollList);
 		mScrollList.ClipToExtents = true;
 		mScrollList.CanScrollX = false;
 		mScrollList.CanScrollY = true;
-		mScrollList.LayoutHorizontal(mScrollListSize, mScrollListItemSize);
+		mScrollList.LayoutVertical(mScrollListSize, mScrollListItemSize);
 		
 		TransitionStyle = TransitionStyles.Fade;
 		
-		// Lays out the constraints added above before the page is shown.
+		// Lays out the constraints added above before the page is shown and the items are added.
 		HandleResize();
+		RefreshNewsList();
 	}
 	
 	public override void HandleAddedToStage()
