@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The player's data and what may change it: lives and their clock, progress through the campaign,
-/// the best scores and what a save keeps, gold spent on upgrades, and the billing's answers.
+/// the best scores and what a save keeps, the profile list, gold spent on upgrades, and the billing's
+/// answers.
 /// </summary>
 public class PlayerTests : AppTest
 {
@@ -73,6 +75,26 @@ public class PlayerTests : AppTest
 		Win("Map003");
 		Assert.Equal(3, data.CurrentLevel);
 		Assert.True(data.IsEpisodeUnlocked("Episode2"));
+	}
+
+	[Fact]
+	public void TheProfileListKeepsEachProfilesOwnTimesAndAnUnreadableOneStartsOnTheDefault()
+	{
+		StartGame();
+		FApp.PlayerData.UseLife(false);
+		FProfileManager.AddProfile("Second");
+		// Read again as on start: the new profile, never played, is empty and has no clock of its own.
+		FProfileManager.Profiles.Clear();
+		FProfileManager.Init();
+		Assert.True(FProfileManager.Profiles["Second"].Empty);
+		Assert.Equal(DateTime.MinValue, FProfileManager.Profiles["Second"].LifeRegenTime);
+
+		File.WriteAllText(Path.Combine(Application.persistentDataPath, "PlayerProfiles.xml"), "<ComboProfiles Active=");
+		FProfileManager.Profiles.Clear();
+		EngineLoop.Reset();
+		StartGame();
+		Assert.Same(FApp.HUD.PageMainMenu, FApp.HUD.TopPage);
+		Assert.Equal("Default", FProfileManager.ActiveProfile.Name);
 	}
 
 	[Fact]

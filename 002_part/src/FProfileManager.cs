@@ -107,6 +107,9 @@ public class FProfileManager
 		}
 		catch (System.Exception)
 		{
+			// An unreadable list is taken as a missing one.
+			sProfiles.Clear();
+			PopulateDefault();
 		}
 	}
 	
@@ -344,8 +347,8 @@ public class FProfileManager
 			profileXml.AddChild("Gold", mGold);
 			profileXml.AddChild("Level", mLevel);
 			profileXml.AddChild("Upgrades", mUpgrades);
-			profileXml.AddChild("LifeRegenTime", XmlConvert.ToString(FApp.PlayerData.LifeRegenTime, XmlDateTimeSerializationMode.Local));
-			profileXml.AddChild("SaveTime", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Local));
+			profileXml.AddChild("LifeRegenTime", XmlConvert.ToString(mLifeRegenTime, XmlDateTimeSerializationMode.Local));
+			profileXml.AddChild("SaveTime", XmlConvert.ToString(mSaveTime, XmlDateTimeSerializationMode.Local));
 			profileXml.AddChild("Filename", mFilename);
 			return profileXml;
 		}
