@@ -115,7 +115,7 @@ public class NetworkExamplesTests : IDisposable
 		Assert.Equal("part 1\npart 2\npart 3\npart 4\npart 5\n", request.response.Text);
 		StepUntil(() => Count(Log, "nodes.site.example: stream ended") == 2);
 		Assert.DoesNotContain("Exception", Log);
-		Assert.DoesNotContain("Stream has finished", Log);
+		StepUntil(() => Log.Contains("Stream has finished"));
 	}
 
 	[Fact]

@@ -15,6 +15,9 @@ public class FetchStream : MonoBehaviour {
 				Debug.Log(r.exception.ToString());
 				break;
 			}
+			if (r.isDone) {
+				break;
+			}
 			
 			yield return new WaitForEndOfFrame();
 		}

@@ -18,6 +18,9 @@ public class WWWFormTest : MonoBehaviour {
 				Debug.Log(r.exception.ToString());
 				break;
 			}
+			if (r.isDone) {
+				break;
+			}
 			
 			yield return new WaitForEndOfFrame();
 		}
