@@ -928,8 +928,8 @@ public class FItem : IAnimTagResponder
 	}
 	
 	/// <summary>
-	/// Assumes mNode exists whenever the item has no lock sprite yet. The sprite is created once;
-	/// relocking only resets the hitpoints.
+	/// Assumes mNode exists whenever the item has no lock sprite yet. The sprite is created when
+	/// the item locks; relocking a locked item only resets the hitpoints.
 	/// </summary>
 	public void Lock(int lockHitpoints)
 	{
@@ -993,6 +993,7 @@ public class FItem : IAnimTagResponder
 		
 		if( mLockedSprite != null ) {
 			mNode.RemoveChild(mLockedSprite);
+			mLockedSprite = null;
 		}
 		
 		FApp.World.NumberItemsUnlocked++;
@@ -1123,6 +1124,7 @@ public class FItem : IAnimTagResponder
 		if( spawnTag.GOTree != null )
 		{
 			FGOTreeInstance instance = FGOTreeManager.Build(spawnTag.GOTree, this);
+			if( instance == null ) { return; }
 			
 			//	setup the positioning shit also
 			newNode = new FGameObjectNode( instance.Base, false, instance.BasePrefab );

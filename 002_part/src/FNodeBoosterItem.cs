@@ -60,9 +60,9 @@ public class FNodeBoosterItem : FNode
 		if (mButton == null)
 		{
 			mButton = new FUIVisualText("BoosterButton");
-			mButton.SetVisual(ConsumableProto.VisualDefinition);
 			mButton.HandleRelease += HandleBoosterButton;
 		}
+		mButton.SetVisual(ConsumableProto.VisualDefinition);
 		float boosterButtonScale = 0.85F;
 		mButtonSize = new Vector2(size.x, size.y);
 		mButtonSize.Scale(new Vector2(boosterButtonScale, boosterButtonScale));

@@ -132,6 +132,8 @@ public class FPageGameOutOfTurns : FUIPage
     else
       this.mTurnNoButton.AddSimpleConstraintY(82f, (FNode) this.mTurnYesButton, FNode.Sides.Bottom, FNode.Sides.Top, -10f, FNode.ScaleControls.SizeAndPosition);
     this.mTurnDialogBackground.AddChild((FNode) this.mTurnNoButton);
+    if (this.OnStage)
+      this.AddCharacterToTurnDialog();
     this.HandleResize();
   }
 

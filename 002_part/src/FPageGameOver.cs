@@ -675,6 +675,10 @@ public class FPageGameOver : FUIPage
 		{
 			mGODialog.AddChild(mGOPlayAgainButton);
 		}
+		else
+		{
+			mGODialog.RemoveChild(mGOPlayAgainButton);
+		}
 		
 		
 		// The character is detached before AddCharacter re-adds it to the dialog.

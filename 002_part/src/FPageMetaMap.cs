@@ -1029,9 +1029,8 @@ public class FPageMetaMap : FUIPage
     
     protected void EpisodeFanfare(FMapLevelGridButton episode)
     {
-        // The firework's stage point is taken from this page's Position converted through the
-        // episode button's local space.
-        FApp.HUD.CreateFirework(episode.LocalToStage(Position), "Prefabs/FX/FXGiftBoxGeneric");
+        // The firework goes up at the episode button's own point on the stage.
+        FApp.HUD.CreateFirework(episode.LocalToStage(Vector2.zero), "Prefabs/FX/FXGiftBoxGeneric");
         FApp.SoundManager.PlaySoundSet("Firework");
     }
 

@@ -147,7 +147,7 @@ public class FPageProfile : FUIPage
 
         if (mDeleteButton == null)
         {
-            mDeleteButton = new FUIButton("Activate");
+            mDeleteButton = new FUIButton("Delete");
             mDeleteButton.SetBackground("ButtonConfirm.png");
             mDeleteButton.SetText("Delete Profile", "DimboBodyStroke", 42); // do not localize
             mDeleteButton.HandleRelease += HandleDeleteButton;

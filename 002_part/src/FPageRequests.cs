@@ -157,12 +157,10 @@ public class FPageRequests : FUIPage
         {
             mEntryList = new FUIScrollList("RequestList");
             mEntryList.Initialize(mScrollSize, mEntrySize);
+            mEntryList.SignalDeselect += HandleDeselect;
         }
         mEntryList.AddSimpleConstraintX(mScrollSize.x, null, FNode.Sides.Center, FNode.Sides.Center);
         mEntryList.AddSimpleConstraintY(mScrollSize.y, mInstructions, FNode.Sides.Bottom, FNode.Sides.Top, -10);
-        // This subscription runs on every Layout call, so repeated layouts attach HandleDeselect
-        // more than once.
-        mEntryList.SignalDeselect += HandleDeselect;
         mDialog.AddChild(mEntryList);
         // Re-lays out the entries after the list is reparented so rows fit mScrollSize with
         // mEntrySize slots.

@@ -77,6 +77,8 @@ public class FPoint2
 
     public bool Equals(FPoint2 p)
     {
+        if ((System.Object)p == null)
+            return false;
         return (x == p.x) && (y == p.y);
     }
 

@@ -280,9 +280,15 @@ public class FUIUnitPanel : FNode
         // existing buttons are kept and only their constraints are redone below.
         if (mConsumableButtons.Count != numConsumables)
         {
+            for (int a = 0; a < mConsumableEntries.Count; a++)
+            {
+                mConsumablePanel.RemoveChild(mConsumableButtonBGs[a]);
+                mConsumablePanel.RemoveChild(mConsumableEntries[a]);
+            }
             mConsumableButtonBGs.Clear();
             mConsumableButtons.Clear();
             mConsumableAddButtons.Clear();
+            mConsumableEntries.Clear();
             for (int a = 0; a < FApp.ConsumableManager.NumberConsumableProtos; a++)
             {
                 FConsumableProto pc = FApp.ConsumableManager.GetConsumableProto(a);

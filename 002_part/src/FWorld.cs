@@ -4366,7 +4366,7 @@ public class FWorld : MonoBehaviour
 							return true;
 						}
 
-						FItem other = GetItemOnTile( tileX, tileY - 1 );
+						FItem other = GetItemOnTile( tileX + 1, tileY - 1 );
 						otherTargets.Clear();
 						otherTargets.Add( item2 );
 						
@@ -4555,7 +4555,7 @@ public class FWorld : MonoBehaviour
 							return ( true );
 						}
 
-						FItem other = GetItemOnTile( tileX - 1, tileY );
+						FItem other = GetItemOnTile( tileX - 1, tileY + 1 );
 						otherTargets.Clear();
 						otherTargets.Add( item2 );
 						
@@ -4678,7 +4678,7 @@ public class FWorld : MonoBehaviour
 				}
 			}
 			
-			if ( mTempTargets.Count > 0 ) {
+			if ( mTempTargets2.Count > 0 ) {
 				timeToDelay = MatchTimeBuffer;
 			}
 		}
