@@ -83,9 +83,9 @@ public class FLabel : FQuadNode
     /// Only sets flags and sizes; the fit runs on the next CreateTextQuads. minPtSize is the floor
     /// the shrink loop stops at and desiredPtSize the ceiling growth stops at.
     /// </summary>
-    public void ShrinkToFitContainer(bool which, float desiredPtSize, float minPtSize = minPointSize)
+    public void ShrinkToFitContainer(bool shrink, float desiredPtSize, float minPtSize = minPointSize)
     {
-        mShrinkToFitContainer = which;
+        mShrinkToFitContainer = shrink;
         mDoesTextNeedUpdate = true;
 
         mDesiredPtSize = desiredPtSize;
@@ -734,10 +734,10 @@ public class FLabel : FQuadNode
         JustificationY = jy;
     }
 
-    public void ClipAndWrap(bool v = true)
+    public void ClipAndWrap(bool enabled = true)
     {
-        ClipX = v;
-        ClipY = v;
-        Wrap = v;
+        ClipX = enabled;
+        ClipY = enabled;
+        Wrap = enabled;
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
-// For the quad/sprite/label half (FQuadNode, FSprite, FLabel):
+// For the quad nodes (FQuadNode, FSprite, FLabel):
 // - Redraw(shouldForceDirty, shouldUpdateDepth) runs on every stage each frame after SignalUpdate; it
 //   updates the matrices and alpha, then calls RedrawInternal(shouldForceDirty, shouldUpdateDepth,
 //   wasMatrixDirty, wasAlphaDirty), then the children. shouldUpdateDepth is true on the frame after

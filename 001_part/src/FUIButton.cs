@@ -230,12 +230,12 @@ public class FUIButton : FNode
 		if (mLabel != null) mLabel.Justify(mTextJustifyX, mTextJustifyY);
 	}
 
-	/// <summary>With which, the label's text shrinks (from ptSize) until it fits the label's area.</summary>
-	public virtual void TextShrinkToFitContainer(bool which, float ptSize)
+	/// <summary>With shrink, the label's text shrinks (from ptSize) until it fits the label's area.</summary>
+	public virtual void TextShrinkToFitContainer(bool shrink, float ptSize)
 	{
 		if (mLabel == null) return;
 		mLabel.PointSize = ptSize;
-		mLabel.ShrinkToFitContainer(which, ptSize);
+		mLabel.ShrinkToFitContainer(shrink, ptSize);
 	}
 
 	/// <summary>The collider's size as a multiple of the button's (larger: easier to hit).</summary>
