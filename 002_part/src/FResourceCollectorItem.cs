@@ -1,4 +1,4 @@
-using System;
+using UnityEngine;
 
 /// <summary>
 /// One piece of loot in an FResourceCollector: the item that gave it (null for a lock that was
@@ -6,18 +6,22 @@ using System;
 /// </summary>
 public class FResourceCollectorItem
 {
-	public FItem Item { get; protected set; }
-	public FPoint2 Point { get; protected set; }
-	public int Amount { get; protected set; }
-	public int Score { get; protected set; }
-	public bool Matched { get; protected set; }
+    public FItem Item;
 
-	public FResourceCollectorItem(FItem item, FPoint2 point, int amount, int score, bool matched)
-	{
-		Item = item;
-		Point = new FPoint2(point);
-		Amount = amount;
-		Score = score;
-		Matched = matched;
-	}
+    public FPoint2 Point;
+
+    public int Amount;
+
+    public int Score;
+
+    public bool Matched;
+
+    public FResourceCollectorItem(FItem item, FPoint2 point, int amount, int score, bool matched)
+    {
+        Item = item;
+        Point = new FPoint2(point);
+        Amount = amount;
+        Score = score;
+        Matched = matched;
+    }
 }
