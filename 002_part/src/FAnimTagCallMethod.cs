@@ -16,6 +16,6 @@ public class FAnimTagCallMethod : FAnimTag
 	{
 		MethodName = element.GetAttrib("Method", string.Empty);
 		string list = element.GetAttrib("Params", string.Empty);
-		Params = FUtil.Valid(list) ? (object[])list.Split(',') : new object[0];
+		Params = FUtil.Valid(list) ? list.Split(',') : new object[0];
 	}
 }

@@ -38,7 +38,7 @@ public class FLootTable
 	/// </summary>
 	public bool LoadXml(XmlElement element)
 	{
-		Name = element.GetAttrib("Name", (string)null);
+		Name = element.GetAttrib("Name", null);
 		Rolls = element.GetAttrib("Rolls", 1);
 		mEntries.Clear();
 		mTotalWeight = 0;
