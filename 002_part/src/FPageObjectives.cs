@@ -137,20 +137,20 @@ public class FPageObjectives : FUIPage
         {
             mDialog = new FNode("DialogObjectives");
         }
-        float num = cDialogSize.y;
+        float dialogHeight = cDialogSize.y;
         if (ShowBoosters)
         {
-            num += cBoosterDialogSizePortrait.y;
+            dialogHeight += cBoosterDialogSizePortrait.y;
         }
         mDialog.AddSimpleConstraintX(cDialogSize.x, null, Sides.Center, Sides.Center);
-        mDialog.AddSimpleConstraintY(num, null, Sides.Middle, Sides.Middle);
+        mDialog.AddSimpleConstraintY(dialogHeight, null, Sides.Middle, Sides.Middle);
         AddChild(mDialog);
         if (mDialogBackground == null)
         {
             mDialogBackground = new FSlicedSprite("DialogBG02.png", -1f);
         }
         mDialogBackground.AddSimpleConstraintX(cDialogSize.x, null, Sides.Center, Sides.Center);
-        mDialogBackground.AddSimpleConstraintY(num, null, Sides.Middle, Sides.Middle);
+        mDialogBackground.AddSimpleConstraintY(dialogHeight, null, Sides.Middle, Sides.Middle);
         mDialog.AddChild(mDialogBackground);
         if (mPattern == null)
         {
@@ -182,7 +182,7 @@ public class FPageObjectives : FUIPage
         mTitleBackground.AddSimpleConstraintX(cDialogSize.x + 81f, null, Sides.Center, Sides.Center, -3f);
         mTitleBackground.AddSimpleConstraintY(100f, null, Sides.Top, Sides.Middle);
         mDialogBackground.AddChild(mTitleBackground);
-        float num2 = 0f;
+        float contentHeight = 0f;
         if (mTitle == null)
         {
             mTitle = new FLabel("DimboBody", "Title");
@@ -194,13 +194,13 @@ public class FPageObjectives : FUIPage
         mTitle.AddSimpleConstraintX(cIntroSize.x, null, Sides.Center, Sides.Center);
         mTitle.AddSimpleConstraintY(256f, null, Sides.Top, Sides.Middle);
         mTitle.CreateTextQuads();
-        num2 += cTopTitleBuffer + mTitle.TextHeight;
-        float num3 = 100f;
-        if (mTitle.TextHeight > num3)
+        contentHeight += cTopTitleBuffer + mTitle.TextHeight;
+        float titleBackgroundHeight = 100f;
+        if (mTitle.TextHeight > titleBackgroundHeight)
         {
-            num3 = 200f;
+            titleBackgroundHeight = 200f;
         }
-        mTitleBackground.AddSimpleConstraintY(num3, null, Sides.Top, Sides.Middle);
+        mTitleBackground.AddSimpleConstraintY(titleBackgroundHeight, null, Sides.Top, Sides.Middle);
         mTitle.AddSimpleConstraintY(mTitle.TextHeight, null, Sides.Top, Sides.Middle);
         mDialogBackground.AddChild(mTitle);
         if (mIntro == null)
@@ -212,11 +212,11 @@ public class FPageObjectives : FUIPage
             mIntro.ClipAndWrap(true);
         }
         mIntro.AddSimpleConstraintX(cIntroSize.x, null, Sides.Center, Sides.Center);
-        mIntro.AddSimpleConstraintY(256f, mTitle, Sides.Bottom, Sides.Top, 0f - cTopIntroBuffer);
+        mIntro.AddSimpleConstraintY(256f, mTitle, Sides.Bottom, Sides.Top, -cTopIntroBuffer);
         mDialogBackground.AddChild(mIntro);
         mIntro.CreateTextQuads();
-        num2 += cTopIntroBuffer + mIntro.TextHeight;
-        mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, 0f - cTopIntroBuffer);
+        contentHeight += cTopIntroBuffer + mIntro.TextHeight;
+        mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, -cTopIntroBuffer);
         if (mObjectiveIcons == null)
         {
             mObjectiveIcons = new List<FUIVisualText>();
@@ -258,36 +258,36 @@ public class FPageObjectives : FUIPage
                 mObjectiveBackgrounds.Add(fSlicedSprite);
             }
         }
-        int num4 = 0;
-        int num5 = 3;
+        int index = 0;
+        int objectiveCount = 3;
         if (FApp.World != null)
         {
-            num5 = FApp.World.Objectives.Count;
+            objectiveCount = FApp.World.Objectives.Count;
         }
-        for (; num4 < num5; num4++)
+        for (; index < objectiveCount; index++)
         {
-            mObjectiveBackgrounds[num4].AddSimpleConstraintX(cIntroSize.x - cObjectiveIconSize.x + cObjectiveBackgroundBuffer, null, Sides.Center, Sides.Center);
-            if (num4 == 0)
+            mObjectiveBackgrounds[index].AddSimpleConstraintX(cIntroSize.x - cObjectiveIconSize.x + cObjectiveBackgroundBuffer, null, Sides.Center, Sides.Center);
+            if (index == 0)
             {
-                mObjectiveBackgrounds[num4].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mIntro, Sides.Bottom, Sides.Top, 0f - cTopObjectiveBuffer);
-                num2 = num2 + cTopObjectiveBuffer + cObjectiveIconSize.y;
+                mObjectiveBackgrounds[index].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mIntro, Sides.Bottom, Sides.Top, -cTopObjectiveBuffer);
+                contentHeight = contentHeight + cTopObjectiveBuffer + cObjectiveIconSize.y;
             }
             else
             {
-                mObjectiveBackgrounds[num4].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mObjectiveBackgrounds[num4 - 1], Sides.Bottom, Sides.Top, 0f - cMidObjectiveBuffer);
-                num2 = num2 + cMidObjectiveBuffer + cObjectiveIconSize.y;
+                mObjectiveBackgrounds[index].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mObjectiveBackgrounds[index - 1], Sides.Bottom, Sides.Top, -cMidObjectiveBuffer);
+                contentHeight = contentHeight + cMidObjectiveBuffer + cObjectiveIconSize.y;
             }
-            mObjectiveIcons[num4].AddSimpleConstraintX(cObjectiveIconSize.x, null, Sides.Left, Sides.Left, cObjectiveBackgroundBuffer / 2f);
-            mObjectiveIcons[num4].AddSimpleConstraintY(cObjectiveIconSize.y, null, Sides.Middle, Sides.Middle);
-            mObjectiveTexts[num4].AddSimpleConstraintX(cIntroSize.x - (cObjectiveIconSize.x * 2f + 8f), mObjectiveIcons[num4], Sides.Right, Sides.Left, 8f);
-            mObjectiveTexts[num4].AddSimpleConstraintY(cObjectiveIconSize.y, null, Sides.Middle, Sides.Middle);
-            mObjectiveBackgrounds[num4].AddChild(mObjectiveIcons[num4]);
-            mObjectiveBackgrounds[num4].AddChild(mObjectiveTexts[num4]);
-            mDialogBackground.AddChild(mObjectiveBackgrounds[num4]);
+            mObjectiveIcons[index].AddSimpleConstraintX(cObjectiveIconSize.x, null, Sides.Left, Sides.Left, cObjectiveBackgroundBuffer / 2f);
+            mObjectiveIcons[index].AddSimpleConstraintY(cObjectiveIconSize.y, null, Sides.Middle, Sides.Middle);
+            mObjectiveTexts[index].AddSimpleConstraintX(cIntroSize.x - (cObjectiveIconSize.x * 2f + 8f), mObjectiveIcons[index], Sides.Right, Sides.Left, 8f);
+            mObjectiveTexts[index].AddSimpleConstraintY(cObjectiveIconSize.y, null, Sides.Middle, Sides.Middle);
+            mObjectiveBackgrounds[index].AddChild(mObjectiveIcons[index]);
+            mObjectiveBackgrounds[index].AddChild(mObjectiveTexts[index]);
+            mDialogBackground.AddChild(mObjectiveBackgrounds[index]);
         }
-        for (; num4 < mObjectiveBackgrounds.Count; num4++)
+        for (; index < mObjectiveBackgrounds.Count; index++)
         {
-            mDialogBackground.RemoveChild(mObjectiveBackgrounds[num4]);
+            mDialogBackground.RemoveChild(mObjectiveBackgrounds[index]);
         }
         if (mOkButton == null)
         {
@@ -299,9 +299,9 @@ public class FPageObjectives : FUIPage
         mOkButton.AddSimpleConstraintX(164f, null, Sides.Center, Sides.Center);
         mOkButton.AddSimpleConstraintY(82f, null, Sides.Bottom, Sides.Middle, 8f);
         mDialogBackground.AddChild(mOkButton);
-        num2 += cBottomObjectiveBuffer;
-        mDialog.AddSimpleConstraintY(num2, null, Sides.Middle, Sides.Middle);
-        mDialogBackground.AddSimpleConstraintY(num2, null, Sides.Middle, Sides.Middle);
+        contentHeight += cBottomObjectiveBuffer;
+        mDialog.AddSimpleConstraintY(contentHeight, null, Sides.Middle, Sides.Middle);
+        mDialogBackground.AddSimpleConstraintY(contentHeight, null, Sides.Middle, Sides.Middle);
         if (ShowBoosters)
         {
             LayoutBoosters(style);
@@ -325,17 +325,17 @@ public class FPageObjectives : FUIPage
 
     protected void LayoutBoosters(LayoutStyles style)
     {
-        float num = 15f;
-        float num2 = 10f;
+        float boosterGap = 15f;
+        float boosterBottomOffset = 10f;
         if (mFoodBooster == null)
         {
             mFoodBooster = new FNodeBoosterItem();
             mFoodBooster.Initialize(cBoosterSize, FApp.ConsumableManager.GetConsumableProto("BoostFood"));
         }
-        num = 25f;
-        num2 = 10f;
-        mFoodBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Right, 0f - cBoosterSize.x - num);
-        mFoodBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, num2);
+        boosterGap = 25f;
+        boosterBottomOffset = 10f;
+        mFoodBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Right, -cBoosterSize.x - boosterGap);
+        mFoodBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, boosterBottomOffset);
         mFoodBooster.Refresh();
         mBoosterDialogBackground.AddChild(mFoodBooster);
         if (mWoodBooster == null)
@@ -343,8 +343,8 @@ public class FPageObjectives : FUIPage
             mWoodBooster = new FNodeBoosterItem();
             mWoodBooster.Initialize(cBoosterSize, FApp.ConsumableManager.GetConsumableProto("BoostWood"));
         }
-        mWoodBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Right, (0f - num) * 0.35f);
-        mWoodBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, num2);
+        mWoodBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Right, -boosterGap * 0.35f);
+        mWoodBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, boosterBottomOffset);
         mWoodBooster.Refresh();
         mBoosterDialogBackground.AddChild(mWoodBooster);
         if (mRockBooster == null)
@@ -352,8 +352,8 @@ public class FPageObjectives : FUIPage
             mRockBooster = new FNodeBoosterItem();
             mRockBooster.Initialize(cBoosterSize, FApp.ConsumableManager.GetConsumableProto("BoostRock"));
         }
-        mRockBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Left, num * 0.35f);
-        mRockBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, num2);
+        mRockBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Left, boosterGap * 0.35f);
+        mRockBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, boosterBottomOffset);
         mRockBooster.Refresh();
         mBoosterDialogBackground.AddChild(mRockBooster);
         if (mTurnBooster == null)
@@ -361,8 +361,8 @@ public class FPageObjectives : FUIPage
             mTurnBooster = new FNodeBoosterItem();
             mTurnBooster.Initialize(cBoosterSize, FApp.ConsumableManager.GetConsumableProto("BoostTurn"));
         }
-        mTurnBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Left, cBoosterSize.x + num);
-        mTurnBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, num2);
+        mTurnBooster.AddSimpleConstraintX(cBoosterSize.x, null, Sides.Center, Sides.Left, cBoosterSize.x + boosterGap);
+        mTurnBooster.AddSimpleConstraintY(cBoosterSize.y, null, Sides.Bottom, Sides.Bottom, boosterBottomOffset);
         mTurnBooster.Refresh();
         mBoosterDialogBackground.AddChild(mTurnBooster);
         if (mBoosterTitle == null)
@@ -394,96 +394,96 @@ public class FPageObjectives : FUIPage
         {
             return;
         }
-        float num = cPatternHeight;
+        float dialogHeight = cPatternHeight;
         if (mTitle != null)
         {
             mTitle.Text = FApp.World.VisibleName;
             mTitle.AddSimpleConstraintY(256f, null, Sides.Top, Sides.Top);
             mTitle.UpdateJustification();
             mTitle.CreateTextQuads();
-            float num2 = 100f;
-            if (mTitle.TextHeight > num2)
+            float titleBackgroundHeight = 100f;
+            if (mTitle.TextHeight > titleBackgroundHeight)
             {
-                num2 = 150f;
+                titleBackgroundHeight = 150f;
             }
-            mTitleBackground.AddSimpleConstraintY(num2, null, Sides.Top, Sides.Middle);
+            mTitleBackground.AddSimpleConstraintY(titleBackgroundHeight, null, Sides.Top, Sides.Middle);
             mTitle.AddSimpleConstraintY(mTitle.TextHeight, null, Sides.Top, Sides.Middle);
         }
-        int num3 = FApp.World.Objectives.Count;
+        int objectiveCount = FApp.World.Objectives.Count;
         if (mIntro != null)
         {
             mIntro.Text = FApp.World.Intro;
             mIntro.AddSimpleConstraintX(cIntroSize.x, null, Sides.Center, Sides.Center);
-            mIntro.AddSimpleConstraintY(256f, mTitle, Sides.Bottom, Sides.Top, 0f - cTopIntroBuffer);
+            mIntro.AddSimpleConstraintY(256f, mTitle, Sides.Bottom, Sides.Top, -cTopIntroBuffer);
             mIntro.UpdateJustification();
             mIntro.CreateTextQuads();
-            num += mIntro.TextHeight;
-            mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, 0f - cTopIntroBuffer);
+            dialogHeight += mIntro.TextHeight;
+            mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, -cTopIntroBuffer);
         }
-        int num4 = 0;
-        for (; num4 < num3; num4++)
+        int index = 0;
+        for (; index < objectiveCount; index++)
         {
-            mDialogBackground.AddChild(mObjectiveBackgrounds[num4]);
-            if (FApp.World.Objectives[num4].VisualDefinition != null)
+            mDialogBackground.AddChild(mObjectiveBackgrounds[index]);
+            if (FApp.World.Objectives[index].VisualDefinition != null)
             {
-                mObjectiveIcons[num4].SetVisual(FApp.World.Objectives[num4].VisualDefinition, 0f);
+                mObjectiveIcons[index].SetVisual(FApp.World.Objectives[index].VisualDefinition, 0f);
             }
             else
             {
-                mObjectiveIcons[num4].SetVisualAsSprite(FApp.World.Objectives[num4].Icon);
+                mObjectiveIcons[index].SetVisualAsSprite(FApp.World.Objectives[index].Icon);
             }
-            mObjectiveIcons[num4].SetVisualSizeRelative(new Vector2(cObjectiveIconSize.y / cObjectiveIconSize.x, 1f));
-            if (FUtil.Valid(FApp.World.Objectives[num4].CategoryIcon))
+            mObjectiveIcons[index].SetVisualSizeRelative(new Vector2(cObjectiveIconSize.y / cObjectiveIconSize.x, 1f));
+            if (FUtil.Valid(FApp.World.Objectives[index].CategoryIcon))
             {
-                mObjectiveIcons[num4].SetForegroundSprite(FApp.World.Objectives[num4].CategoryIcon);
-                mObjectiveIcons[num4].EnableForegroundSprite(true);
-            }
-            else
-            {
-                mObjectiveIcons[num4].EnableForegroundSprite(false);
-            }
-            if (FApp.World.Objectives[num4].Completed)
-            {
-                mObjectiveIcons[num4].SetText(string.Empty);
-                mObjectiveIcons[num4].EnableForegroundSprite2(true);
+                mObjectiveIcons[index].SetForegroundSprite(FApp.World.Objectives[index].CategoryIcon);
+                mObjectiveIcons[index].EnableForegroundSprite(true);
             }
             else
             {
-                mObjectiveIcons[num4].SetText(FApp.World.Objectives[num4].GetNumberProgressString(), FHUD.DefaultTitleFont, 32f);
-                mObjectiveIcons[num4].EnableForegroundSprite2(false);
+                mObjectiveIcons[index].EnableForegroundSprite(false);
             }
-            mObjectiveTexts[num4].PointSize = cObjectiveTextPtSize;
-            mObjectiveTexts[num4].ShrinkToFitContainer(true, cObjectiveTextPtSize, 14f);
-            mObjectiveTexts[num4].Text = FApp.World.Objectives[num4].GetProgressString();
-            float num5 = cIntroSize.x - cObjectiveIconSize.x + cObjectiveBackgroundBuffer;
-            mObjectiveBackgrounds[num4].AddSimpleConstraintX(num5, null, Sides.Center, Sides.Center);
-            if (num4 == 0)
+            if (FApp.World.Objectives[index].Completed)
             {
-                mObjectiveBackgrounds[num4].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mIntro, Sides.Bottom, Sides.Top, 0f - cTopObjectiveBuffer);
-                num = num + cTopObjectiveBuffer + cObjectiveIconSize.y + cObjectiveBackgroundBuffer;
+                mObjectiveIcons[index].SetText(string.Empty);
+                mObjectiveIcons[index].EnableForegroundSprite2(true);
             }
             else
             {
-                mObjectiveBackgrounds[num4].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mObjectiveBackgrounds[num4 - 1], Sides.Bottom, Sides.Top, 0f - cMidObjectiveBuffer);
-                num = num + cMidObjectiveBuffer + cObjectiveIconSize.y + cObjectiveBackgroundBuffer;
+                mObjectiveIcons[index].SetText(FApp.World.Objectives[index].GetNumberProgressString(), FHUD.DefaultTitleFont, 32f);
+                mObjectiveIcons[index].EnableForegroundSprite2(false);
+            }
+            mObjectiveTexts[index].PointSize = cObjectiveTextPtSize;
+            mObjectiveTexts[index].ShrinkToFitContainer(true, cObjectiveTextPtSize, 14f);
+            mObjectiveTexts[index].Text = FApp.World.Objectives[index].GetProgressString();
+            float backgroundWidth = cIntroSize.x - cObjectiveIconSize.x + cObjectiveBackgroundBuffer;
+            mObjectiveBackgrounds[index].AddSimpleConstraintX(backgroundWidth, null, Sides.Center, Sides.Center);
+            if (index == 0)
+            {
+                mObjectiveBackgrounds[index].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mIntro, Sides.Bottom, Sides.Top, -cTopObjectiveBuffer);
+                dialogHeight = dialogHeight + cTopObjectiveBuffer + cObjectiveIconSize.y + cObjectiveBackgroundBuffer;
+            }
+            else
+            {
+                mObjectiveBackgrounds[index].AddSimpleConstraintY(cObjectiveIconSize.y + cObjectiveBackgroundBuffer, mObjectiveBackgrounds[index - 1], Sides.Bottom, Sides.Top, -cMidObjectiveBuffer);
+                dialogHeight = dialogHeight + cMidObjectiveBuffer + cObjectiveIconSize.y + cObjectiveBackgroundBuffer;
             }
         }
-        for (; num4 < mObjectiveBackgrounds.Count; num4++)
+        for (; index < mObjectiveBackgrounds.Count; index++)
         {
-            mDialogBackground.RemoveChild(mObjectiveBackgrounds[num4]);
+            mDialogBackground.RemoveChild(mObjectiveBackgrounds[index]);
         }
-        num += cBottomObjectiveBuffer;
+        dialogHeight += cBottomObjectiveBuffer;
         if (ShowBoosters)
         {
-            num += cBoosterDialogSizePortrait.y;
+            dialogHeight += cBoosterDialogSizePortrait.y;
         }
-        else if (num3 == 1)
+        else if (objectiveCount == 1)
         {
-            num += cObjectiveIconSize.y;
-            mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, 0f - cTopIntroBuffer - cObjectiveIconSize.y);
+            dialogHeight += cObjectiveIconSize.y;
+            mIntro.AddSimpleConstraintY(mIntro.TextHeight, mTitle, Sides.Bottom, Sides.Top, -cTopIntroBuffer - cObjectiveIconSize.y);
         }
-        mDialog.AddSimpleConstraintY(num, null, Sides.Middle, Sides.Middle);
-        mDialogBackground.AddSimpleConstraintY(num, null, Sides.Middle, Sides.Middle);
+        mDialog.AddSimpleConstraintY(dialogHeight, null, Sides.Middle, Sides.Middle);
+        mDialogBackground.AddSimpleConstraintY(dialogHeight, null, Sides.Middle, Sides.Middle);
         if (ShowBoosters)
         {
             mFoodBooster.UpdateInventory();
