@@ -222,17 +222,17 @@ public class FPageObjectives : FUIPage
             mObjectiveIcons = new List<FUIVisualText>();
             for (int i = 0; i < 3; i++)
             {
-                FUIVisualText fUIVisualText = new FUIVisualText("ObjectiveIcon" + i);
-                fUIVisualText.SetVisualAsSprite("HintBox.png");
-                fUIVisualText.SetVisualSizeRelative(new Vector2(cObjectiveIconSize.y / cObjectiveIconSize.x, 1f));
-                fUIVisualText.SetForegroundSprite("ObjectiveIconsClear.png");
-                fUIVisualText.SetForegroundSpriteSize(cObjectiveIconForegroundSize.x, cObjectiveIconForegroundSize.y, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, Vector2.zero);
-                fUIVisualText.SetForegroundSprite2("ObjectiveIconsCheck.png");
-                fUIVisualText.SetForegroundSprite2Size(cObjectiveIconForegroundSize, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, new Vector2(cObjectiveIconForegroundSize.x, 0f));
-                fUIVisualText.SetText(string.Empty, FHUD.DefaultTitleFont, 32f);
-                fUIVisualText.SetTextColor(FUtil.FromHex(Color, "F9FF00"));
-                fUIVisualText.JustifyText(cObjectiveIconSize.x - cObjectiveIconForegroundSize.x, cObjectiveIconSize.y, Sides.Left, Sides.Left, cObjectiveIconForegroundSize.x, Sides.Bottom, Sides.Bottom, 0f);
-                mObjectiveIcons.Add(fUIVisualText);
+                FUIVisualText icon = new FUIVisualText("ObjectiveIcon" + i);
+                icon.SetVisualAsSprite("HintBox.png");
+                icon.SetVisualSizeRelative(new Vector2(cObjectiveIconSize.y / cObjectiveIconSize.x, 1f));
+                icon.SetForegroundSprite("ObjectiveIconsClear.png");
+                icon.SetForegroundSpriteSize(cObjectiveIconForegroundSize.x, cObjectiveIconForegroundSize.y, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, Vector2.zero);
+                icon.SetForegroundSprite2("ObjectiveIconsCheck.png");
+                icon.SetForegroundSprite2Size(cObjectiveIconForegroundSize, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, new Vector2(cObjectiveIconForegroundSize.x, 0f));
+                icon.SetText(string.Empty, FHUD.DefaultTitleFont, 32f);
+                icon.SetTextColor(FUtil.FromHex(Color, "F9FF00"));
+                icon.JustifyText(cObjectiveIconSize.x - cObjectiveIconForegroundSize.x, cObjectiveIconSize.y, Sides.Left, Sides.Left, cObjectiveIconForegroundSize.x, Sides.Bottom, Sides.Bottom, 0f);
+                mObjectiveIcons.Add(icon);
             }
         }
         if (mObjectiveTexts == null)
@@ -240,13 +240,13 @@ public class FPageObjectives : FUIPage
             mObjectiveTexts = new List<FLabel>();
             for (int j = 0; j < 3; j++)
             {
-                FLabel fLabel = new FLabel("DimboBody", string.Empty);
-                fLabel.PointSize = cObjectiveTextPtSize;
-                fLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
-                fLabel.ClipAndWrap(true);
-                fLabel.Justify(Sides.Left, Sides.Middle);
-                fLabel.ShrinkToFitContainer(true, cObjectiveTextPtSize, 14f);
-                mObjectiveTexts.Add(fLabel);
+                FLabel label = new FLabel("DimboBody", string.Empty);
+                label.PointSize = cObjectiveTextPtSize;
+                label.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
+                label.ClipAndWrap(true);
+                label.Justify(Sides.Left, Sides.Middle);
+                label.ShrinkToFitContainer(true, cObjectiveTextPtSize, 14f);
+                mObjectiveTexts.Add(label);
             }
         }
         if (mObjectiveBackgrounds == null)
@@ -254,8 +254,7 @@ public class FPageObjectives : FUIPage
             mObjectiveBackgrounds = new List<FSlicedSprite>();
             for (int k = 0; k < 3; k++)
             {
-                FSlicedSprite fSlicedSprite = new FSlicedSprite("ButtonInternalOutline.png", -1f);
-                mObjectiveBackgrounds.Add(fSlicedSprite);
+                mObjectiveBackgrounds.Add(new FSlicedSprite("ButtonInternalOutline.png", -1f));
             }
         }
         int index = 0;
@@ -313,10 +312,10 @@ public class FPageObjectives : FUIPage
         }
         for (int l = 0; l < mPopups.Count; l++)
         {
-            FUIPopup fUIPopup = mPopups[l] as FUIPopup;
-            if (fUIPopup != null)
+            FUIPopup popup = mPopups[l] as FUIPopup;
+            if (popup != null)
             {
-                AddChild(fUIPopup);
+                AddChild(popup);
             }
         }
         ResizeChildren();
@@ -600,15 +599,15 @@ public class FPageObjectives : FUIPage
         {
             return;
         }
-        FConsumable fConsumable = FApp.ConsumableManager.CreateBooster(booster.ConsumableProto.Name);
-        if (fConsumable == null || !fConsumable.CanStart())
+        FConsumable consumable = FApp.ConsumableManager.CreateBooster(booster.ConsumableProto.Name);
+        if (consumable == null || !consumable.CanStart())
         {
             FApp.SoundManager.PlaySoundSet("UIFail");
         }
         else
         {
             FApp.SoundManager.PlaySoundSet("UIUpgradePurchaseSuccess");
-            fConsumable.Start();
+            consumable.Start();
             FApp.HUD.PageGame.UpdateResources = true;
             FApp.HUD.PageGame.SyncBoost();
             booster.Activated = false;
