@@ -744,10 +744,10 @@ public class FPageMetaMap : FUIPage
     /// </summary>
     public override int ClearPopups(FNode dismissingNode = null, bool force = false)
     {
-        int num = base.ClearPopups(dismissingNode, force);
+        int closed = base.ClearPopups(dismissingNode, force);
         mForcedUpgradePopup = null;
 
-        return num;
+        return closed;
     }
     
     /// <summary>

@@ -158,22 +158,22 @@ public class FPagePurchaseItem : FUIPage
 		float textMargin = 10.0f;
 		
 		// Title
-		float titleLoc = 64.0f;
+		float titleSize = 64.0f;
 		if(mTitle == null)
 		{
 			mTitle = new FLabel("DimboBodyStroke", string.Empty);
-			mTitle.PointSize = titleLoc;
+			mTitle.PointSize = titleSize;
 			mTitle.Color = Color.white;
-			mTitle.ShrinkToFitContainer(true, titleLoc, 14.0f);
+			mTitle.ShrinkToFitContainer(true, titleSize, 14.0f);
 		}
 		
 		float titleWidth = mDialogSize.x - 120.0f;
 		mTitle.AddSimpleConstraintX(titleWidth, null, FNode.Sides.Center, FNode.Sides.Center, 0);
-		mTitle.AddSimpleConstraintY(titleLoc, null, FNode.Sides.Top, FNode.Sides.Top, -25.0f);
+		mTitle.AddSimpleConstraintY(titleSize, null, FNode.Sides.Top, FNode.Sides.Top, -25.0f);
 		mDialog.AddChild(mTitle);
 		
 		// Details
-		float detailsLoc = 32.0f;
+		float detailsSize = 32.0f;
 		if(mDetails == null)
 		{
 			mDetails = new FLabel("DimboBody", string.Empty);
@@ -181,8 +181,8 @@ public class FPagePurchaseItem : FUIPage
 			mDetails.ClipAndWrap(true);
 		}
 		
-		mDetails.PointSize = detailsLoc;
-		mDetails.ShrinkToFitContainer(true, detailsLoc, 14.0f);
+		mDetails.PointSize = detailsSize;
+		mDetails.ShrinkToFitContainer(true, detailsSize, 14.0f);
 		mDetails.AddSimpleConstraintX(mDialogSize.x * 0.93f, null, FNode.Sides.Center, FNode.Sides.Center, 0.0f);
 		mDetails.AddSimpleConstraintY(72.0f, mTitle, FNode.Sides.Bottom, FNode.Sides.Top, -textMargin);
 		mDialog.AddChild(mDetails);
