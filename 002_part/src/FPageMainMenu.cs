@@ -606,7 +606,7 @@ public class FPageMainMenu
 		FApp.HUD.PageUpgrades.SetListAndTabForItem(upgrade, true);
 	}
 
-	protected void HandleLevelButton(FUIButton button, FTouch touch)
+	protected void HandleNextLevelButton(FUIButton button, FTouch touch)
 	{
 		FApp.SoundManager.PlaySoundSet("UIButton");
 		// Steps forward through the levels and wraps to 0 at the end. With 10 levels, index 9 goes
@@ -619,7 +619,7 @@ public class FPageMainMenu
 		UpdateButtonText();
 	}
 
-	protected void HandleLevelButton2(FUIButton button, FTouch touch)
+	protected void HandlePrevLevelButton(FUIButton button, FTouch touch)
 	{
 		FApp.SoundManager.PlaySoundSet("UIButton");
 		// Steps backward and wraps to the last level. With 10 levels, index 0 goes to 9.
