@@ -33,8 +33,8 @@ public class FPageRequests : FUIPage
 	
 	// Buttons
 	protected FUIButton mOkButton;
-	protected FSprite mLALeft;
-	protected FSprite mLARight;
+	protected FSprite mLeafLeft;
+	protected FSprite mLeafRight;
 	protected FUIButton mCancelButton;
 	
 	/// <summary>
@@ -174,18 +174,18 @@ public class FPageRequests : FUIPage
         //Check All button
         if (mCheckAllToggle == null)
         {
-            // Shadows the static cToggleSize; both are 42, so text and toggle size agree only
+            // The label's point size, set by hand to cToggleSize's 42, so text and toggle size agree only
             // while the two values match.
-            float cToggleSize = 42f;
+            float textPointSize = 42f;
             mCheckAllToggle = new FUIToggleButton("ToggleRequest");
             mCheckAllToggle.SetForeground("ButtonOn.png");
             mCheckAllToggle.SetForegroundUnchecked("ButtonOff.png");
             // The label sits right of the toggle, 10 units away, up to 200 wide and 52 tall for a
             // 42-unit toggle.
-            mCheckAllToggle.SetText(FLoc.GetString("Requests.CheckAll"), "DimboBody", cToggleSize, FNode.Sides.Right, 10f, 200f, cToggleSize + 10f);
+            mCheckAllToggle.SetText(FLoc.GetString("Requests.CheckAll"), "DimboBody", textPointSize, FNode.Sides.Right, 10f, 200f, textPointSize + 10f);
             mCheckAllToggle.SetTextColor(FLoc.GetFontColor("DialogBG01.DefaultTitle"));
             mCheckAllToggle.HandleRelease += HandleCheckAllButton;
-            mCheckAllToggle.TextShrinkToFitContainer(true, cToggleSize);
+            mCheckAllToggle.TextShrinkToFitContainer(true, textPointSize);
             mCheckAllToggle.Checked = false;
         }
         mCheckAllToggle.AddSimpleConstraintX(ToggleButtonSize.x, null, FNode.Sides.Left, FNode.Sides.Left, 30f);
@@ -205,27 +205,27 @@ public class FPageRequests : FUIPage
         mOkButton.AddSimpleConstraintY(72f, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 22f);
 
         // Decorative leafs
-        if (mLALeft == null)
+        if (mLeafLeft == null)
         {
-            mLALeft = new FSprite("LeafAccent01.png");
-            mLALeft.Rotation = -90f;
-            mLALeft.ScaleX = -1;
+            mLeafLeft = new FSprite("LeafAccent01.png");
+            mLeafLeft.Rotation = -90f;
+            mLeafLeft.ScaleX = -1;
         }
-        if (mLARight == null)
+        if (mLeafRight == null)
         {
-            mLARight = new FSprite("LeafAccent01.png");
-            mLARight.Rotation = 90f;
+            mLeafRight = new FSprite("LeafAccent01.png");
+            mLeafRight.Rotation = 90f;
         }
         // Leaves are added before the OK button so the button draws over them.
-        mDialog.AddChild(mLALeft);
-        mDialog.AddChild(mLARight);
+        mDialog.AddChild(mLeafLeft);
+        mDialog.AddChild(mLeafRight);
         mDialog.AddChild(mOkButton);
         // Each leaf is centered 10 units outside the matching edge of the OK button and vertically
         // aligned with it.
-        mLALeft.AddSimpleConstraintX(64, mOkButton, FNode.Sides.Left, FNode.Sides.Center, -10);
-        mLALeft.AddSimpleConstraintY(64, mOkButton, FNode.Sides.Middle, FNode.Sides.Middle, 0);
-        mLARight.AddSimpleConstraintX(64, mOkButton, FNode.Sides.Right, FNode.Sides.Center, 10);
-        mLARight.AddSimpleConstraintY(64, mOkButton, FNode.Sides.Middle, FNode.Sides.Middle, 0);
+        mLeafLeft.AddSimpleConstraintX(64, mOkButton, FNode.Sides.Left, FNode.Sides.Center, -10);
+        mLeafLeft.AddSimpleConstraintY(64, mOkButton, FNode.Sides.Middle, FNode.Sides.Middle, 0);
+        mLeafRight.AddSimpleConstraintX(64, mOkButton, FNode.Sides.Right, FNode.Sides.Center, 10);
+        mLeafRight.AddSimpleConstraintY(64, mOkButton, FNode.Sides.Middle, FNode.Sides.Middle, 0);
 
         //Cancel X
         if (mCancelButton == null)
