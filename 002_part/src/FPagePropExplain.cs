@@ -30,7 +30,7 @@ public class FPagePropExplain : FUIPage
 		FUICollider collider = new FUICollider("ExplainCollider", false);
 		// The collider covers the whole screen, so touches outside the dialog are caught here and
 		// never reach the pages below.
-		collider.SetSize((int)Mathf.FloorToInt(Futile.Screen.Width), (int)Mathf.FloorToInt(Futile.Screen.Height));
+		collider.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
 		collider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.NONE);
 		collider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0, FNode.ScaleControls.NONE);
 		
@@ -221,8 +221,7 @@ public class FPagePropExplain : FUIPage
 			if (item == null) continue;
 			if (item is FExplainListItem)
 			{
-				FExplainListItem explainItem = (item as FExplainListItem);
-				explainItem.RefreshSize();
+				(item as FExplainListItem).RefreshSize();
 			}
 		}
 
