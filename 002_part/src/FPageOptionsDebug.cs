@@ -255,7 +255,7 @@ public class FPageOptionsDebug : FUIPage
     /// <summary>
     /// The argument is not used; callers pass -1.
     /// </summary>
-    protected void ConfirmReset(int foo)
+    protected void ConfirmReset(int unused)
     {
         FApp.SoundManager.PlaySoundSet("UIButton");
 
