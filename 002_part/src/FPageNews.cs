@@ -11,7 +11,7 @@ public class FPageNews : FUIPage
 	protected FNode mDialog;
 	protected FMapLevelGridTiledSprite mTopPattern;
 	protected FLabel mTitleLabel;
-	protected FLabel mTitleTextLabel;
+	protected FLabel mTextLabel;
 	protected FUIButton mCloseButton;
 	protected FUIScrollList mScrollList;
 	
@@ -91,12 +91,12 @@ public class FPageNews : FUIPage
 		mCloseButton.AddSimpleConstraintY(56, null, Sides.Top, Sides.Top, -12);
 		mDialog.AddChild(mCloseButton);
 		
-		mTitleTextLabel = new FLabel("DimboBody", FLoc.GetString("YODO1.Main.Help.Text"));
-		mTitleTextLabel.PointSize = 28;
-		mTitleTextLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
-		mTitleTextLabel.AddSimpleConstraintX(430, null, Sides.Center, Sides.Center);
-		mTitleTextLabel.AddSimpleConstraintY(550, null, Sides.Top, Sides.Top, -30);
-		mDialog.AddChild(mTitleTextLabel);
+		mTextLabel = new FLabel("DimboBody", FLoc.GetString("YODO1.Main.Help.Text"));
+		mTextLabel.PointSize = 28;
+		mTextLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody");
+		mTextLabel.AddSimpleConstraintX(430, null, Sides.Center, Sides.Center);
+		mTextLabel.AddSimpleConstraintY(550, null, Sides.Top, Sides.Top, -30);
+		mDialog.AddChild(mTextLabel);
 		
 		mScrollList = new FUIScrollList("ScoreScrollList");
 		mScrollList.Initialize(mScrollListSize, mScrollListItemSize);
