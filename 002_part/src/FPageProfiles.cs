@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Scrollable list of all profiles, plus a Create button that is capped at MaxProfiles.
+/// Scrollable list of all profiles, plus a Create button that is capped at cMaxProfiles.
 /// </summary>
 public class FPageProfiles : FUIPage
 {
@@ -11,7 +11,7 @@ public class FPageProfiles : FUIPage
     /// Create is disabled once this many profiles exist. The count comes from Profiles, not
     /// ProfilesSorted.
     /// </summary>
-    protected const int MaxProfiles = 8;
+    protected const int cMaxProfiles = 8;
 
     protected FUICollider mBackground;
     protected FNode mDialog;
@@ -171,7 +171,7 @@ public class FPageProfiles : FUIPage
         }
 
         // Reevaluated after every add or delete, because the profile-list event calls this method.
-        mCreateButton.Enable(FProfileManager.Profiles.Count < MaxProfiles, false);
+        mCreateButton.Enable(FProfileManager.Profiles.Count < cMaxProfiles, false);
 
         mProfileScrollList.LayoutVertical(mScrollSize, mEntrySize);
         // The list must be laid out before HandleResize, so that resize positions the newly added

@@ -6,8 +6,8 @@ using System.Xml;
 
 public class FProfileManager
 {
-	protected const string sProfilesFilename = "PlayerProfiles.xml";
-	protected const string sDefaultProfileName = "Default";
+	protected const string cProfilesFilename = "PlayerProfiles.xml";
+	protected const string cDefaultProfileName = "Default";
 
 	private FProfileManager()
 	{
@@ -32,9 +32,9 @@ public class FProfileManager
 			              {
 				if(a == b)
 					return 0;
-				if(a == sDefaultProfileName)
+				if(a == cDefaultProfileName)
 					return -1;
-				if(b == sDefaultProfileName)
+				if(b == cDefaultProfileName)
 					return 1;
 				return a.CompareTo(b);
 			});
@@ -75,7 +75,7 @@ public class FProfileManager
 	public static void Init()
 	{
 		sSaveFile = new FSaveFile(
-			sProfilesFilename,
+			cProfilesFilename,
 			saveDefaultOnMissing: true,
 			xmlFormatted: true,
 			createBackUp: true,
@@ -176,16 +176,16 @@ public class FProfileManager
 		}
 		else
 		{
-			sActiveProfileName = sDefaultProfileName;
+			sActiveProfileName = cDefaultProfileName;
 		}
 	}
 
 	protected static void PopulateDefault()
 	{
-		Profile profile = new Profile(sDefaultProfileName, "PlayerData.xml");
+		Profile profile = new Profile(cDefaultProfileName, "PlayerData.xml");
 		profile.Update();
-		sProfiles.Add(sDefaultProfileName, profile);
-		sActiveProfileName = sDefaultProfileName;
+		sProfiles.Add(cDefaultProfileName, profile);
+		sActiveProfileName = cDefaultProfileName;
 	}
 	
 	public class Profile
@@ -290,7 +290,7 @@ public class FProfileManager
 		{
 			get
 			{
-				return mName == sDefaultProfileName;
+				return mName == cDefaultProfileName;
 			}
 		}
 		public bool IsDeletable
