@@ -6,11 +6,11 @@ public class WWWFormTest : MonoBehaviour {
 	private string url = "http://www.site.example/";
 	
 	private IEnumerator Start () {
-		WWWForm w = new WWWForm();
-		w.AddField("hello", "world");
-		w.AddBinaryData("file", System.Text.Encoding.UTF8.GetBytes("AAAA"));
+		WWWForm form = new WWWForm();
+		form.AddField("hello", "world");
+		form.AddBinaryData("file", System.Text.Encoding.UTF8.GetBytes("AAAA"));
 		
-		HTTP.Request r = new HTTP.Request(url, w);
+		HTTP.Request r = new HTTP.Request(url, form);
 		r.Send();
 		
 		while (true) {
