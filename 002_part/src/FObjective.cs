@@ -506,9 +506,7 @@ public class FObjective
 
 		mInternalValue = currentCount;
 
-		bool objectiveMet =  EvaluateCount(mInternalValue, Count);
-			
-		if (objectiveMet)
+		if (EvaluateCount(mInternalValue, Count))
 		{
 			// With FailObjective set, reaching the count fails the objective, so the condition
 			// acts as a limit rather than a target.
@@ -555,8 +553,7 @@ public class FObjective
 
 		mInternalValue = currentCount;
 
-		bool objectiveMet =  EvaluateCount(mInternalValue, Count);
-		if (objectiveMet)
+		if (EvaluateCount(mInternalValue, Count))
 		{
 			Complete();
 		}
@@ -578,8 +575,7 @@ public class FObjective
 		
 		mInternalValue = currentCount;
 		
-		bool objectiveMet =  EvaluateCount(mInternalValue, Count);
-		if (objectiveMet)
+		if (EvaluateCount(mInternalValue, Count))
 		{
 			Complete();
 		}
@@ -601,8 +597,7 @@ public class FObjective
 		
 		mInternalValue = currentCount;
 		
-		bool objectiveMet =  EvaluateCount(mInternalValue, Count);
-		if (objectiveMet)
+		if (EvaluateCount(mInternalValue, Count))
 		{
 			Complete();
 		}
