@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class FPageGameOver : FUIPage
 {
-	protected const float mTimeScaler = 1.5f;
+	protected const float cTimeScaler = 1.5f;
 	
 	protected FUICollider mBackground;
 	
@@ -127,7 +127,7 @@ public class FPageGameOver : FUIPage
 			mCharacter.AddSimpleConstraintY(300, null, Sides.Bottom, Sides.Bottom, 30, ScaleControls.SetGraphicWidth);
 		}
 		
-		float offset_y = 10;
+		float offset_x = 10;
 		
 		FCampaignLevel level = null;
 		if(FApp.CampaignManager != null && FApp.World != null)
@@ -203,7 +203,7 @@ public class FPageGameOver : FUIPage
 		}
 		else
 		{
-			mGoldBox.AddSimpleConstraintX(cGoldBoxSizeLandscape.x, null, Sides.Center, Sides.Right, -offset_y, ScaleControls.SetGraphicWidth);
+			mGoldBox.AddSimpleConstraintX(cGoldBoxSizeLandscape.x, null, Sides.Center, Sides.Right, -offset_x, ScaleControls.SetGraphicWidth);
 			mGoldBox.AddSimpleConstraintY(cGoldBoxSizeLandscape.y, null, Sides.Middle, Sides.Middle, 100, ScaleControls.SetGraphicWidth);
 		}
 		mGODialog.AddChild(mGoldBox);
@@ -345,7 +345,7 @@ public class FPageGameOver : FUIPage
 		int gold_info_font_size = 48;
 		float gold_info_height = 120.0f;
 		float gold_box_x_adjust = 0.0f;
-		float gold_info_x_adjust = 75.0f;
+		float unlocked_label_y_adjust = 75.0f;
 		
 		// On a loss the gold icons and amount shift 30 units left to make room for the reason
 		// text.
@@ -461,7 +461,7 @@ public class FPageGameOver : FUIPage
 			mGOUnlockedItem.AddSimpleConstraintY(90, mGOUnlockedBG, Sides.Middle, Sides.Middle, 0, ScaleControls.SetGraphicWidth);
 			mGoldBox.AddChild(mGOUnlockedItem);
 			mGOUnlockedLabel.AddSimpleConstraintX(120, mGOUnlockedItem, Sides.Center, Sides.Center, 0, ScaleControls.SetGraphicWidth);
-			mGOUnlockedLabel.AddSimpleConstraintY(50, null, Sides.Bottom, Sides.Bottom, gold_info_height-gold_info_x_adjust, ScaleControls.SetGraphicWidth);
+			mGOUnlockedLabel.AddSimpleConstraintY(50, null, Sides.Bottom, Sides.Bottom, gold_info_height-unlocked_label_y_adjust, ScaleControls.SetGraphicWidth);
 			mGoldBox.AddChild(mGOUnlockedLabel);
 			mGOUnlockedItemHelpButton.AddSimpleConstraintX(40, mGOUnlockedItem, Sides.Right, Sides.Right, 16, ScaleControls.SetGraphicWidth);
 			mGOUnlockedItemHelpButton.AddSimpleConstraintY(40, mGOUnlockedItem, Sides.Bottom, Sides.Bottom, 0, ScaleControls.SetGraphicWidth);
@@ -524,7 +524,7 @@ public class FPageGameOver : FUIPage
 		}
 		else
 		{
-        	mMultiUseBoxParent.AddSimpleConstraintX(cMultiUseBoxSize.x, null, Sides.Center, Sides.Left, offset_y, ScaleControls.SetGraphicWidth);
+        	mMultiUseBoxParent.AddSimpleConstraintX(cMultiUseBoxSize.x, null, Sides.Center, Sides.Left, offset_x, ScaleControls.SetGraphicWidth);
 			mMultiUseBoxParent.AddSimpleConstraintY(cMultiUseBoxSize.y, mGoldBox, Sides.Top, Sides.Top, 0, ScaleControls.SetGraphicWidth);
 		}
 		mGODialog.AddChild(mMultiUseBoxParent);
@@ -939,7 +939,7 @@ public class FPageGameOver : FUIPage
 		}
 		
 		float start_offset_t = 0.2f;
-		float button_animation_time = mTimeScaler;
+		float button_animation_time = cTimeScaler;
 		float offset_t = 0.15f;
 		float delay_t = 0.45f;
 		
@@ -980,9 +980,9 @@ public class FPageGameOver : FUIPage
 		// end position.
 		mScoreBox.Position = new Vector2(mScoreBox.Position.x, mScoreBox.Position.y + 600);
 		float score_time = 1.0f;
-		FNodeActionSequence score_seq2 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
+		FNodeActionSequence score_box_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
 		                                                            new FNodeActionTweenPropertyToVector2(score_time * 0.25f, "Position", score_box_end, GoEaseType.BackIn));
-		mScoreBox.AddAction(score_seq2);
+		mScoreBox.AddAction(score_box_seq);
 		start_offset_t += score_time * 0.25f;
 		
 		Vector2 gold_box_end = mGoldBox.Position;
@@ -990,10 +990,10 @@ public class FPageGameOver : FUIPage
 		// The gold box moves and scales in parallel through a spawn. Its slide takes 0.25 seconds
 		// and its elastic scale takes the full second.
 		mGoldBox.Scale = 0;
-		FNodeActionSpawn t = new FNodeActionSpawn(new FNodeActionTweenPropertyToVector2(score_time * 0.25f, "Position", gold_box_end, GoEaseType.BackIn), new FNodeActionTweenPropertyToFloat(score_time, "Scale", 1.0f, GoEaseType.ElasticOut));
-		FNodeActionSequence score_seq3 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
-		                                                            t);
-		mGoldBox.AddAction(score_seq3);
+		FNodeActionSpawn gold_box_anim = new FNodeActionSpawn(new FNodeActionTweenPropertyToVector2(score_time * 0.25f, "Position", gold_box_end, GoEaseType.BackIn), new FNodeActionTweenPropertyToFloat(score_time, "Scale", 1.0f, GoEaseType.ElasticOut));
+		FNodeActionSequence gold_box_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
+		                                                            gold_box_anim);
+		mGoldBox.AddAction(gold_box_seq);
 		start_offset_t += score_time * 0.25f;
 		
 		if(FApp.World != null)
@@ -1017,62 +1017,62 @@ public class FPageGameOver : FUIPage
 			mGOUnlockedBG.Scale = 1;
             // This makes one full turn every 2 seconds, restarting from 0 degrees, while the
             // second tween pulses the scale between 1 and 1.3.
-            var tween = new GoTween(mGOUnlockedBG, 2.0f, new GoTweenConfig()
+            var spin_tween = new GoTween(mGOUnlockedBG, 2.0f, new GoTweenConfig()
 				.floatProp("Rotation", 360.0f)
 				.setIterations(-1, GoLoopType.RestartFromBeginning)
 				.setEaseType(GoEaseType.Linear));
-			Go.addTween(tween);
+			Go.addTween(spin_tween);
 
-            var tween2 = new GoTween(mGOUnlockedBG, 1.0f, new GoTweenConfig()
+            var pulse_tween = new GoTween(mGOUnlockedBG, 1.0f, new GoTweenConfig()
 				.floatProp("Scale", 1.3f)
 				.setIterations(-1, GoLoopType.PingPong)
 				.setEaseType(GoEaseType.SineInOut));
-			Go.addTween(tween2);
+			Go.addTween(pulse_tween);
 		}
 		
-		float score_anim_time = 0.5f;
+		float level_name_time = 0.5f;
 		Vector2 level_shadow_end = mLevelNameShadow.Position;
 		Vector2 level_end = mLevelName.Position;
 		mLevelNameShadow.Position = new Vector2(mLevelNameShadow.Position.x + 1000.0f, mLevelNameShadow.Position.y);
 		mLevelName.Position = new Vector2(mLevelName.Position.x + 1000.0f, mLevelName.Position.y);
-		FNodeActionSequence score_seq4 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
-		                                                            new FNodeActionTweenPropertyToVector2(score_anim_time, "Position", level_shadow_end, GoEaseType.BackIn));
-		mLevelNameShadow.AddAction(score_seq4);
-		FNodeActionSequence score_seq5 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
-		                                                            new FNodeActionTweenPropertyToVector2(score_anim_time, "Position", level_end, GoEaseType.BackIn));
-		mLevelName.AddAction(score_seq5);
-		start_offset_t += score_anim_time;
+		FNodeActionSequence level_shadow_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
+		                                                            new FNodeActionTweenPropertyToVector2(level_name_time, "Position", level_shadow_end, GoEaseType.BackIn));
+		mLevelNameShadow.AddAction(level_shadow_seq);
+		FNodeActionSequence level_name_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
+		                                                            new FNodeActionTweenPropertyToVector2(level_name_time, "Position", level_end, GoEaseType.BackIn));
+		mLevelName.AddAction(level_name_seq);
+		start_offset_t += level_name_time;
 		
 		mMultiUseBoxParent.Position = new Vector2(mMultiUseBoxParent.Position.x+700.0f, mMultiUseBoxParent.Position.y);
-		FNodeActionSequence score_seq6 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
+		FNodeActionSequence multi_use_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t),
 		                                                            new FNodeActionTweenPropertyToVector2(delay_t, "Position", multi_use_end, GoEaseType.BackIn));
-		mMultiUseBoxParent.AddAction(score_seq6);
+		mMultiUseBoxParent.AddAction(multi_use_seq);
 		start_offset_t += delay_t;
 
 		
-        float button_animation_time2 = 0.25f;
+        float bottom_button_time = 0.25f;
 
-		Vector2 main_end_node = mGOMainMenuButton.Position;
-		Vector2 play_end_node = mGOPlayAgainButton.Position;
+		Vector2 main_menu_end = mGOMainMenuButton.Position;
+		Vector2 play_again_end = mGOPlayAgainButton.Position;
 		// Both bottom buttons start 300 units low and fully transparent. They snap to visible in
 		// 0.01 seconds, wait 3 frames, then slide up.
 		mGOMainMenuButton.Position = new Vector2(mGOMainMenuButton.Position.x, mGOMainMenuButton.Position.y - 300.0f);
 		mGOPlayAgainButton.Position = new Vector2(mGOPlayAgainButton.Position.x, mGOPlayAgainButton.Position.y - 300.0f);
 		mGOMainMenuButton.Alpha = 0;
 		mGOPlayAgainButton.Alpha = 0;
-		FNodeActionSequence main_seq7 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t), 
+		FNodeActionSequence main_menu_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t), 
 		                                                        new FNodeActionTweenPropertyToFloat(0.01f, "Alpha", 1.0f, GoEaseType.Linear), 
                                                                 new FNodeActionDelayFrame(3),
-		                                                        new FNodeActionTweenPropertyToVector2(button_animation_time2, "Position", main_end_node, GoEaseType.BackIn));
-		mGOMainMenuButton.AddAction(main_seq7);
+		                                                        new FNodeActionTweenPropertyToVector2(bottom_button_time, "Position", main_menu_end, GoEaseType.BackIn));
+		mGOMainMenuButton.AddAction(main_menu_seq);
 		// The replay button starts 0.25 seconds after the main menu button, which staggers the
 		// two.
-		start_offset_t += button_animation_time2;
-		FNodeActionSequence replay_seq8 = new FNodeActionSequence(new FNodeActionDelay(start_offset_t), 
+		start_offset_t += bottom_button_time;
+		FNodeActionSequence play_again_seq = new FNodeActionSequence(new FNodeActionDelay(start_offset_t), 
 		                                                        new FNodeActionTweenPropertyToFloat(0.01f, "Alpha", 1.0f, GoEaseType.Linear), 
                                                                 new FNodeActionDelayFrame(3),
-		                                                        new FNodeActionTweenPropertyToVector2(button_animation_time2, "Position", play_end_node, GoEaseType.BackIn));
-		mGOPlayAgainButton.AddAction(replay_seq8);
+		                                                        new FNodeActionTweenPropertyToVector2(bottom_button_time, "Position", play_again_end, GoEaseType.BackIn));
+		mGOPlayAgainButton.AddAction(play_again_seq);
 	}
 
 	/// <summary>
