@@ -782,8 +782,7 @@ public class FPageGameOver : FUIPage
 			{
 				mRainFX = new FGameObjectNode("Prefabs/FX/FXDefeat");
 				mRainFX.sortZ = 1000.0f;
-				Vector2 pos = new Vector2(0.0f, Futile.Screen.HalfHeight);
-				mRainFX.Position = pos;
+				mRainFX.Position = new Vector2(0.0f, Futile.Screen.HalfHeight);
 				// The effect removes itself after 120 seconds even if StopRain is never called.
 				mRainFX.BeginLifespan(120.0f);
 				mStage.AddChild(mRainFX);
