@@ -678,8 +678,7 @@ public class FItem : IAnimTagResponder
 				return false;
 			}
 			
-			float d = DistanceToItemFloat(unit);
-			if( d > toolType.MaximumRange ) {
+			if( DistanceToItemFloat(unit) > toolType.MaximumRange ) {
 				return false;
 			}
 		}
@@ -1223,7 +1222,7 @@ public class FItem : IAnimTagResponder
 		}
 	}
 	
-	public virtual void StopWorldWait(string test)
+	public virtual void StopWorldWait(string reason)
 	{
 		if( FApp.World != null ) {
 			FApp.World.StopWaitOnItem();
