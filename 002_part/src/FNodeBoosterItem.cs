@@ -77,9 +77,9 @@ public class FNodeBoosterItem : FNode
 			mToggle.SetForeground("ButtonOn.png");
 			mToggle.HandleRelease += HandleToggleButton;
 		}
-		float unSelectedButtonSize = 48;
-		mToggle.AddSimpleConstraintX(unSelectedButtonSize, null, Sides.Right, Sides.Center, -10);
-		mToggle.AddSimpleConstraintY(unSelectedButtonSize, mBackground, Sides.Bottom, Sides.Bottom);
+		float toggleButtonSize = 48;
+		mToggle.AddSimpleConstraintX(toggleButtonSize, null, Sides.Right, Sides.Center, -10);
+		mToggle.AddSimpleConstraintY(toggleButtonSize, mBackground, Sides.Bottom, Sides.Bottom);
 		
 		// Resets any earlier selection when the tile is reused; the idle effect is removed below
 		// for the same reason.
