@@ -298,38 +298,38 @@ public class FUIUnitPanel : FNode
                 {
                     continue;
                 }
-                FSlicedSprite sp = new FSlicedSprite(string.Concat("ConsumableButtonBG"),
+                FSlicedSprite buttonBG = new FSlicedSprite("ConsumableButtonBG",
                     "ButtonConfirm.png");
-                mConsumableButtonBGs.Add(sp);
+                mConsumableButtonBGs.Add(buttonBG);
 
-                FUIVisualText vt = new FUIVisualText(string.Concat("ConsumableButton", a));
+                FUIVisualText button = new FUIVisualText(string.Concat("ConsumableButton", a));
                 // Data holds the prototype index. The add and press handlers use it to find the
                 // matching entry, so it must stay below cConsumableMenuButtonDataValue.
-                vt.Data = a;
-                vt.SetVisual(pc.VisualDefinition);
+                button.Data = a;
+                button.SetVisual(pc.VisualDefinition);
 
-                FUIButton ab = new FUIButton("ConsumableAddButton");
-                ab.SetBackground("AddButton.png");
-                ab.HandleRelease += HandleAddBut;
-                ab.Data = a;
-                mConsumableAddButtons.Add(ab);
+                FUIButton addButton = new FUIButton("ConsumableAddButton");
+                addButton.SetBackground("AddButton.png");
+                addButton.HandleRelease += HandleAddButton;
+                addButton.Data = a;
+                mConsumableAddButtons.Add(addButton);
 
                 int consumeAmt = FApp.PlayerData.GetConsumableAmount(pc.Name);
                 // Counts above 99 show a localized label instead of the number, which keeps the
                 // text within the button width.
-                if (consumeAmt > 99) { vt.SetText(FLoc.GetString("AmountOneHundredOrMore"), "DimboBodyStroke", cConsumableEntryCountPointSize); }
-                else { vt.SetText(consumeAmt.ToString(), "DimboBodyStroke", 28); }
-                vt.JustifyText(cConsumableEntrySize.x * widescreenMult, cConsumableEntrySize.y * widescreenMult,
+                if (consumeAmt > 99) { button.SetText(FLoc.GetString("AmountOneHundredOrMore"), "DimboBodyStroke", cConsumableEntryCountPointSize); }
+                else { button.SetText(consumeAmt.ToString(), "DimboBodyStroke", 28); }
+                button.JustifyText(cConsumableEntrySize.x * widescreenMult, cConsumableEntrySize.y * widescreenMult,
                     Sides.Right, Sides.Right, 8,
                     Sides.Bottom, Sides.Bottom, -2);
-                vt.AddCollider();
-                vt.HandleRelease += HandleConsumableButton;
-                mConsumableButtons.Add(vt);
+                button.AddCollider();
+                button.HandleRelease += HandleConsumableButton;
+                mConsumableButtons.Add(button);
 
-                FUIConsumableEntry ce = new FUIConsumableEntry();
-                ce.Initialize(this, mConsumablePanel, pc);
+                FUIConsumableEntry entry = new FUIConsumableEntry();
+                entry.Initialize(this, mConsumablePanel, pc);
 
-                mConsumableEntries.Add(ce);
+                mConsumableEntries.Add(entry);
             }
 
         }
@@ -724,7 +724,7 @@ public class FUIUnitPanel : FNode
         {
             // Matched by reference, so the age passed in must be the same instance that StartGame
             // assigned.
-            if ((object)mEntries[a].Age == (object)age)
+            if (mEntries[a].Age == age)
             {
                 // The entry is added back if SyncAge had removed it, so the new item type can be
                 // seen.
@@ -779,7 +779,7 @@ public class FUIUnitPanel : FNode
 
         return mEntries[index];
     }
-    protected void HandleAddBut(FUIButton button, FTouch touch)
+    protected void HandleAddButton(FUIButton button, FTouch touch)
     {
         if (mConsumablePanel == null || button == null)
         {
@@ -798,8 +798,7 @@ public class FUIUnitPanel : FNode
         // Open or close consumables or show the inventory.
         if (button.Data == cConsumableMenuButtonDataValue)
         {
-            bool isOpen = mConsumablePanelIn;
-            if (isOpen)
+            if (mConsumablePanelIn)
             {
                 OpenConsumables();
             }
@@ -816,8 +815,7 @@ public class FUIUnitPanel : FNode
 
     protected void HandleConsumablesBar(FUIButton button, FTouch touch)
     {
-        bool isOpen = mConsumablePanelIn;
-        if (isOpen)
+        if (mConsumablePanelIn)
         {
             OpenConsumables();
         }
@@ -850,8 +848,7 @@ public class FUIUnitPanel : FNode
     protected void HandleConsumablePanelCollider(FUICollider collider, FTouch touch)
     {
         if (mConsumablePanel == null) { return; }
-        bool isOpen = mConsumablePanelIn;
-        if (isOpen)
+        if (mConsumablePanelIn)
         {
             OpenConsumables();
         }
@@ -889,8 +886,7 @@ public class FUIUnitPanel : FNode
             }
             mConsumablePanel.StopAllActions();
             // The panel slides back to the captured in position over 0.1 seconds.
-            FNodeActionTweenPropertyToVector2 ini = new FNodeActionTweenPropertyToVector2(0.1f, "Position", mConsumablePanelInPosition, GoEaseType.QuadInOut);
-            mConsumablePanel.AddAction(ini);
+            mConsumablePanel.AddAction(new FNodeActionTweenPropertyToVector2(0.1f, "Position", mConsumablePanelInPosition, GoEaseType.QuadInOut));
             mConsumablePanelIn = true;
         }
     }
@@ -933,8 +929,7 @@ public class FUIUnitPanel : FNode
         FApp.SoundManager.PlaySoundSet("UIMenuRiseFast");
         mConsumablePanel.StopAllActions();
         FNodeActionSequence seq = new FNodeActionSequence();
-        FNodeActionTweenPropertyToVector2 ini = new FNodeActionTweenPropertyToVector2(0.1f, "Position", mConsumablePanelOutPosition, GoEaseType.QuadInOut);
-        seq.AddAction(ini);
+        seq.AddAction(new FNodeActionTweenPropertyToVector2(0.1f, "Position", mConsumablePanelOutPosition, GoEaseType.QuadInOut));
         // The tutorial popup is queued after the slide finishes, and only when the objectives page
         // is not covering the game.
         if(FApp.HUD.PageGame.TeachingWildcard && !FApp.HUD.PageOpen(FApp.HUD.PageObjectives))
