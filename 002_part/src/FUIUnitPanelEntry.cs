@@ -79,8 +79,8 @@ public class FUIUnitPanelEntry : FNode {
         }
     }
 
-    public void Initialize(FUIUnitPanel up) {
-        mUnitPanel = up;
+    public void Initialize(FUIUnitPanel unitPanel) {
+        mUnitPanel = unitPanel;
 
         Name = "PanelItem";
     }
@@ -187,13 +187,13 @@ public class FUIUnitPanelEntry : FNode {
         if (Mode == Modes.Age && mAgeProgressBar != null && mAgeReminderTurn < 0 && mAge != null) {
             mAgeProgressBar.SetPercentage(mAge.GetProgress(), false, false);
             // If the progress is full, swap out the art to call attention to the fact the visible has changed.
-            bool temp = false;
+            bool ageReached = false;
             if (FApp.World != null && FApp.World.ControlPlayer != null && FApp.World.ControlPlayer.Age >= mAge.ID) {
-                temp = true;
+                ageReached = true;
             }
             // Full progress alone is not enough. The player's age must also have reached this
             // age's ID before the art swaps to the nub and the reminder starts.
-            if (Mathf.Abs(mAge.GetProgress() - 1) < float.Epsilon && mAgeSpriteBackground != null && temp) {
+            if (Mathf.Abs(mAge.GetProgress() - 1) < float.Epsilon && mAgeSpriteBackground != null && ageReached) {
                 float scale = 1;
                 if (Futile.Screen.IsWidescreen()) {
                     scale = FPageGame.cWidescreenUpScale;
@@ -380,8 +380,7 @@ public class FUIUnitPanelEntry : FNode {
         float scale = 1;
         float boardUnitOffsetY = FUIUnitPanel.cEntryHorizontalUnitOffset.y;
         if (Futile.Screen.IsWidescreen()) {
-            LayoutStyles styles = FApp.HUD.PageGame.LayoutStyle;
-            if (styles == LayoutStyles.Vertical) {
+            if (FApp.HUD.PageGame.LayoutStyle == LayoutStyles.Vertical) {
                 // Vertical layout keeps 30% of the widescreen upscale's extra size and horizontal
                 // keeps 70%. With an upscale of 1.5 this gives 1.15 and 1.35. HandleResize must
                 // use the same factors.
@@ -438,12 +437,12 @@ public class FUIUnitPanelEntry : FNode {
         }
     }
 
-    public void Select(bool v, bool force = false) {
-        if (mSelected == v && !force) {
+    public void Select(bool selected, bool force = false) {
+        if (mSelected == selected && !force) {
             return;
         }
 
-        mSelected = v;
+        mSelected = selected;
     }
 
     public override void HandleResize() {
@@ -459,8 +458,7 @@ public class FUIUnitPanelEntry : FNode {
             float scale = 1;
             float boardUnitOffsetY = FUIUnitPanel.cEntryHorizontalUnitOffset.y;
             if (Futile.Screen.IsWidescreen()) {
-                LayoutStyles styles = FApp.HUD.PageGame.LayoutStyle;
-                if (styles == LayoutStyles.Vertical) {
+                if (FApp.HUD.PageGame.LayoutStyle == LayoutStyles.Vertical) {
                     scale = ((FPageGame.cWidescreenUpScale - 1) * 0.3f) + 1;
                 } else {
                     scale = ((FPageGame.cWidescreenUpScale - 1) * 0.7f) + 1;
