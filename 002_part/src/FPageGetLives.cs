@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -73,13 +72,13 @@ public class FPageGetLives : FUIPage {
         
         base.Initialize();
         
-        FUICollider glCollider = new FUICollider("GetLivesCollider", false);
+        FUICollider screenCollider = new FUICollider("GetLivesCollider", false);
         // A full-screen collider sits behind the dialog so touches outside it do not reach lower
         // pages.
-        glCollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-        glCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
-        glCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
-        AddChild(glCollider);
+        screenCollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
+        screenCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
+        screenCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
+        AddChild(screenCollider);
         
         mDialog = new FNode("GetLivesDialog");
         mDialog.AddSimpleConstraintX(dialogWidth, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
@@ -194,7 +193,7 @@ public class FPageGetLives : FUIPage {
         if(showLivesTimer) {
             mBuyButton = new FGetLivesButton("Button0");
             mBuyButton.SetBackground("ButtonConfirm.png");
-            mBuyButton.HandleRelease += new Action<FUIButton,FTouch>(HandleBuyButton);
+            mBuyButton.HandleRelease += HandleBuyButton;
             
             mBuyButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
             mBuyButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
@@ -217,7 +216,7 @@ public class FPageGetLives : FUIPage {
         if(!FConfig.DisableFacebook) {
             mAskButton = new FGetLivesButton("Button0");
             mAskButton.SetBackground("ButtonConfirm.png");
-            mAskButton.HandleRelease += new Action<FUIButton,FTouch>(HandleAskButton);
+            mAskButton.HandleRelease += HandleAskButton;
             
             mAskButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
             mAskButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
@@ -233,7 +232,7 @@ public class FPageGetLives : FUIPage {
         if(maxLivesIapPack != null) {
             mMaxLivesButton = new FGetLivesButton("Button0");
             mMaxLivesButton.SetBackground("ButtonConfirm.png");
-            mMaxLivesButton.HandleRelease += new Action<FUIButton,FTouch>(HandleMaxLivesButton);
+            mMaxLivesButton.HandleRelease += HandleMaxLivesButton;
             
             mMaxLivesButton.AddConstraint(FNode.Sides.Left, mDialog, FNode.Sides.Left, 35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
             mMaxLivesButton.AddConstraint(FNode.Sides.Right, mDialog, FNode.Sides.Right, -35, FNode.ScaleControls.InsideLimitsWhenScalingUp);
@@ -244,17 +243,17 @@ public class FPageGetLives : FUIPage {
             
             mMaxLivesButton.AddIconAndLabel("IconCurrencyLife.png", FLoc.Format("GetLives.MaxLives", maxLivesIapPack.ItemCount));
             
-            FLabel plusSignLabel = new FLabel("DimboBodyStroke", FLoc.Format("GetLives.NumLives", maxLivesIapPack.ItemCount));
-            plusSignLabel.PointSize = 48f;
-            plusSignLabel.AddSimpleConstraintX(40, null, FNode.Sides.Right, FNode.Sides.Right, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
-            plusSignLabel.AddSimpleConstraintY(40, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
-            mMaxLivesButton.Icon.AddChild(plusSignLabel);
+            FLabel maxLivesCountLabel = new FLabel("DimboBodyStroke", FLoc.Format("GetLives.NumLives", maxLivesIapPack.ItemCount));
+            maxLivesCountLabel.PointSize = 48f;
+            maxLivesCountLabel.AddSimpleConstraintX(40, null, FNode.Sides.Right, FNode.Sides.Right, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
+            maxLivesCountLabel.AddSimpleConstraintY(40, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
+            mMaxLivesButton.Icon.AddChild(maxLivesCountLabel);
         }
         
         mOKButton = new FUIButton("OKButton");
         mOKButton.SetBackground("ButtonConfirm.png");
         mOKButton.SetText(FLoc.GetString("OkButton"), "DimboBodyStroke", 48, float.MinValue);
-        mOKButton.HandleRelease += new Action<FUIButton,FTouch>(HandleCancelButton);
+        mOKButton.HandleRelease += HandleCancelButton;
         mOKButton.AddSimpleConstraintX(164, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0, FNode.ScaleControls.InsideLimitsWhenScalingUp);
         // Anchored to the dialog's bottom rather than to lastNode, so the dialog height must leave
         // room for the stacked buttons above it.
