@@ -21,7 +21,7 @@ public class FStoreItem : FUIScrollListItem
 	protected FUICollider mCollider;
 	protected FStoreItemButton mCostButton;
 	protected FSprite mOwnedCheckmark;
-    protected FUIButton mStortIconAnoutButton;
+    protected FUIButton mInfoButton;
 
 	protected StoreItemTypes mStoreItemType = StoreItemTypes.None;
 	protected FConsumableProto mConsumable = null;
@@ -64,18 +64,18 @@ public class FStoreItem : FUIScrollListItem
 		mCollider.AddSimpleConstraintY(size.y, null, FNode.Sides.Middle, FNode.Sides.Middle);
 		AddChild(mCollider);
 
-		float mNameSize = size.x * 0.8f;
-		float mNamePointSize = 32;
+		float nameSize = size.x * 0.8f;
+		float namePointSize = 32;
 
 		if(mName == null)
 		{
 			mName = new FLabel("DimboBody", string.Empty);
 			mName.Color = FLoc.GetFontColor("DialogBG01.DefaultTitle");
-			mName.PointSize = mNamePointSize;
-			mName.ShrinkToFitContainer(true, mNamePointSize, 14);
+			mName.PointSize = namePointSize;
+			mName.ShrinkToFitContainer(true, namePointSize, 14);
 		}
-		mName.AddSimpleConstraintX(mNameSize, null, FNode.Sides.Center, FNode.Sides.Center);
-		mName.AddSimpleConstraintY(mNamePointSize, null, FNode.Sides.Top, FNode.Sides.Top, -15);
+		mName.AddSimpleConstraintX(nameSize, null, FNode.Sides.Center, FNode.Sides.Center);
+		mName.AddSimpleConstraintY(namePointSize, null, FNode.Sides.Top, FNode.Sides.Top, -15);
 		mPanel.AddChild(mName);
 		
 		if(mOwnedCheckmark == null)
@@ -98,26 +98,26 @@ public class FStoreItem : FUIScrollListItem
 		mCostButton.AddSimpleConstraintY(size.y * mCostButtonSizeMultiplier.y, null, FNode.Sides.Bottom, FNode.Sides.Bottom);
 		AddChild(mCostButton);
 
-        if (mStortIconAnoutButton == null)
+        if (mInfoButton == null)
         {
-            mStortIconAnoutButton = new FUIButton("GOUnlockedItemHelp");
-            mStortIconAnoutButton.SetColliderSizeScale(3.5f,3.5f);
-            mStortIconAnoutButton.SetBackground("ButtonInternal.png",40,40);
-            mStortIconAnoutButton.SetText(FLoc.GetString("InfoButton"), "DimboBody", 32f);
-			mStortIconAnoutButton.JustifyText(FNode.Sides.Center, FNode.Sides.Middle);
-			mStortIconAnoutButton.HandleRelease += HandleStortIconAnoutButtonButton;
+            mInfoButton = new FUIButton("GOUnlockedItemHelp");
+            mInfoButton.SetColliderSizeScale(3.5f,3.5f);
+            mInfoButton.SetBackground("ButtonInternal.png",40,40);
+            mInfoButton.SetText(FLoc.GetString("InfoButton"), "DimboBody", 32f);
+			mInfoButton.JustifyText(FNode.Sides.Center, FNode.Sides.Middle);
+			mInfoButton.HandleRelease += HandleInfoButton;
         }
-        mStortIconAnoutButton.AddSimpleConstraintX(40f, mCostButton, FNode.Sides.Right, FNode.Sides.Right, -10);
+        mInfoButton.AddSimpleConstraintX(40f, mCostButton, FNode.Sides.Right, FNode.Sides.Right, -10);
         // Vertically 150 units above the cost button's middle, so the info button sits near the
         // panel top; it is never added as a child here.
-        mStortIconAnoutButton.AddSimpleConstraintY(40f, mCostButton, FNode.Sides.Middle, FNode.Sides.Middle, 150);
+        mInfoButton.AddSimpleConstraintY(40f, mCostButton, FNode.Sides.Middle, FNode.Sides.Middle, 150);
 	}
 	
-	public void InitializeUpgrade(FUpgrade upgrade, Vector2 mScrollListItemSize)
+	public void InitializeUpgrade(FUpgrade upgrade, Vector2 itemSize)
 	{
 		mStoreItemType = StoreItemTypes.Upgrade;
 		
-        Initialize(mScrollListItemSize);
+        Initialize(itemSize);
 		SetVisual(upgrade.VisualDefinition);
 		// The button width passed here must match the width constraint set for mCostButton in
 		// Initialize.
@@ -139,19 +139,19 @@ public class FStoreItem : FUIScrollListItem
 		}
 	}
 	
-	public void InitializeIAP(FIAPPack pack, Vector2 mScrollListItemSize)
+	public void InitializeIAP(FIAPPack pack, Vector2 itemSize)
 	{
 		mStoreItemType = StoreItemTypes.IAP;
 		
-		Initialize(mScrollListItemSize);
+		Initialize(itemSize);
         // A missing icon falls back to a default sprite, and ".png" is appended when the name
         // lacks it.
-        string mPackIcon = string.IsNullOrEmpty(pack.Icon) ? "PurchaseGold02.png" : pack.Icon;
-        if (!mPackIcon.EndsWith(".png"))
-            mPackIcon += ".png";
+        string packIcon = string.IsNullOrEmpty(pack.Icon) ? "PurchaseGold02.png" : pack.Icon;
+        if (!packIcon.EndsWith(".png"))
+            packIcon += ".png";
         // Releases the previous visual first, as SetVisual does.
         FVisualDefinition.ReleaseNode(mItemVisual);
-        mItemVisual = new FSprite("StoreIAPVisual", mPackIcon);
+        mItemVisual = new FSprite("StoreIAPVisual", packIcon);
         mItemVisual.AddSimpleConstraintX(FStoreItem.mItemPicSize, null, FNode.Sides.Center, FNode.Sides.Center);
         mItemVisual.AddSimpleConstraintY(FStoreItem.mItemPicSize, null, FNode.Sides.Bottom, FNode.Sides.Bottom, 30f);
 		mPanel.AddChild(mItemVisual);
@@ -181,11 +181,11 @@ public class FStoreItem : FUIScrollListItem
 		}
 	}
 
-	public void InitializeConsumable(FConsumableProto pc, Vector2 mScrollListItemSize)
+	public void InitializeConsumable(FConsumableProto pc, Vector2 itemSize)
 	{
 		mStoreItemType = StoreItemTypes.Consumable;
 
-		Initialize(mScrollListItemSize);
+		Initialize(itemSize);
 		SetVisual(pc.VisualDefinition);
 		mCostButton.AddIcon("IconCurrencyGold.png", 35, 5, mPanelSize.x * mCostButtonSizeMultiplier.x);
 		mName.Text = pc.VisibleName;
@@ -231,7 +231,7 @@ public class FStoreItem : FUIScrollListItem
 		mItemVisual.SetAnimSpeed(animSpeed, true);
 	}
 
-    protected void HandleStortIconAnoutButtonButton(FUIButton button, FTouch touch)
+    protected void HandleInfoButton(FUIButton button, FTouch touch)
 	{
 		GenericHandlePress(touch);
 	}
