@@ -208,20 +208,20 @@ public class FPageAbout : FUIPage
 			mTopPattern.Alpha = 0.6f;
 		}
 
-		float tile = 216.0f;
+		float tileWidth = 216.0f;
 		float patternWidth = 680.0f;
 		// Tile width is adjusted so a whole number of tiles spans the pattern: 680 / 216 truncates
 		// to 3 tiles, so each becomes about 226.7 wide.
-		int numTiles = (int)(patternWidth / tile);
-		tile = patternWidth / numTiles;
+		int numTiles = (int)(patternWidth / tileWidth);
+		tileWidth = patternWidth / numTiles;
 		
 		mTopPattern.ClearBackground();
-		mTopPattern.SetBackground("DialogPattern.png", 75.0f, tile, new Vector2(1.0f, numTiles));
+		mTopPattern.SetBackground("DialogPattern.png", 75.0f, tileWidth, new Vector2(1.0f, numTiles));
 		mTopPattern.AddSimpleConstraintX(patternWidth,
 										 null,
 										 FNode.Sides.Center,
 										 FNode.Sides.Center,
-										 patternWidth * -0.5f + tile * 0.5f,
+										 patternWidth * -0.5f + tileWidth * 0.5f,
 										 FNode.ScaleControls.Edges);
 		mTopPattern.AddSimpleConstraintY(75.0f,
 										 null,
@@ -348,35 +348,34 @@ public class FPageAbout : FUIPage
 				// ignoring case, are listed.
 				if (string.IsNullOrEmpty(category)) continue;
 
-				string categoryCheck = "About";
-				if (string.Compare(category, categoryCheck, StringComparison.OrdinalIgnoreCase) == 0)
+				if (string.Compare(category, "About", StringComparison.OrdinalIgnoreCase) == 0)
 				{
-					string titleCheck = child.GetAttrib("Title");
+					string title = child.GetAttrib("Title");
 					string titleLoc = child.GetAttrib("LocTitle");
 
 					// A literal Title takes precedence; the localized key is used only when Title
 					// is empty.
-					if (!titleCheck.Valid() && titleLoc.Valid())
+					if (!title.Valid() && titleLoc.Valid())
 					{
-						titleCheck = FLoc.GetString(titleLoc);
+						title = FLoc.GetString(titleLoc);
 					}
 
-					string textCheck = child.GetAttrib("Text");
+					string text = child.GetAttrib("Text");
 					string textLoc = child.GetAttrib("LocText");
 
-					if (!textCheck.Valid() && textLoc.Valid())
+					if (!text.Valid() && textLoc.Valid())
 					{
-						textCheck = FLoc.GetString(textLoc);
+						text = FLoc.GetString(textLoc);
 					}
 
-					if (!string.IsNullOrEmpty(textCheck)) // RegEx used to unescape quotes, etc
+					if (!string.IsNullOrEmpty(text)) // RegEx used to unescape quotes, etc
 					{
-						textCheck = Regex.Unescape(textCheck);
+						text = Regex.Unescape(text);
 					}
 
 					FAboutListItem item = new FAboutListItem();
 					item.Initialize();
-					item.SetData(mScrollListItemSize, titleCheck, textCheck, mBetweenItemSpacing);
+					item.SetData(mScrollListItemSize, title, text, mBetweenItemSpacing);
 					mScrollList.AddItem(item);
 				}
 			}
