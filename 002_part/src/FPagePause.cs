@@ -28,11 +28,11 @@ public class FPagePause : FUIPage
         base.Initialize();
 
         // Full-screen collider behind the dialog so touches do not reach the paused game.
-        FUICollider back = new FUICollider("Pause");
-        back.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
-        back.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.IntScaleAndFloat);
-        back.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.IntScaleAndFloat);
-        AddChild(back);
+        FUICollider screenCollider = new FUICollider("Pause");
+        screenCollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width), Mathf.FloorToInt(Futile.Screen.Height));
+        screenCollider.AddSimpleConstraintX(Futile.Screen.Width, null, FNode.Sides.Center, FNode.Sides.Center, 0, FNode.ScaleControls.IntScaleAndFloat);
+        screenCollider.AddSimpleConstraintY(Futile.Screen.Height, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.IntScaleAndFloat);
+        AddChild(screenCollider);
 
 
         mDialog = new FNode("DialogPause");
@@ -108,13 +108,13 @@ public class FPagePause : FUIPage
         restart.AddSimpleConstraintY(96, resume, FNode.Sides.Top, FNode.Sides.Bottom, 16, FNode.ScaleControls.IntScaleAndFloat);
         mDialog.AddChild(restart);
 
-        FUIButton mainm = new FUIButton("MainMenu");
-        mainm.SetBackground("ButtonConfirm.png", 96.0f, 96.0f, "");
-        mainm.SetForeground("UIHome.png", 64.0f, 64.0f, 1.0f);
-        mainm.HandleRelease += HandleMainMenuButton;
-        mainm.AddSimpleConstraintX(96, dialogBackground, FNode.Sides.Center, FNode.Sides.Right, -76, FNode.ScaleControls.IntScaleAndFloat);
-        mainm.AddSimpleConstraintY(96, restart, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.IntScaleAndFloat);
-        mDialog.AddChild(mainm);
+        FUIButton mainMenu = new FUIButton("MainMenu");
+        mainMenu.SetBackground("ButtonConfirm.png", 96.0f, 96.0f, "");
+        mainMenu.SetForeground("UIHome.png", 64.0f, 64.0f, 1.0f);
+        mainMenu.HandleRelease += HandleMainMenuButton;
+        mainMenu.AddSimpleConstraintX(96, dialogBackground, FNode.Sides.Center, FNode.Sides.Right, -76, FNode.ScaleControls.IntScaleAndFloat);
+        mainMenu.AddSimpleConstraintY(96, restart, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.IntScaleAndFloat);
+        mDialog.AddChild(mainMenu);
 
         FUIButton options = new FUIButton("Options");
         options.SetBackground("ButtonConfirm.png", 96.0f, 96.0f, "");
@@ -241,7 +241,7 @@ public class FPagePause : FUIPage
         Yodo1Manage.Yodo1_Pause = false;
     }
 
-    protected void ConfirmMainMenu(int foo)
+    protected void ConfirmMainMenu(int unused)
     {
         if(FApp.World != null)
         {
@@ -290,7 +290,7 @@ public class FPagePause : FUIPage
                                  FLoc.GetString("NoButton"));
     }
 
-    protected void ConfirmRestart(int foo)
+    protected void ConfirmRestart(int unused)
     {
         FCampaignLevel level = FApp.CampaignManager.GetLevel(FApp.World.Name);
         // Replaying a life-gated level spends a life up front; if none is available no restart
