@@ -227,10 +227,10 @@ public class FUIUnitPanel : FNode
             mTeachingColliderConsumables = new FUICollider("UIUnitPanelTeachingColliderConsumables", false);
             mTeachingColliderConsumables.SignalPress += HandleTeachingPanelCollider;
         }
-        Vector2 tColliderConSize = new Vector2(mConsumablePanelSize.x + 15, mConsumablePanelSize.y + 60);
-        mTeachingColliderConsumables.AddSimpleConstraintX(tColliderConSize.x, null, Sides.CenterX, Sides.CenterX);
-        mTeachingColliderConsumables.AddSimpleConstraintY(tColliderConSize.y, null, Sides.CenterY, Sides.CenterY);
-        mTeachingColliderConsumables.SetSize(Mathf.FloorToInt(tColliderConSize.x), Mathf.FloorToInt(tColliderConSize.y));
+        Vector2 teachingColliderSize = new Vector2(mConsumablePanelSize.x + 15, mConsumablePanelSize.y + 60);
+        mTeachingColliderConsumables.AddSimpleConstraintX(teachingColliderSize.x, null, Sides.CenterX, Sides.CenterX);
+        mTeachingColliderConsumables.AddSimpleConstraintY(teachingColliderSize.y, null, Sides.CenterY, Sides.CenterY);
+        mTeachingColliderConsumables.SetSize(Mathf.FloorToInt(teachingColliderSize.x), Mathf.FloorToInt(teachingColliderSize.y));
 
         if (mConsumablePanelCollider == null)
         {
