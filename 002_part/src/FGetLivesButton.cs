@@ -72,11 +72,11 @@ public class FGetLivesButton : FUIButton {
     /// Forwards the shrink request to the label as well, since it is not the base button's own
     /// text.
     /// </summary>
-    public override void TextShrinkToFitContainer(bool which, float ptSize) {
-        base.TextShrinkToFitContainer(which, ptSize);
+    public override void TextShrinkToFitContainer(bool shrink, float ptSize) {
+        base.TextShrinkToFitContainer(shrink, ptSize);
         if (mButtonLabel != null) {
             mButtonLabel.PointSize = ptSize;
-            mButtonLabel.ShrinkToFitContainer(which, ptSize, 14);
+            mButtonLabel.ShrinkToFitContainer(shrink, ptSize, 14);
         }
     }
     
