@@ -3092,7 +3092,7 @@ public class FWorld : MonoBehaviour
 		}
 
 		if ( moveTime > 0.0f ) {
-			bool horizontal = false;
+			bool vertical = false;
 			float skew = 0.0f;
 			
 			// The skew direction follows horizontal travel. If x does not change, the move is
@@ -3104,7 +3104,7 @@ public class FWorld : MonoBehaviour
 				skew = cSwapSkew;
 			}
 			else {
-				horizontal = true;
+				vertical = true;
 			}
 
 			a.Node.Position = startLoc;
@@ -3113,7 +3113,7 @@ public class FWorld : MonoBehaviour
 			c.append( t );
 			c.play();
 			
-			if ( horizontal ) {
+			if ( vertical ) {
 				GoTween t1 = new GoTween( a.Node, 0.5f * moveTime,
 					new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 				GoTween t2 = new GoTween( a.Node, 0.5f * moveTime,
@@ -3142,7 +3142,7 @@ public class FWorld : MonoBehaviour
 				c.append( t );
 				c.play();
 				
-				if ( horizontal ) {
+				if ( vertical ) {
 					GoTween t1 = new GoTween( b.Node, 0.5f * moveTime,
 						new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 					GoTween t2 = new GoTween( b.Node, 0.5f * moveTime,
@@ -3266,7 +3266,7 @@ public class FWorld : MonoBehaviour
 			bLoc = GetVisualPosition( new Vector3( bTile.Point.x + 0.5f, bTile.Point.y + 0.5f, 0.0f ) );
 		}
 
-		bool horizontal = false;
+		bool vertical = false;
 		float skew = 0.0f;
 		
 		if ( aLoc.x > bLoc.x ) {
@@ -3276,7 +3276,7 @@ public class FWorld : MonoBehaviour
 			skew = cSwapSkew;
 		}
 		else {
-			horizontal = true;
+			vertical = true;
 		}
 
 		GoTween ta = new GoTween( a.Node, moveTime, new GoTweenConfig().vector2Prop( "Position", bLoc ).setEaseType( GoEaseType.QuadInOut ) );
@@ -3285,7 +3285,7 @@ public class FWorld : MonoBehaviour
 		c.append( ta ).append( tb );
 		c.play();
 
-		if ( horizontal ) {
+		if ( vertical ) {
 			GoTween t1 = new GoTween( a.Node, 0.5f * moveTime,
 				new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 			GoTween t2 = new GoTween( a.Node, 0.5f * moveTime,
@@ -3321,7 +3321,7 @@ public class FWorld : MonoBehaviour
 			c.append( ta ).append( tb );
 			c.play();
 			
-			if ( horizontal ) {
+			if ( vertical ) {
 				GoTween t1 = new GoTween( b.Node, 0.5f * moveTime,
 					new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 				GoTween t2 = new GoTween( b.Node, 0.5f * moveTime,
@@ -6716,7 +6716,7 @@ public class FWorld : MonoBehaviour
 			mRenderStage.Position = mRenderStageCenter;
 		}
 
-		float newWidth = TileSize.x;
+		float oldWidth = TileSize.x;
 		
 		if ( FApp.HUD.Portrait ) {
 			TileSize = cTallPortaitTileSize;
@@ -6725,7 +6725,7 @@ public class FWorld : MonoBehaviour
 			TileSize = cLandscapeTileSize;
 		}
 		
-		if ( Mathf.Abs( TileSize.x - newWidth ) < float.Epsilon ) {
+		if ( Mathf.Abs( TileSize.x - oldWidth ) < float.Epsilon ) {
 			return;
 		}
 
