@@ -3677,7 +3677,7 @@ public class FWorld : MonoBehaviour
 		Vector2 tileVec1 = GetVisualPosition( new Vector2( tile1.Point.x + 0.5f, tile1.Point.y + 0.5f ) );
 		
 		float v1 = ( oldPos - tileVec1 ).magnitude;
-		float tempTotalVectorValue = v1;
+		float fallDistance = v1;
 		
 		float t1Time = fallTime * v1;
 		
@@ -3710,7 +3710,7 @@ public class FWorld : MonoBehaviour
 			Vector2 tileVec2 = GetVisualPosition( new Vector2( tile2.Point.x + 0.5f, tile2.Point.y + 0.5f ) );
 			float v2 = ( tileVec1 - tileVec2 ).magnitude;
 			
-			tempTotalVectorValue += v2;
+			fallDistance += v2;
 			
 			float t2Time = fallTime * v2;
 			GoTweenConfig gtc = new GoTweenConfig().vector2Prop( "Position", tileVec2 );
@@ -3732,10 +3732,10 @@ public class FWorld : MonoBehaviour
 		// Bounce height and time scale with fall distance, where 9 tile widths gives the maximum.
 		// With an 80 px tile and a 160 px fall, the fraction is 160/720 ≈ 0.22, and height 15..45
 		// gives about 21.7.
-		bounceHeight += ( MaximumBounceHeight - MinimumBounceHeight ) * tempTotalVectorValue / ( 9.0f * TileSize.x );
+		bounceHeight += ( MaximumBounceHeight - MinimumBounceHeight ) * fallDistance / ( cMaxTiles * TileSize.x );
 		
 		float bounceTime = MinimumBounceTime;
-		bounceTime += ( MaximumBounceTime - MinimumBounceTime ) * tempTotalVectorValue / ( 9.0f * TileSize.x );
+		bounceTime += ( MaximumBounceTime - MinimumBounceTime ) * fallDistance / ( cMaxTiles * TileSize.x );
 		
 		Vector2 upBouncePosition = new Vector2( newPos.x, newPos.y + bounceHeight );
 		
@@ -3838,8 +3838,8 @@ public class FWorld : MonoBehaviour
 		FItemType item = null;
 		int shuffleIndex = -1;
 
-		// foo only counts attempts. Each attempt draws a new candidate.
-		for ( int foo = 0; foo < 1000; ++foo ) {
+		// Each attempt draws a new candidate.
+		for ( int attempt = 0; attempt < 1000; ++attempt ) {
 			item = null;
 			
 			if ( useShuffleItems ) {
