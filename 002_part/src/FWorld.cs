@@ -616,7 +616,7 @@ public class FWorld : MonoBehaviour
 				if ( player.IsHuman ) {
 					// Civilization perks add extra turns and starting power, but only for the
 					// human player.
-					player.AdjustResourceAmount( "Turns", Mathf.RoundToInt( (float)( FApp.PlayerCiv.NumberOfExtraTurns ) ) );
+					player.AdjustResourceAmount( "Turns", Mathf.RoundToInt( FApp.PlayerCiv.NumberOfExtraTurns ) );
 					player.AdjustResourceAmount( "Power", Mathf.RoundToInt( FApp.PlayerCiv.StartGameWithAPower ) );
 					FApp.HUD.PageGame.UpdateResources = true;
 				}
@@ -639,7 +639,7 @@ public class FWorld : MonoBehaviour
 				sizeY = element.GetAttrib( "Y", 1 );
 				// Centre in tile units. An 8x9 map gives (4, 4.5), which GetVisualPosition treats
 				// as the origin.
-				CenterOfWorld = new Vector3( (float) sizeX / 2.0f, (float) sizeY / 2.0f, 0.0f );
+				CenterOfWorld = new Vector3( sizeX / 2.0f, sizeY / 2.0f, 0.0f );
 			}
 			else if ( element.Name == "Music" ) {
 				Music = element.GetAttrib( "Name" );
@@ -777,8 +777,7 @@ public class FWorld : MonoBehaviour
 			else if ( element.Name == "LootTable" ) {
 				FLootTable newLootTable = new FLootTable();
 				
-				bool tmpBool = newLootTable.LoadXml( element );
-				if ( tmpBool == true ) {
+				if ( newLootTable.LoadXml( element ) ) {
 					bool applyToLevel = false;
 					// An unnamed loot table becomes this level's table under a generated name. A
 					// named table is only registered globally and does not change LootTable.
@@ -806,8 +805,7 @@ public class FWorld : MonoBehaviour
 			else if ( element.Name == "StartLootTable" ) {
 				FLootTable newLootTable = new FLootTable();
 				
-				bool tmpBool = newLootTable.LoadXml( element );
-				if ( tmpBool == true ) {
+				if ( newLootTable.LoadXml( element ) ) {
 					bool applyToLevel = false;
 					if ( FUtil.Valid( newLootTable.Name ) == false ) {
 						newLootTable.Name = mName + "StartLoot";
@@ -1959,7 +1957,7 @@ public class FWorld : MonoBehaviour
 			int turnsRemaining = ControlPlayer.Resources.GetAmount( "Turns" );
 			if ( turnsRemaining > 0 ) {
 				// Remaining turns become score. 3 turns at 1000 per turn add 3000.
-				int bonusScore = Mathf.FloorToInt( (float) ( BonusScorePerTurn * turnsRemaining ) );
+				int bonusScore = Mathf.FloorToInt( BonusScorePerTurn * turnsRemaining );
 				ControlPlayer.Score += bonusScore;
 				ControlPlayer.BonusScore = bonusScore;
 			}
@@ -1982,8 +1980,7 @@ public class FWorld : MonoBehaviour
 		
 		// Attempts and analytics are recorded only when play went past the first round.
 		if ( ( OnFirstRound == false ) && ( levelStat != null ) ) {
-			bool win = ( reason == OverStates.Win ) ? true : false;
-			FApp.PlayerData.AddLevelAttempt( levelStat.Name, win );
+			FApp.PlayerData.AddLevelAttempt( levelStat.Name, reason == OverStates.Win );
 		}
 		
 		int newHighScore = 0;
@@ -2514,8 +2511,7 @@ public class FWorld : MonoBehaviour
 			return;
 		}
 		
-		FPowerEntry pe = null;
-		pe = unit.GetPower( FPowerEntry.Modes.Manual );
+		FPowerEntry pe = unit.GetPower( FPowerEntry.Modes.Manual );
 		
 		if ( pe == null ) {
 			pe = unit.GetPower( FPowerEntry.Modes.Automatic );
@@ -5935,7 +5931,7 @@ public class FWorld : MonoBehaviour
 		
 		mAlreadyShuffling = true;
 
-		FUIPage page = FApp.HUD.OpenOkDialog( FLoc.GetString( "ShuffleTitle" ), FLoc.GetString( "ShuffleExplanation" ), new System.Action( DelayedShuffleBoard ) );
+		FApp.HUD.OpenOkDialog( FLoc.GetString( "ShuffleTitle" ), FLoc.GetString( "ShuffleExplanation" ), DelayedShuffleBoard );
 		
 		FStat.ForcedShuffles.Add( 1 );
 		mPostShuffleAction = postShuffleAction;
