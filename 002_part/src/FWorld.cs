@@ -729,9 +729,9 @@ public class FWorld : MonoBehaviour
 
 				// An AgeLimit naming an unknown age leaves the previous value unchanged. A missing
 				// attribute resets it to 4.
-				string TmpAgeLimit = element.GetAttrib( "AgeLimit", string.Empty );
-				if ( FUtil.Valid( TmpAgeLimit ) ) {
-					FAge ageType = FApp.AgeManager.GetAge( TmpAgeLimit );
+				string ageLimitName = element.GetAttrib( "AgeLimit", string.Empty );
+				if ( FUtil.Valid( ageLimitName ) ) {
+					FAge ageType = FApp.AgeManager.GetAge( ageLimitName );
 					if ( ageType != null ) {
 						AgeLimit = ageType.ID;
 					}
@@ -2107,17 +2107,17 @@ public class FWorld : MonoBehaviour
 
 			FApp.ConsumableManager.AddLevelStats( complexData );
 			
-			FLevelInfo linfo = FApp.PlayerData.GetLevelInfo( levelStat.Name, true );
-			if ( linfo != null ) {
-				if ( ( linfo.Wins == 1 ) && ( mOverState == OverStates.Win ) ) {
+			FLevelInfo levelInfo = FApp.PlayerData.GetLevelInfo( levelStat.Name, true );
+			if ( levelInfo != null ) {
+				if ( ( levelInfo.Wins == 1 ) && ( mOverState == OverStates.Win ) ) {
 					complexData["first_win"] = 1;
 				}
 				else {
 					complexData["first_win"] = 0;
 				}
 				
-				complexData["win_number"] = linfo.Wins;
-				complexData["attempt_number"] = linfo.Attempts;
+				complexData["win_number"] = levelInfo.Wins;
+				complexData["attempt_number"] = levelInfo.Attempts;
 			}
 
 			for ( int i = 0; i < FApp.AgeManager.Ages.Count; ++i ) {
@@ -4265,11 +4265,11 @@ public class FWorld : MonoBehaviour
 			// Look vertically
 			mTempTargets.Clear();
 			tileX = startX;
-			int tempY1 = Math.Max( 0, tileY - MinimumMatchCount );
-			int tempY2 = Math.Min( mTileMap.Size.y - 1, tileY + MinimumMatchCount );
+			int minY = Math.Max( 0, tileY - MinimumMatchCount );
+			int maxY = Math.Min( mTileMap.Size.y - 1, tileY + MinimumMatchCount );
 			List<FItem> otherTargets = new List<FItem>();
 			
-			for ( tileY = tempY1; tileY <= tempY2; ++tileY ) {
+			for ( tileY = minY; tileY <= maxY; ++tileY ) {
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item != null ) && item.CanMatch ) {
@@ -4454,11 +4454,11 @@ public class FWorld : MonoBehaviour
 			// Look horizontally
 			mTempTargets.Clear();
 			tileY = startY;
-			int tempX1 = Math.Max( 0, tileX - MinimumMatchCount );
-			int tempX2 = Math.Min( mTileMap.Size.x - 1, tileX + MinimumMatchCount );
+			int minX = Math.Max( 0, tileX - MinimumMatchCount );
+			int maxX = Math.Min( mTileMap.Size.x - 1, tileX + MinimumMatchCount );
 			List<FItem> otherTargets = new List<FItem>();
 			
-			for ( tileX = tempX1; tileX <= tempX2; ++tileX ) {
+			for ( tileX = minX; tileX <= maxX; ++tileX ) {
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item != null ) && item.CanMatch ) {
@@ -4805,15 +4805,15 @@ public class FWorld : MonoBehaviour
 	/// Adds the run to matchedList without duplicates when it reaches MinimumMatchCount. Items
 	/// shared by a crossing row and column are counted once.
 	/// </summary>
-	protected bool CheckForMatchInternal( List<FItem> matchedList, List<FItem> temp )
+	protected bool CheckForMatchInternal( List<FItem> matchedList, List<FItem> run )
 	{
-		if ( temp.Count < MinimumMatchCount ) {
+		if ( run.Count < MinimumMatchCount ) {
 			return ( false );
 		}
 
-		for ( int i = 0; i < temp.Count; ++i ) {
-			if ( !matchedList.Contains( temp[i] ) ) {
-				matchedList.Add( temp[i] );
+		for ( int i = 0; i < run.Count; ++i ) {
+			if ( !matchedList.Contains( run[i] ) ) {
+				matchedList.Add( run[i] );
 			}
 		}
 		
@@ -4842,7 +4842,7 @@ public class FWorld : MonoBehaviour
 		// Collect the resources (without applying them)
 		mCollectedResources.Clear();
 
-		FItemType it = FApp.ItemTypeManager.GetDefaultType( "ToolGeneric" );
+		FItemType tool = FApp.ItemTypeManager.GetDefaultType( "ToolGeneric" );
 		
 		List<FItem> wildcardMatch = new List<FItem>();
 		// Wildcards are processed after the real items, once the other items on the board have
@@ -4860,15 +4860,15 @@ public class FWorld : MonoBehaviour
 			}
 			
 			FTile currentTile = targets[i].CurrentTile;
-			targets[i].ApplyTool( ControlPlayer, mCollectedResources, null, it );
-			currentTile.DoTileMatch( ControlPlayer, null, it);
+			targets[i].ApplyTool( ControlPlayer, mCollectedResources, null, tool );
+			currentTile.DoTileMatch( ControlPlayer, null, tool);
 		}
 
 		for ( int i = 0; i < wildcardMatch.Count; ++i ) {
 			FTile currentTile = wildcardMatch[i].CurrentTile;
 
-			wildcardMatch[i].ApplyTool( ControlPlayer, mCollectedResources, null, it );
-			currentTile.DoTileMatch( ControlPlayer, null, it);
+			wildcardMatch[i].ApplyTool( ControlPlayer, mCollectedResources, null, tool );
+			currentTile.DoTileMatch( ControlPlayer, null, tool);
 		}
 		
 		int numberLargerMatches4 = 0;
@@ -4903,9 +4903,9 @@ public class FWorld : MonoBehaviour
 				ControlPlayer.AdjustResourceAmount( cEntry.ID, adjAmount );
 				ControlPlayer.AwardPassiveResourceBonus( cEntry.ID );
 				
-				int tempMatchScore = 5;
+				int scoreWeight = 5;
 				
-				totalScore += ( groupsForTorL[0].Score + groupsForTorL[1].Score ) * tempMatchScore;
+				totalScore += ( groupsForTorL[0].Score + groupsForTorL[1].Score ) * scoreWeight;
 				
 				if ( awardScore ) {
 					FItem spawn = groupsForTorL[0].Entries[idxForTorL].Item;
@@ -4969,13 +4969,13 @@ public class FWorld : MonoBehaviour
 					}
 					
 					float multiply = FApp.PlayerCiv.BaseMatchResourceMultiplier;
-					int tempMatchScore = 1;
+					int scoreWeight = 1;
 					
 					// Score weights are 1 for three, 2 for four and 4 for five or more. Five or
 					// more also spawns a prize box near the third item of the run.
 					if ( group.Count >= 5 ) {
 						multiply = FApp.PlayerCiv.FiveMatchResourceMultiplier;
-						tempMatchScore = 4;
+						scoreWeight = 4;
 						++numberLargerMatches5;
 
 						FPoint2 prizeStart = new FPoint2( group.MinPoint );
@@ -4993,7 +4993,7 @@ public class FWorld : MonoBehaviour
 					}
 					else if ( group.Count >= 4 ) {
 						multiply = FApp.PlayerCiv.FourMatchResourceMultiplier;
-						tempMatchScore = 2;
+						scoreWeight = 2;
 						++numberLargerMatches4;
 					}
 					
@@ -5022,7 +5022,7 @@ public class FWorld : MonoBehaviour
 						ControlPlayer.AwardPassiveResourceBonus( cEntry.ID );
 					}
 					
-					int score = group.Score * tempMatchScore;
+					int score = group.Score * scoreWeight;
 					totalScore += score;
 					
 					if ( awardScore ) {
@@ -5031,43 +5031,43 @@ public class FWorld : MonoBehaviour
 
 					ShowSwipe( group, group.Count, inLastColumn );
 					
-					Vector3 dc1 = Vector3.zero;
-					Vector3 dc2 = Vector3.zero;
+					Vector3 flyoffFrom = Vector3.zero;
+					Vector3 flyoffHold = Vector3.zero;
 					
 					mDMCTempTargets.Clear();
 					
 					if ( group.Row ) {
 						if ( inLastColumn ) {
-							dc1.x = group.MinPoint.x + 1.0f;
-							dc1.y = group.MaxPoint.y + 0.5f;
-							dc2.x = group.MinPoint.x - 0.25f;
-							dc2.y = group.MinPoint.y + 0.5f;
+							flyoffFrom.x = group.MinPoint.x + 1.0f;
+							flyoffFrom.y = group.MaxPoint.y + 0.5f;
+							flyoffHold.x = group.MinPoint.x - 0.25f;
+							flyoffHold.y = group.MinPoint.y + 0.5f;
 							group.SortItems( mDMCTempTargets, false, true, false );
 						}
 						else {
-							dc1.x = group.MaxPoint.x;
-							dc1.y = group.MaxPoint.y + 0.5f;
-							dc2.x = group.MaxPoint.x + 1.25f;
-							dc2.y = group.MinPoint.y + 0.5f;
+							flyoffFrom.x = group.MaxPoint.x;
+							flyoffFrom.y = group.MaxPoint.y + 0.5f;
+							flyoffHold.x = group.MaxPoint.x + 1.25f;
+							flyoffHold.y = group.MinPoint.y + 0.5f;
 							group.SortItems( mDMCTempTargets, true, false, false );
 						}
 					}
 					else {
-						dc1 = group.MaxPoint.ToVector3( 0.5f );
+						flyoffFrom = group.MaxPoint.ToVector3( 0.5f );
 						
 						if ( inLastColumn ) {
-							dc2.x = group.MinPoint.x - 0.5f;
+							flyoffHold.x = group.MinPoint.x - 0.5f;
 						}
 						else {
-							dc2.x = group.MinPoint.x + 0.5f;
+							flyoffHold.x = group.MinPoint.x + 0.5f;
 						}
 						
-						dc2.y = group.MinPoint.y - 0.25f;
+						flyoffHold.y = group.MinPoint.y - 0.25f;
 						
 						group.SortItems( mDMCTempTargets, false, false, true );
 					}
 					
-					FApp.HUD.PageGame.QueueFlyoffResource( cEntry.ID, -1, adjAmount, GetScreenPosition( dc1 ), GetScreenPosition( dc2 ) );
+					FApp.HUD.PageGame.QueueFlyoffResource( cEntry.ID, -1, adjAmount, GetScreenPosition( flyoffFrom ), GetScreenPosition( flyoffHold ) );
 					
 					for ( int k = 0; k < mDMCTempTargets.Count; ++k ) {
 						// Matched effects are staggered along the run. The first item starts at
@@ -5076,7 +5076,7 @@ public class FWorld : MonoBehaviour
 					}
 					
 					if ( ( group.Count >= 4 ) && !powerRewardApplied ) {
-						powerFX = GetScreenPosition( dc1 );
+						powerFX = GetScreenPosition( flyoffFrom );
 						powerRewardApplied = true;
 					}
 				}
@@ -5553,16 +5553,16 @@ public class FWorld : MonoBehaviour
 	
 	public void GetMapItems( string itemType, List<FItem> results )
 	{
-		int type = FApp.ItemTypeManager.GetAbstractTypeID( itemType );
+		int typeID = FApp.ItemTypeManager.GetAbstractTypeID( itemType );
 		
-		if ( ( type < 0 ) || (type >= mAbstractItemLists.Count) ) {
+		if ( ( typeID < 0 ) || (typeID >= mAbstractItemLists.Count) ) {
 			return;
 		}
 		
-		List<FItem> temp = mAbstractItemLists[type];
+		List<FItem> typeItems = mAbstractItemLists[typeID];
 		
-		for ( int i = 0; i < temp.Count; ++i ) {
-			results.Add( temp[i] );
+		for ( int i = 0; i < typeItems.Count; ++i ) {
+			results.Add( typeItems[i] );
 		}
 	}
 
@@ -5815,8 +5815,8 @@ public class FWorld : MonoBehaviour
 	
 	public bool HasMatches()
 	{
-		float ttd = 0.0f;
-		return ( CheckForMatch( false, 0, out ttd ) );
+		float timeToDelay = 0.0f;
+		return ( CheckForMatch( false, 0, out timeToDelay ) );
 	}
 	
 	/// <summary>
@@ -5944,14 +5944,14 @@ public class FWorld : MonoBehaviour
 	protected void DelayedShuffleBoard()
 	{
 		int count = 0;
-		FItem itemReal = null;
+		FItem otherItem = null;
 		bool shuffleSucceeded = true;
 		
 		while ( true ) {
 			++count;
 			DoShuffleBoard();
 			
-			if ( HasAnyMoves( null, out itemReal ) != null ) {
+			if ( HasAnyMoves( null, out otherItem ) != null ) {
 				break;
 			}
 			
@@ -6400,14 +6400,14 @@ public class FWorld : MonoBehaviour
 		
 		if ( !FApp.PlayerData.TaughtPrizeBox ) {
 			FApp.SoundManager.PlaySoundSet( "UIMenuRise" );
-			FUIPopup temp = FApp.HUD.PageGame.StartPopup( null );
+			FUIPopup popup = FApp.HUD.PageGame.StartPopup( null );
 			
-			if ( temp != null ) {
-				temp.DoTimeout = false;
-				temp.Modal = true;
-				FApp.HUD.PageGame.AddPauseButtonToPopup( temp );
-				temp.SetItem( box, FLoc.GetString( "PrizeBoxIntro.Title" ), FLoc.GetString( "PrizeBoxIntro.Details" ), FLoc.GetString( "OkButton" ) );
-				FApp.HUD.PageGame.FinishPopup( temp );
+			if ( popup != null ) {
+				popup.DoTimeout = false;
+				popup.Modal = true;
+				FApp.HUD.PageGame.AddPauseButtonToPopup( popup );
+				popup.SetItem( box, FLoc.GetString( "PrizeBoxIntro.Title" ), FLoc.GetString( "PrizeBoxIntro.Details" ), FLoc.GetString( "OkButton" ) );
+				FApp.HUD.PageGame.FinishPopup( popup );
 			}
 			
 			FApp.PlayerData.TaughtPrizeBox = true;
