@@ -1704,7 +1704,7 @@ public class FWorld : MonoBehaviour
 			}
 		}
 		else if ( Active ) {
-			if ( !WaitingOnItems ) {	// Ez azt jelenti, hogy csak akkor, ha nem várunk teendőket.
+			if ( !WaitingOnItems ) {	// only while we are not waiting on any items
 				if ( ( mTurnPlayerID < 0 ) || IncrementTurnPlayer ) {	// or because we are switching
 					SetNextTurnPlayer();
 				}
@@ -3066,7 +3066,7 @@ public class FWorld : MonoBehaviour
 			}
 		}
 
-		Vector3 potential = a.Position;
+		Vector3 startPosition = a.Position;
 		Vector2 startLoc = a.Node.Position;
 
 		Vector3 swapPosition;
@@ -3084,7 +3084,7 @@ public class FWorld : MonoBehaviour
 		a.SetPosition( swapPosition );
 		
 		if ( b != null ) {
-			b.SetPosition( potential );
+			b.SetPosition( startPosition );
 		}
 
 		if ( moveTime > 0.0f ) {
@@ -3433,18 +3433,18 @@ public class FWorld : MonoBehaviour
 				}
 
 				for ( int j = y + 1; j < mTileMap.Size.y; ++j ) {
-					FTile tile2 = mTileMap.GetTile( x, j );
+					FTile aboveTile = mTileMap.GetTile( x, j );
 
 					// An impassable tile that is not a Slide tile stops the search in this column.
-					if ( ( tile2 == null ) || ( tile2.Impassable && !tile2.Slide ) ) {
+					if ( ( aboveTile == null ) || ( aboveTile.Impassable && !aboveTile.Slide ) ) {
 						break;
 					}
 
-					FItem item2 = tile2.GetItem();
+					FItem aboveItem = aboveTile.GetItem();
 
-					if ( item2 != null ) {
-						if ( item2.CanSlide() && tile.IsPassableFor( item2 ) ) {
-							float tempSlideTime = SlideItemToTile( item2, tile, null, totalDelay, first, false );
+					if ( aboveItem != null ) {
+						if ( aboveItem.CanSlide() && tile.IsPassableFor( aboveItem ) ) {
+							float tempSlideTime = SlideItemToTile( aboveItem, tile, null, totalDelay, first, false );
 							first = false;
 
 							if ( tempSlideTime > 0.0f ) {
@@ -3461,21 +3461,21 @@ public class FWorld : MonoBehaviour
 						break;
 					}
 
-					if ( tile2.Slide ) {
+					if ( aboveTile.Slide ) {
 						bool foundSlidePiece = false;
 
 						for ( int k = j + 1; k < mTileMap.Size.y; ++k ) {
-							FTile tile3 = mTileMap.GetTile( x, k );
+							FTile beyondTile = mTileMap.GetTile( x, k );
 
-							if ( ( tile3 == null ) || ( tile3.Impassable && !tile3.Slide ) ) {
+							if ( ( beyondTile == null ) || ( beyondTile.Impassable && !beyondTile.Slide ) ) {
 								break;
 							}
 
-							FItem item3 = tile3.GetItem();
+							FItem beyondItem = beyondTile.GetItem();
 
-							if ( item3 != null ) {
-								if ( item3.CanSlide() && tile.IsPassableFor( item3 ) ) {
-									float tempSlideTime = SlideItemToTile( item3, tile, null, totalDelay, first, false );
+							if ( beyondItem != null ) {
+								if ( beyondItem.CanSlide() && tile.IsPassableFor( beyondItem ) ) {
+									float tempSlideTime = SlideItemToTile( beyondItem, tile, null, totalDelay, first, false );
 									first = false;
 
 									if ( tempSlideTime > 0.0f ) {
@@ -3831,12 +3831,12 @@ public class FWorld : MonoBehaviour
 			return ( null );
 		}
 		
-		FItemType item = null;
+		FItemType candidate = null;
 		int shuffleIndex = -1;
 
 		// Each attempt draws a new candidate.
 		for ( int attempt = 0; attempt < 1000; ++attempt ) {
-			item = null;
+			candidate = null;
 			
 			if ( useShuffleItems ) {
 				if ( mShuffleItems.Count <= 0 ) {
@@ -3844,22 +3844,22 @@ public class FWorld : MonoBehaviour
 				}
 				
 				shuffleIndex = Random.RangeIntExclusive( 0, mShuffleItems.Count );
-				item = mShuffleItems[shuffleIndex].Type;
+				candidate = mShuffleItems[shuffleIndex].Type;
 			}
 			else if ( mQueuedSpawns.Count > 0 ) {
 				for ( int i = 0; i < mQueuedSpawns.Count; ++i ) {
 					if ( tile.IsPassableFor( mQueuedSpawns[i] ) ) {
-						item = mQueuedSpawns[i];
+						candidate = mQueuedSpawns[i];
 						mQueuedSpawns.RemoveAt( i );
 						
-						return ( item );
+						return ( candidate );
 					}
 				}
 			}
             
             List<FItemType> newSps = null;
             
-			if ( item == null ) {
+			if ( candidate == null ) {
 				// Uses the seeded fill generator, so the same seed gives the same board.
 				newSps = FApp.ItemTypeManager.RollItems( ControlPlayer, lootTable, sFillRandom );
 
@@ -3867,7 +3867,7 @@ public class FWorld : MonoBehaviour
 					return ( null );
 				}
 				
-				item = newSps[0];
+				candidate = newSps[0];
 				
 				// A roll can return several types. The first is used here, and the rest wait in
 				// mQueuedSpawns for later tiles.
@@ -3876,18 +3876,18 @@ public class FWorld : MonoBehaviour
 				}
 			}
 			
-			if ( !tile.IsPassableFor( item ) ) {
+			if ( !tile.IsPassableFor( candidate ) ) {
 				continue;
 			}
 			
-			if ( item.Matchable ) {
+			if ( candidate.Matchable ) {
 				FItem match1 = GetItemOnTile( x - 1, y );
 				FItem match2 = GetItemOnTile( x - 2, y );
 				
 				// Wildcard neighbours (MatchAnyMatchKey) are ignored here, so a wildcard beside
 				// two equal items does not block a candidate.
 				if ( ( match1 != null ) && ( match2 != null )
-					&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+					&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 					&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 					continue;
 				}
@@ -3896,7 +3896,7 @@ public class FWorld : MonoBehaviour
 				match2 = GetItemOnTile( x, y - 2 );
 				
 				if ( ( match1 != null ) && ( match2 != null )
-					&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+					&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 					&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 					continue;
 				}
@@ -3909,7 +3909,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x + 2, y );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3918,7 +3918,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x + 1, y );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3927,7 +3927,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x, y + 2 );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3936,7 +3936,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x, y + 1 );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3947,7 +3947,7 @@ public class FWorld : MonoBehaviour
 				mShuffleItems.RemoveAt( shuffleIndex );
 			}
 			
-			return ( item );
+			return ( candidate );
 		}
 		
 		return ( null );
