@@ -90,7 +90,7 @@ public class FWorld : MonoBehaviour
 	protected FStage mRenderStage;
 	protected Vector2 mRenderStageCenter;
 	protected List<FItem> mTempTargets;
-	protected List<FItem> mTempTargets2;
+	protected List<FItem> mMatchedTargets;
 	protected List<FItem> mCollectTileTargets;
 	protected List<FItem> mUnlockNearbyTempTargets;
 	protected List<FItem> mDMCTempTargets;
@@ -418,7 +418,7 @@ public class FWorld : MonoBehaviour
 		
 		mSelectedUnit = null;
 		mTempTargets = new List<FItem>();
-		mTempTargets2 = new List<FItem>();
+		mMatchedTargets = new List<FItem>();
 		mCollectTileTargets = new List<FItem>();
 		mGetDirectionTempTargets = new List<FItem>();
 		mUnlockNearbyTempTargets = new List<FItem>();
@@ -4189,7 +4189,7 @@ public class FWorld : MonoBehaviour
 		int tileX = startX;
 		int tileY = startY;
 
-		mTempTargets2.Clear();
+		mMatchedTargets.Clear();
 		
 		if ( horizontal ) {
 			int tileY1 = tileY;
@@ -4203,7 +4203,7 @@ public class FWorld : MonoBehaviour
 				FItem item = GetItemOnTile( tileX, tileY1 );
 				
 				if ( ( item == null ) || !item.CanMatch ) {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4228,7 +4228,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4239,7 +4239,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4283,7 +4283,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4295,7 +4295,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4315,7 +4315,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4341,7 +4341,7 @@ public class FWorld : MonoBehaviour
 						otherTargets.Add( item2 );
 
 						if ( otherTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < otherTargets.Count; ++i ) {
 										matchedItems.Add( otherTargets[i] );
@@ -4352,7 +4352,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < otherTargets.Count; ++i ) {
 									matchedItems.Add( otherTargets[i] );
@@ -4372,7 +4372,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < otherTargets.Count; ++i ) {
 								matchedItems.Add( otherTargets[i] );
@@ -4396,7 +4396,7 @@ public class FWorld : MonoBehaviour
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item == null ) || !item.CanMatch ) {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4419,7 +4419,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4430,7 +4430,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4472,7 +4472,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4484,7 +4484,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4504,7 +4504,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4530,7 +4530,7 @@ public class FWorld : MonoBehaviour
 						otherTargets.Add( item2 );
 
 						if ( otherTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < otherTargets.Count; ++i ) {
 										matchedItems.Add( otherTargets[i] );
@@ -4541,7 +4541,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < otherTargets.Count; ++i ) {
 									matchedItems.Add( otherTargets[i] );
@@ -4561,7 +4561,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < otherTargets.Count; ++i ) {
 								matchedItems.Add( otherTargets[i] );
@@ -4577,13 +4577,13 @@ public class FWorld : MonoBehaviour
 		}
 
 		// Reached only if no single run returned true. Any gathered items still count as a match.
-		if ( mTempTargets2.Count <= 0 ) {
+		if ( mMatchedTargets.Count <= 0 ) {
 			return ( false );
 		}
 
 		if ( matchedItems != null ) {
-			for ( int i = 0; i < mTempTargets2.Count; ++i ) {
-				matchedItems.Add( mTempTargets2[i] );
+			for ( int i = 0; i < mMatchedTargets.Count; ++i ) {
+				matchedItems.Add( mMatchedTargets[i] );
 			}
 		}
 		
@@ -4598,7 +4598,7 @@ public class FWorld : MonoBehaviour
 	/// </summary>
 	public bool CheckForMatch( bool doMatch, int scoreMultiplier, out float timeToDelay, List<FItem> matchedItems = null, bool horizontalValid = true, bool verticalValid = true )
 	{
-		mTempTargets2.Clear();
+		mMatchedTargets.Clear();
 	
 		timeToDelay = 0.0f;
 		
@@ -4610,7 +4610,7 @@ public class FWorld : MonoBehaviour
 					FItem item = GetItemOnTile( tileX, tileY );
 					
 					if ( ( item == null ) || !item.CanMatch ) {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) && !doMatch ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) && !doMatch ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4634,7 +4634,7 @@ public class FWorld : MonoBehaviour
 							mTempTargets.Add( item );
 						}
 						else {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) && !doMatch ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) && !doMatch ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4656,7 +4656,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				
-				if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+				if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 					if ( !doMatch ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
@@ -4669,12 +4669,12 @@ public class FWorld : MonoBehaviour
 					}
 
 					// Clearing after a row run stops the leftover from leaking into the vertical
-					// pass. mTempTargets2 keeps the run.
+					// pass. mMatchedTargets keeps the run.
 					mTempTargets.Clear();
 				}
 			}
 			
-			if ( mTempTargets2.Count > 0 ) {
+			if ( mMatchedTargets.Count > 0 ) {
 				timeToDelay = MatchTimeBuffer;
 			}
 		}
@@ -4687,7 +4687,7 @@ public class FWorld : MonoBehaviour
 					FItem item = GetItemOnTile( tileX, tileY );
 					
 					if ( ( item == null ) || !item.CanMatch ) {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 
 							if ( timeToDelay < tempTime ) {
@@ -4718,7 +4718,7 @@ public class FWorld : MonoBehaviour
 							mTempTargets.Add( item );
 						}
 						else {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 								
 								if ( timeToDelay < tempTime ) {
@@ -4747,7 +4747,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				
-				if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+				if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 					float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 					
 					if ( timeToDelay < tempTime ) {
@@ -4769,17 +4769,17 @@ public class FWorld : MonoBehaviour
 			}
 		}
 
-		if ( mTempTargets2.Count <= 0 ) {
+		if ( mMatchedTargets.Count <= 0 ) {
 			return ( false );
 		}
 
 		if ( matchedItems != null ) {
-			for ( int i = 0; i < mTempTargets2.Count; ++i ) {
-				matchedItems.Add( mTempTargets2[i] );
+			for ( int i = 0; i < mMatchedTargets.Count; ++i ) {
+				matchedItems.Add( mMatchedTargets[i] );
 			}
 		}
 
-		DoMatchCollect( mTempTargets2, scoreMultiplier, true );
+		DoMatchCollect( mMatchedTargets, scoreMultiplier, true );
 
 		return ( true );
 	}
