@@ -3656,7 +3656,7 @@ public class FWorld : MonoBehaviour
 		}
 
 		// Seconds per pixel. At FallSpeed 1000, a fall of 80 px takes 0.08 s.
-		float fallTime = 1.0f / FallSpeed;
+		float secondsPerPixel = 1.0f / FallSpeed;
 
 		Vector2 oldPos = item.Node.Position;
 		
@@ -3672,10 +3672,10 @@ public class FWorld : MonoBehaviour
 		
 		Vector2 tileVec1 = GetVisualPosition( new Vector2( tile1.Point.x + 0.5f, tile1.Point.y + 0.5f ) );
 		
-		float v1 = ( oldPos - tileVec1 ).magnitude;
-		float fallDistance = v1;
+		float distance1 = ( oldPos - tileVec1 ).magnitude;
+		float fallDistance = distance1;
 		
-		float t1Time = fallTime * v1;
+		float t1Time = secondsPerPixel * distance1;
 		
 		float totalTime = slideDelay;
 		
@@ -3704,11 +3704,11 @@ public class FWorld : MonoBehaviour
 		
 		if ( tile2 != null ) {
 			Vector2 tileVec2 = GetVisualPosition( new Vector2( tile2.Point.x + 0.5f, tile2.Point.y + 0.5f ) );
-			float v2 = ( tileVec1 - tileVec2 ).magnitude;
+			float distance2 = ( tileVec1 - tileVec2 ).magnitude;
 			
-			fallDistance += v2;
+			fallDistance += distance2;
 			
-			float t2Time = fallTime * v2;
+			float t2Time = secondsPerPixel * distance2;
 			GoTweenConfig gtc = new GoTweenConfig().vector2Prop( "Position", tileVec2 );
 
 			if ( playImpactSound ) {
