@@ -90,7 +90,7 @@ public class FWorld : MonoBehaviour
 	protected FStage mRenderStage;
 	protected Vector2 mRenderStageCenter;
 	protected List<FItem> mTempTargets;
-	protected List<FItem> mTempTargets2;
+	protected List<FItem> mMatchedTargets;
 	protected List<FItem> mCollectTileTargets;
 	protected List<FItem> mUnlockNearbyTempTargets;
 	protected List<FItem> mDMCTempTargets;
@@ -418,7 +418,7 @@ public class FWorld : MonoBehaviour
 		
 		mSelectedUnit = null;
 		mTempTargets = new List<FItem>();
-		mTempTargets2 = new List<FItem>();
+		mMatchedTargets = new List<FItem>();
 		mCollectTileTargets = new List<FItem>();
 		mGetDirectionTempTargets = new List<FItem>();
 		mUnlockNearbyTempTargets = new List<FItem>();
@@ -616,7 +616,7 @@ public class FWorld : MonoBehaviour
 				if ( player.IsHuman ) {
 					// Civilization perks add extra turns and starting power, but only for the
 					// human player.
-					player.AdjustResourceAmount( "Turns", Mathf.RoundToInt( (float)( FApp.PlayerCiv.NumberOfExtraTurns ) ) );
+					player.AdjustResourceAmount( "Turns", Mathf.RoundToInt( FApp.PlayerCiv.NumberOfExtraTurns ) );
 					player.AdjustResourceAmount( "Power", Mathf.RoundToInt( FApp.PlayerCiv.StartGameWithAPower ) );
 					FApp.HUD.PageGame.UpdateResources = true;
 				}
@@ -639,7 +639,7 @@ public class FWorld : MonoBehaviour
 				sizeY = element.GetAttrib( "Y", 1 );
 				// Centre in tile units. An 8x9 map gives (4, 4.5), which GetVisualPosition treats
 				// as the origin.
-				CenterOfWorld = new Vector3( (float) sizeX / 2.0f, (float) sizeY / 2.0f, 0.0f );
+				CenterOfWorld = new Vector3( sizeX / 2.0f, sizeY / 2.0f, 0.0f );
 			}
 			else if ( element.Name == "Music" ) {
 				Music = element.GetAttrib( "Name" );
@@ -729,9 +729,9 @@ public class FWorld : MonoBehaviour
 
 				// An AgeLimit naming an unknown age leaves the previous value unchanged. A missing
 				// attribute resets it to 4.
-				string TmpAgeLimit = element.GetAttrib( "AgeLimit", string.Empty );
-				if ( FUtil.Valid( TmpAgeLimit ) ) {
-					FAge ageType = FApp.AgeManager.GetAge( TmpAgeLimit );
+				string ageLimitName = element.GetAttrib( "AgeLimit", string.Empty );
+				if ( FUtil.Valid( ageLimitName ) ) {
+					FAge ageType = FApp.AgeManager.GetAge( ageLimitName );
 					if ( ageType != null ) {
 						AgeLimit = ageType.ID;
 					}
@@ -777,8 +777,7 @@ public class FWorld : MonoBehaviour
 			else if ( element.Name == "LootTable" ) {
 				FLootTable newLootTable = new FLootTable();
 				
-				bool tmpBool = newLootTable.LoadXml( element );
-				if ( tmpBool == true ) {
+				if ( newLootTable.LoadXml( element ) ) {
 					bool applyToLevel = false;
 					// An unnamed loot table becomes this level's table under a generated name. A
 					// named table is only registered globally and does not change LootTable.
@@ -806,8 +805,7 @@ public class FWorld : MonoBehaviour
 			else if ( element.Name == "StartLootTable" ) {
 				FLootTable newLootTable = new FLootTable();
 				
-				bool tmpBool = newLootTable.LoadXml( element );
-				if ( tmpBool == true ) {
+				if ( newLootTable.LoadXml( element ) ) {
 					bool applyToLevel = false;
 					if ( FUtil.Valid( newLootTable.Name ) == false ) {
 						newLootTable.Name = mName + "StartLoot";
@@ -1706,7 +1704,7 @@ public class FWorld : MonoBehaviour
 			}
 		}
 		else if ( Active ) {
-			if ( !WaitingOnItems ) {	// Ez azt jelenti, hogy csak akkor, ha nem várunk teendőket.
+			if ( !WaitingOnItems ) {	// only while we are not waiting on any items
 				if ( ( mTurnPlayerID < 0 ) || IncrementTurnPlayer ) {	// or because we are switching
 					SetNextTurnPlayer();
 				}
@@ -1959,7 +1957,7 @@ public class FWorld : MonoBehaviour
 			int turnsRemaining = ControlPlayer.Resources.GetAmount( "Turns" );
 			if ( turnsRemaining > 0 ) {
 				// Remaining turns become score. 3 turns at 1000 per turn add 3000.
-				int bonusScore = Mathf.FloorToInt( (float) ( BonusScorePerTurn * turnsRemaining ) );
+				int bonusScore = Mathf.FloorToInt( BonusScorePerTurn * turnsRemaining );
 				ControlPlayer.Score += bonusScore;
 				ControlPlayer.BonusScore = bonusScore;
 			}
@@ -1982,8 +1980,7 @@ public class FWorld : MonoBehaviour
 		
 		// Attempts and analytics are recorded only when play went past the first round.
 		if ( ( OnFirstRound == false ) && ( levelStat != null ) ) {
-			bool win = ( reason == OverStates.Win ) ? true : false;
-			FApp.PlayerData.AddLevelAttempt( levelStat.Name, win );
+			FApp.PlayerData.AddLevelAttempt( levelStat.Name, reason == OverStates.Win );
 		}
 		
 		int newHighScore = 0;
@@ -2110,17 +2107,17 @@ public class FWorld : MonoBehaviour
 
 			FApp.ConsumableManager.AddLevelStats( complexData );
 			
-			FLevelInfo linfo = FApp.PlayerData.GetLevelInfo( levelStat.Name, true );
-			if ( linfo != null ) {
-				if ( ( linfo.Wins == 1 ) && ( mOverState == OverStates.Win ) ) {
+			FLevelInfo levelInfo = FApp.PlayerData.GetLevelInfo( levelStat.Name, true );
+			if ( levelInfo != null ) {
+				if ( ( levelInfo.Wins == 1 ) && ( mOverState == OverStates.Win ) ) {
 					complexData["first_win"] = 1;
 				}
 				else {
 					complexData["first_win"] = 0;
 				}
 				
-				complexData["win_number"] = linfo.Wins;
-				complexData["attempt_number"] = linfo.Attempts;
+				complexData["win_number"] = levelInfo.Wins;
+				complexData["attempt_number"] = levelInfo.Attempts;
 			}
 
 			for ( int i = 0; i < FApp.AgeManager.Ages.Count; ++i ) {
@@ -2514,8 +2511,7 @@ public class FWorld : MonoBehaviour
 			return;
 		}
 		
-		FPowerEntry pe = null;
-		pe = unit.GetPower( FPowerEntry.Modes.Manual );
+		FPowerEntry pe = unit.GetPower( FPowerEntry.Modes.Manual );
 		
 		if ( pe == null ) {
 			pe = unit.GetPower( FPowerEntry.Modes.Automatic );
@@ -3070,7 +3066,7 @@ public class FWorld : MonoBehaviour
 			}
 		}
 
-		Vector3 potential = a.Position;
+		Vector3 startPosition = a.Position;
 		Vector2 startLoc = a.Node.Position;
 
 		Vector3 swapPosition;
@@ -3088,11 +3084,11 @@ public class FWorld : MonoBehaviour
 		a.SetPosition( swapPosition );
 		
 		if ( b != null ) {
-			b.SetPosition( potential );
+			b.SetPosition( startPosition );
 		}
 
 		if ( moveTime > 0.0f ) {
-			bool horizontal = false;
+			bool vertical = false;
 			float skew = 0.0f;
 			
 			// The skew direction follows horizontal travel. If x does not change, the move is
@@ -3104,7 +3100,7 @@ public class FWorld : MonoBehaviour
 				skew = cSwapSkew;
 			}
 			else {
-				horizontal = true;
+				vertical = true;
 			}
 
 			a.Node.Position = startLoc;
@@ -3113,7 +3109,7 @@ public class FWorld : MonoBehaviour
 			c.append( t );
 			c.play();
 			
-			if ( horizontal ) {
+			if ( vertical ) {
 				GoTween t1 = new GoTween( a.Node, 0.5f * moveTime,
 					new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 				GoTween t2 = new GoTween( a.Node, 0.5f * moveTime,
@@ -3142,7 +3138,7 @@ public class FWorld : MonoBehaviour
 				c.append( t );
 				c.play();
 				
-				if ( horizontal ) {
+				if ( vertical ) {
 					GoTween t1 = new GoTween( b.Node, 0.5f * moveTime,
 						new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 					GoTween t2 = new GoTween( b.Node, 0.5f * moveTime,
@@ -3266,7 +3262,7 @@ public class FWorld : MonoBehaviour
 			bLoc = GetVisualPosition( new Vector3( bTile.Point.x + 0.5f, bTile.Point.y + 0.5f, 0.0f ) );
 		}
 
-		bool horizontal = false;
+		bool vertical = false;
 		float skew = 0.0f;
 		
 		if ( aLoc.x > bLoc.x ) {
@@ -3276,7 +3272,7 @@ public class FWorld : MonoBehaviour
 			skew = cSwapSkew;
 		}
 		else {
-			horizontal = true;
+			vertical = true;
 		}
 
 		GoTween ta = new GoTween( a.Node, moveTime, new GoTweenConfig().vector2Prop( "Position", bLoc ).setEaseType( GoEaseType.QuadInOut ) );
@@ -3285,7 +3281,7 @@ public class FWorld : MonoBehaviour
 		c.append( ta ).append( tb );
 		c.play();
 
-		if ( horizontal ) {
+		if ( vertical ) {
 			GoTween t1 = new GoTween( a.Node, 0.5f * moveTime,
 				new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 			GoTween t2 = new GoTween( a.Node, 0.5f * moveTime,
@@ -3321,7 +3317,7 @@ public class FWorld : MonoBehaviour
 			c.append( ta ).append( tb );
 			c.play();
 			
-			if ( horizontal ) {
+			if ( vertical ) {
 				GoTween t1 = new GoTween( b.Node, 0.5f * moveTime,
 					new GoTweenConfig().floatProp( "Scale", cSwapScale ).setEaseType( cScaleEase ) );
 				GoTween t2 = new GoTween( b.Node, 0.5f * moveTime,
@@ -3437,18 +3433,18 @@ public class FWorld : MonoBehaviour
 				}
 
 				for ( int j = y + 1; j < mTileMap.Size.y; ++j ) {
-					FTile tile2 = mTileMap.GetTile( x, j );
+					FTile aboveTile = mTileMap.GetTile( x, j );
 
 					// An impassable tile that is not a Slide tile stops the search in this column.
-					if ( ( tile2 == null ) || ( tile2.Impassable && !tile2.Slide ) ) {
+					if ( ( aboveTile == null ) || ( aboveTile.Impassable && !aboveTile.Slide ) ) {
 						break;
 					}
 
-					FItem item2 = tile2.GetItem();
+					FItem aboveItem = aboveTile.GetItem();
 
-					if ( item2 != null ) {
-						if ( item2.CanSlide() && tile.IsPassableFor( item2 ) ) {
-							float tempSlideTime = SlideItemToTile( item2, tile, null, totalDelay, first, false );
+					if ( aboveItem != null ) {
+						if ( aboveItem.CanSlide() && tile.IsPassableFor( aboveItem ) ) {
+							float tempSlideTime = SlideItemToTile( aboveItem, tile, null, totalDelay, first, false );
 							first = false;
 
 							if ( tempSlideTime > 0.0f ) {
@@ -3465,21 +3461,21 @@ public class FWorld : MonoBehaviour
 						break;
 					}
 
-					if ( tile2.Slide ) {
+					if ( aboveTile.Slide ) {
 						bool foundSlidePiece = false;
 
 						for ( int k = j + 1; k < mTileMap.Size.y; ++k ) {
-							FTile tile3 = mTileMap.GetTile( x, k );
+							FTile beyondTile = mTileMap.GetTile( x, k );
 
-							if ( ( tile3 == null ) || ( tile3.Impassable && !tile3.Slide ) ) {
+							if ( ( beyondTile == null ) || ( beyondTile.Impassable && !beyondTile.Slide ) ) {
 								break;
 							}
 
-							FItem item3 = tile3.GetItem();
+							FItem beyondItem = beyondTile.GetItem();
 
-							if ( item3 != null ) {
-								if ( item3.CanSlide() && tile.IsPassableFor( item3 ) ) {
-									float tempSlideTime = SlideItemToTile( item3, tile, null, totalDelay, first, false );
+							if ( beyondItem != null ) {
+								if ( beyondItem.CanSlide() && tile.IsPassableFor( beyondItem ) ) {
+									float tempSlideTime = SlideItemToTile( beyondItem, tile, null, totalDelay, first, false );
 									first = false;
 
 									if ( tempSlideTime > 0.0f ) {
@@ -3660,7 +3656,7 @@ public class FWorld : MonoBehaviour
 		}
 
 		// Seconds per pixel. At FallSpeed 1000, a fall of 80 px takes 0.08 s.
-		float fallTime = 1.0f / FallSpeed;
+		float secondsPerPixel = 1.0f / FallSpeed;
 
 		Vector2 oldPos = item.Node.Position;
 		
@@ -3676,10 +3672,10 @@ public class FWorld : MonoBehaviour
 		
 		Vector2 tileVec1 = GetVisualPosition( new Vector2( tile1.Point.x + 0.5f, tile1.Point.y + 0.5f ) );
 		
-		float v1 = ( oldPos - tileVec1 ).magnitude;
-		float tempTotalVectorValue = v1;
+		float distance1 = ( oldPos - tileVec1 ).magnitude;
+		float fallDistance = distance1;
 		
-		float t1Time = fallTime * v1;
+		float t1Time = secondsPerPixel * distance1;
 		
 		float totalTime = slideDelay;
 		
@@ -3708,11 +3704,11 @@ public class FWorld : MonoBehaviour
 		
 		if ( tile2 != null ) {
 			Vector2 tileVec2 = GetVisualPosition( new Vector2( tile2.Point.x + 0.5f, tile2.Point.y + 0.5f ) );
-			float v2 = ( tileVec1 - tileVec2 ).magnitude;
+			float distance2 = ( tileVec1 - tileVec2 ).magnitude;
 			
-			tempTotalVectorValue += v2;
+			fallDistance += distance2;
 			
-			float t2Time = fallTime * v2;
+			float t2Time = secondsPerPixel * distance2;
 			GoTweenConfig gtc = new GoTweenConfig().vector2Prop( "Position", tileVec2 );
 
 			if ( playImpactSound ) {
@@ -3732,10 +3728,10 @@ public class FWorld : MonoBehaviour
 		// Bounce height and time scale with fall distance, where 9 tile widths gives the maximum.
 		// With an 80 px tile and a 160 px fall, the fraction is 160/720 ≈ 0.22, and height 15..45
 		// gives about 21.7.
-		bounceHeight += ( MaximumBounceHeight - MinimumBounceHeight ) * tempTotalVectorValue / ( 9.0f * TileSize.x );
+		bounceHeight += ( MaximumBounceHeight - MinimumBounceHeight ) * fallDistance / ( cMaxTiles * TileSize.x );
 		
 		float bounceTime = MinimumBounceTime;
-		bounceTime += ( MaximumBounceTime - MinimumBounceTime ) * tempTotalVectorValue / ( 9.0f * TileSize.x );
+		bounceTime += ( MaximumBounceTime - MinimumBounceTime ) * fallDistance / ( cMaxTiles * TileSize.x );
 		
 		Vector2 upBouncePosition = new Vector2( newPos.x, newPos.y + bounceHeight );
 		
@@ -3835,12 +3831,12 @@ public class FWorld : MonoBehaviour
 			return ( null );
 		}
 		
-		FItemType item = null;
+		FItemType candidate = null;
 		int shuffleIndex = -1;
 
-		// foo only counts attempts. Each attempt draws a new candidate.
-		for ( int foo = 0; foo < 1000; ++foo ) {
-			item = null;
+		// Each attempt draws a new candidate.
+		for ( int attempt = 0; attempt < 1000; ++attempt ) {
+			candidate = null;
 			
 			if ( useShuffleItems ) {
 				if ( mShuffleItems.Count <= 0 ) {
@@ -3848,22 +3844,22 @@ public class FWorld : MonoBehaviour
 				}
 				
 				shuffleIndex = Random.RangeIntExclusive( 0, mShuffleItems.Count );
-				item = mShuffleItems[shuffleIndex].Type;
+				candidate = mShuffleItems[shuffleIndex].Type;
 			}
 			else if ( mQueuedSpawns.Count > 0 ) {
 				for ( int i = 0; i < mQueuedSpawns.Count; ++i ) {
 					if ( tile.IsPassableFor( mQueuedSpawns[i] ) ) {
-						item = mQueuedSpawns[i];
+						candidate = mQueuedSpawns[i];
 						mQueuedSpawns.RemoveAt( i );
 						
-						return ( item );
+						return ( candidate );
 					}
 				}
 			}
             
             List<FItemType> newSps = null;
             
-			if ( item == null ) {
+			if ( candidate == null ) {
 				// Uses the seeded fill generator, so the same seed gives the same board.
 				newSps = FApp.ItemTypeManager.RollItems( ControlPlayer, lootTable, sFillRandom );
 
@@ -3871,7 +3867,7 @@ public class FWorld : MonoBehaviour
 					return ( null );
 				}
 				
-				item = newSps[0];
+				candidate = newSps[0];
 				
 				// A roll can return several types. The first is used here, and the rest wait in
 				// mQueuedSpawns for later tiles.
@@ -3880,18 +3876,18 @@ public class FWorld : MonoBehaviour
 				}
 			}
 			
-			if ( !tile.IsPassableFor( item ) ) {
+			if ( !tile.IsPassableFor( candidate ) ) {
 				continue;
 			}
 			
-			if ( item.Matchable ) {
+			if ( candidate.Matchable ) {
 				FItem match1 = GetItemOnTile( x - 1, y );
 				FItem match2 = GetItemOnTile( x - 2, y );
 				
 				// Wildcard neighbours (MatchAnyMatchKey) are ignored here, so a wildcard beside
 				// two equal items does not block a candidate.
 				if ( ( match1 != null ) && ( match2 != null )
-					&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+					&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 					&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 					continue;
 				}
@@ -3900,7 +3896,7 @@ public class FWorld : MonoBehaviour
 				match2 = GetItemOnTile( x, y - 2 );
 				
 				if ( ( match1 != null ) && ( match2 != null )
-					&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+					&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 					&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 					continue;
 				}
@@ -3913,7 +3909,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x + 2, y );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3922,7 +3918,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x + 1, y );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3931,7 +3927,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x, y + 2 );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3940,7 +3936,7 @@ public class FWorld : MonoBehaviour
 					match2 = GetItemOnTile( x, y + 1 );
 					
 					if ( ( match1 != null ) && ( match2 != null )
-						&& ( match1.Type.MatchKey == item.MatchKey ) && ( match2.Type.MatchKey == item.MatchKey )
+						&& ( match1.Type.MatchKey == candidate.MatchKey ) && ( match2.Type.MatchKey == candidate.MatchKey )
 						&& ( match1.Type.MatchKey != FItemType.MatchAnyMatchKey ) && ( match2.Type.MatchKey != FItemType.MatchAnyMatchKey ) ) {
 						continue;
 					}
@@ -3951,7 +3947,7 @@ public class FWorld : MonoBehaviour
 				mShuffleItems.RemoveAt( shuffleIndex );
 			}
 			
-			return ( item );
+			return ( candidate );
 		}
 		
 		return ( null );
@@ -4193,7 +4189,7 @@ public class FWorld : MonoBehaviour
 		int tileX = startX;
 		int tileY = startY;
 
-		mTempTargets2.Clear();
+		mMatchedTargets.Clear();
 		
 		if ( horizontal ) {
 			int tileY1 = tileY;
@@ -4207,7 +4203,7 @@ public class FWorld : MonoBehaviour
 				FItem item = GetItemOnTile( tileX, tileY1 );
 				
 				if ( ( item == null ) || !item.CanMatch ) {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4232,7 +4228,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4243,7 +4239,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4269,11 +4265,11 @@ public class FWorld : MonoBehaviour
 			// Look vertically
 			mTempTargets.Clear();
 			tileX = startX;
-			int tempY1 = Math.Max( 0, tileY - MinimumMatchCount );
-			int tempY2 = Math.Min( mTileMap.Size.y - 1, tileY + MinimumMatchCount );
+			int minY = Math.Max( 0, tileY - MinimumMatchCount );
+			int maxY = Math.Min( mTileMap.Size.y - 1, tileY + MinimumMatchCount );
 			List<FItem> otherTargets = new List<FItem>();
 			
-			for ( tileY = tempY1; tileY <= tempY2; ++tileY ) {
+			for ( tileY = minY; tileY <= maxY; ++tileY ) {
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item != null ) && item.CanMatch ) {
@@ -4287,7 +4283,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4299,7 +4295,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4319,7 +4315,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4345,7 +4341,7 @@ public class FWorld : MonoBehaviour
 						otherTargets.Add( item2 );
 
 						if ( otherTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < otherTargets.Count; ++i ) {
 										matchedItems.Add( otherTargets[i] );
@@ -4356,7 +4352,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < otherTargets.Count; ++i ) {
 									matchedItems.Add( otherTargets[i] );
@@ -4376,7 +4372,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < otherTargets.Count; ++i ) {
 								matchedItems.Add( otherTargets[i] );
@@ -4400,7 +4396,7 @@ public class FWorld : MonoBehaviour
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item == null ) || !item.CanMatch ) {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4423,7 +4419,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4434,7 +4430,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4458,11 +4454,11 @@ public class FWorld : MonoBehaviour
 			// Look horizontally
 			mTempTargets.Clear();
 			tileY = startY;
-			int tempX1 = Math.Max( 0, tileX - MinimumMatchCount );
-			int tempX2 = Math.Min( mTileMap.Size.x - 1, tileX + MinimumMatchCount );
+			int minX = Math.Max( 0, tileX - MinimumMatchCount );
+			int maxX = Math.Min( mTileMap.Size.x - 1, tileX + MinimumMatchCount );
 			List<FItem> otherTargets = new List<FItem>();
 			
-			for ( tileX = tempX1; tileX <= tempX2; ++tileX ) {
+			for ( tileX = minX; tileX <= maxX; ++tileX ) {
 				FItem item = GetItemOnTile( tileX, tileY );
 				
 				if ( ( item != null ) && item.CanMatch ) {
@@ -4476,7 +4472,7 @@ public class FWorld : MonoBehaviour
 						mTempTargets.Add( item );
 
 						if ( mTempTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4488,7 +4484,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4508,7 +4504,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
 								matchedItems.Add( mTempTargets[i] );
@@ -4534,7 +4530,7 @@ public class FWorld : MonoBehaviour
 						otherTargets.Add( item2 );
 
 						if ( otherTargets.Count >= MinimumMatchCount ) {
-							if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < otherTargets.Count; ++i ) {
 										matchedItems.Add( otherTargets[i] );
@@ -4545,7 +4541,7 @@ public class FWorld : MonoBehaviour
 						}
 					}
 					else {
-						if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < otherTargets.Count; ++i ) {
 									matchedItems.Add( otherTargets[i] );
@@ -4565,7 +4561,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				else {
-					if ( CheckForMatchInternal( mTempTargets2, otherTargets ) ) {
+					if ( CheckForMatchInternal( mMatchedTargets, otherTargets ) ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < otherTargets.Count; ++i ) {
 								matchedItems.Add( otherTargets[i] );
@@ -4581,13 +4577,13 @@ public class FWorld : MonoBehaviour
 		}
 
 		// Reached only if no single run returned true. Any gathered items still count as a match.
-		if ( mTempTargets2.Count <= 0 ) {
+		if ( mMatchedTargets.Count <= 0 ) {
 			return ( false );
 		}
 
 		if ( matchedItems != null ) {
-			for ( int i = 0; i < mTempTargets2.Count; ++i ) {
-				matchedItems.Add( mTempTargets2[i] );
+			for ( int i = 0; i < mMatchedTargets.Count; ++i ) {
+				matchedItems.Add( mMatchedTargets[i] );
 			}
 		}
 		
@@ -4602,7 +4598,7 @@ public class FWorld : MonoBehaviour
 	/// </summary>
 	public bool CheckForMatch( bool doMatch, int scoreMultiplier, out float timeToDelay, List<FItem> matchedItems = null, bool horizontalValid = true, bool verticalValid = true )
 	{
-		mTempTargets2.Clear();
+		mMatchedTargets.Clear();
 	
 		timeToDelay = 0.0f;
 		
@@ -4614,7 +4610,7 @@ public class FWorld : MonoBehaviour
 					FItem item = GetItemOnTile( tileX, tileY );
 					
 					if ( ( item == null ) || !item.CanMatch ) {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) && !doMatch ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) && !doMatch ) {
 							if ( matchedItems != null ) {
 								for ( int i = 0; i < mTempTargets.Count; ++i ) {
 									matchedItems.Add( mTempTargets[i] );
@@ -4638,7 +4634,7 @@ public class FWorld : MonoBehaviour
 							mTempTargets.Add( item );
 						}
 						else {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) && !doMatch ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) && !doMatch ) {
 								if ( matchedItems != null ) {
 									for ( int i = 0; i < mTempTargets.Count; ++i ) {
 										matchedItems.Add( mTempTargets[i] );
@@ -4660,7 +4656,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				
-				if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+				if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 					if ( !doMatch ) {
 						if ( matchedItems != null ) {
 							for ( int i = 0; i < mTempTargets.Count; ++i ) {
@@ -4673,12 +4669,12 @@ public class FWorld : MonoBehaviour
 					}
 
 					// Clearing after a row run stops the leftover from leaking into the vertical
-					// pass. mTempTargets2 keeps the run.
+					// pass. mMatchedTargets keeps the run.
 					mTempTargets.Clear();
 				}
 			}
 			
-			if ( mTempTargets2.Count > 0 ) {
+			if ( mMatchedTargets.Count > 0 ) {
 				timeToDelay = MatchTimeBuffer;
 			}
 		}
@@ -4691,7 +4687,7 @@ public class FWorld : MonoBehaviour
 					FItem item = GetItemOnTile( tileX, tileY );
 					
 					if ( ( item == null ) || !item.CanMatch ) {
-						if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+						if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 							float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 
 							if ( timeToDelay < tempTime ) {
@@ -4722,7 +4718,7 @@ public class FWorld : MonoBehaviour
 							mTempTargets.Add( item );
 						}
 						else {
-							if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+							if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 								float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 								
 								if ( timeToDelay < tempTime ) {
@@ -4751,7 +4747,7 @@ public class FWorld : MonoBehaviour
 					}
 				}
 				
-				if ( CheckForMatchInternal( mTempTargets2, mTempTargets ) ) {
+				if ( CheckForMatchInternal( mMatchedTargets, mTempTargets ) ) {
 					float tempTime = GetVerticalDelayTime( mTempTargets.Count );
 					
 					if ( timeToDelay < tempTime ) {
@@ -4773,17 +4769,17 @@ public class FWorld : MonoBehaviour
 			}
 		}
 
-		if ( mTempTargets2.Count <= 0 ) {
+		if ( mMatchedTargets.Count <= 0 ) {
 			return ( false );
 		}
 
 		if ( matchedItems != null ) {
-			for ( int i = 0; i < mTempTargets2.Count; ++i ) {
-				matchedItems.Add( mTempTargets2[i] );
+			for ( int i = 0; i < mMatchedTargets.Count; ++i ) {
+				matchedItems.Add( mMatchedTargets[i] );
 			}
 		}
 
-		DoMatchCollect( mTempTargets2, scoreMultiplier, true );
+		DoMatchCollect( mMatchedTargets, scoreMultiplier, true );
 
 		return ( true );
 	}
@@ -4809,15 +4805,15 @@ public class FWorld : MonoBehaviour
 	/// Adds the run to matchedList without duplicates when it reaches MinimumMatchCount. Items
 	/// shared by a crossing row and column are counted once.
 	/// </summary>
-	protected bool CheckForMatchInternal( List<FItem> matchedList, List<FItem> temp )
+	protected bool CheckForMatchInternal( List<FItem> matchedList, List<FItem> run )
 	{
-		if ( temp.Count < MinimumMatchCount ) {
+		if ( run.Count < MinimumMatchCount ) {
 			return ( false );
 		}
 
-		for ( int i = 0; i < temp.Count; ++i ) {
-			if ( !matchedList.Contains( temp[i] ) ) {
-				matchedList.Add( temp[i] );
+		for ( int i = 0; i < run.Count; ++i ) {
+			if ( !matchedList.Contains( run[i] ) ) {
+				matchedList.Add( run[i] );
 			}
 		}
 		
@@ -4846,7 +4842,7 @@ public class FWorld : MonoBehaviour
 		// Collect the resources (without applying them)
 		mCollectedResources.Clear();
 
-		FItemType it = FApp.ItemTypeManager.GetDefaultType( "ToolGeneric" );
+		FItemType tool = FApp.ItemTypeManager.GetDefaultType( "ToolGeneric" );
 		
 		List<FItem> wildcardMatch = new List<FItem>();
 		// Wildcards are processed after the real items, once the other items on the board have
@@ -4864,15 +4860,15 @@ public class FWorld : MonoBehaviour
 			}
 			
 			FTile currentTile = targets[i].CurrentTile;
-			targets[i].ApplyTool( ControlPlayer, mCollectedResources, null, it );
-			currentTile.DoTileMatch( ControlPlayer, null, it);
+			targets[i].ApplyTool( ControlPlayer, mCollectedResources, null, tool );
+			currentTile.DoTileMatch( ControlPlayer, null, tool);
 		}
 
 		for ( int i = 0; i < wildcardMatch.Count; ++i ) {
 			FTile currentTile = wildcardMatch[i].CurrentTile;
 
-			wildcardMatch[i].ApplyTool( ControlPlayer, mCollectedResources, null, it );
-			currentTile.DoTileMatch( ControlPlayer, null, it);
+			wildcardMatch[i].ApplyTool( ControlPlayer, mCollectedResources, null, tool );
+			currentTile.DoTileMatch( ControlPlayer, null, tool);
 		}
 		
 		int numberLargerMatches4 = 0;
@@ -4907,9 +4903,9 @@ public class FWorld : MonoBehaviour
 				ControlPlayer.AdjustResourceAmount( cEntry.ID, adjAmount );
 				ControlPlayer.AwardPassiveResourceBonus( cEntry.ID );
 				
-				int tempMatchScore = 5;
+				int scoreWeight = 5;
 				
-				totalScore += ( groupsForTorL[0].Score + groupsForTorL[1].Score ) * tempMatchScore;
+				totalScore += ( groupsForTorL[0].Score + groupsForTorL[1].Score ) * scoreWeight;
 				
 				if ( awardScore ) {
 					FItem spawn = groupsForTorL[0].Entries[idxForTorL].Item;
@@ -4973,13 +4969,13 @@ public class FWorld : MonoBehaviour
 					}
 					
 					float multiply = FApp.PlayerCiv.BaseMatchResourceMultiplier;
-					int tempMatchScore = 1;
+					int scoreWeight = 1;
 					
 					// Score weights are 1 for three, 2 for four and 4 for five or more. Five or
 					// more also spawns a prize box near the third item of the run.
 					if ( group.Count >= 5 ) {
 						multiply = FApp.PlayerCiv.FiveMatchResourceMultiplier;
-						tempMatchScore = 4;
+						scoreWeight = 4;
 						++numberLargerMatches5;
 
 						FPoint2 prizeStart = new FPoint2( group.MinPoint );
@@ -4997,7 +4993,7 @@ public class FWorld : MonoBehaviour
 					}
 					else if ( group.Count >= 4 ) {
 						multiply = FApp.PlayerCiv.FourMatchResourceMultiplier;
-						tempMatchScore = 2;
+						scoreWeight = 2;
 						++numberLargerMatches4;
 					}
 					
@@ -5026,7 +5022,7 @@ public class FWorld : MonoBehaviour
 						ControlPlayer.AwardPassiveResourceBonus( cEntry.ID );
 					}
 					
-					int score = group.Score * tempMatchScore;
+					int score = group.Score * scoreWeight;
 					totalScore += score;
 					
 					if ( awardScore ) {
@@ -5035,43 +5031,43 @@ public class FWorld : MonoBehaviour
 
 					ShowSwipe( group, group.Count, inLastColumn );
 					
-					Vector3 dc1 = Vector3.zero;
-					Vector3 dc2 = Vector3.zero;
+					Vector3 flyoffFrom = Vector3.zero;
+					Vector3 flyoffHold = Vector3.zero;
 					
 					mDMCTempTargets.Clear();
 					
 					if ( group.Row ) {
 						if ( inLastColumn ) {
-							dc1.x = group.MinPoint.x + 1.0f;
-							dc1.y = group.MaxPoint.y + 0.5f;
-							dc2.x = group.MinPoint.x - 0.25f;
-							dc2.y = group.MinPoint.y + 0.5f;
+							flyoffFrom.x = group.MinPoint.x + 1.0f;
+							flyoffFrom.y = group.MaxPoint.y + 0.5f;
+							flyoffHold.x = group.MinPoint.x - 0.25f;
+							flyoffHold.y = group.MinPoint.y + 0.5f;
 							group.SortItems( mDMCTempTargets, false, true, false );
 						}
 						else {
-							dc1.x = group.MaxPoint.x;
-							dc1.y = group.MaxPoint.y + 0.5f;
-							dc2.x = group.MaxPoint.x + 1.25f;
-							dc2.y = group.MinPoint.y + 0.5f;
+							flyoffFrom.x = group.MaxPoint.x;
+							flyoffFrom.y = group.MaxPoint.y + 0.5f;
+							flyoffHold.x = group.MaxPoint.x + 1.25f;
+							flyoffHold.y = group.MinPoint.y + 0.5f;
 							group.SortItems( mDMCTempTargets, true, false, false );
 						}
 					}
 					else {
-						dc1 = group.MaxPoint.ToVector3( 0.5f );
+						flyoffFrom = group.MaxPoint.ToVector3( 0.5f );
 						
 						if ( inLastColumn ) {
-							dc2.x = group.MinPoint.x - 0.5f;
+							flyoffHold.x = group.MinPoint.x - 0.5f;
 						}
 						else {
-							dc2.x = group.MinPoint.x + 0.5f;
+							flyoffHold.x = group.MinPoint.x + 0.5f;
 						}
 						
-						dc2.y = group.MinPoint.y - 0.25f;
+						flyoffHold.y = group.MinPoint.y - 0.25f;
 						
 						group.SortItems( mDMCTempTargets, false, false, true );
 					}
 					
-					FApp.HUD.PageGame.QueueFlyoffResource( cEntry.ID, -1, adjAmount, GetScreenPosition( dc1 ), GetScreenPosition( dc2 ) );
+					FApp.HUD.PageGame.QueueFlyoffResource( cEntry.ID, -1, adjAmount, GetScreenPosition( flyoffFrom ), GetScreenPosition( flyoffHold ) );
 					
 					for ( int k = 0; k < mDMCTempTargets.Count; ++k ) {
 						// Matched effects are staggered along the run. The first item starts at
@@ -5080,7 +5076,7 @@ public class FWorld : MonoBehaviour
 					}
 					
 					if ( ( group.Count >= 4 ) && !powerRewardApplied ) {
-						powerFX = GetScreenPosition( dc1 );
+						powerFX = GetScreenPosition( flyoffFrom );
 						powerRewardApplied = true;
 					}
 				}
@@ -5557,16 +5553,16 @@ public class FWorld : MonoBehaviour
 	
 	public void GetMapItems( string itemType, List<FItem> results )
 	{
-		int type = FApp.ItemTypeManager.GetAbstractTypeID( itemType );
+		int typeID = FApp.ItemTypeManager.GetAbstractTypeID( itemType );
 		
-		if ( ( type < 0 ) || (type >= mAbstractItemLists.Count) ) {
+		if ( ( typeID < 0 ) || (typeID >= mAbstractItemLists.Count) ) {
 			return;
 		}
 		
-		List<FItem> temp = mAbstractItemLists[type];
+		List<FItem> typeItems = mAbstractItemLists[typeID];
 		
-		for ( int i = 0; i < temp.Count; ++i ) {
-			results.Add( temp[i] );
+		for ( int i = 0; i < typeItems.Count; ++i ) {
+			results.Add( typeItems[i] );
 		}
 	}
 
@@ -5819,8 +5815,8 @@ public class FWorld : MonoBehaviour
 	
 	public bool HasMatches()
 	{
-		float ttd = 0.0f;
-		return ( CheckForMatch( false, 0, out ttd ) );
+		float timeToDelay = 0.0f;
+		return ( CheckForMatch( false, 0, out timeToDelay ) );
 	}
 	
 	/// <summary>
@@ -5935,7 +5931,7 @@ public class FWorld : MonoBehaviour
 		
 		mAlreadyShuffling = true;
 
-		FUIPage page = FApp.HUD.OpenOkDialog( FLoc.GetString( "ShuffleTitle" ), FLoc.GetString( "ShuffleExplanation" ), new System.Action( DelayedShuffleBoard ) );
+		FApp.HUD.OpenOkDialog( FLoc.GetString( "ShuffleTitle" ), FLoc.GetString( "ShuffleExplanation" ), DelayedShuffleBoard );
 		
 		FStat.ForcedShuffles.Add( 1 );
 		mPostShuffleAction = postShuffleAction;
@@ -5948,14 +5944,14 @@ public class FWorld : MonoBehaviour
 	protected void DelayedShuffleBoard()
 	{
 		int count = 0;
-		FItem itemReal = null;
+		FItem otherItem = null;
 		bool shuffleSucceeded = true;
 		
 		while ( true ) {
 			++count;
 			DoShuffleBoard();
 			
-			if ( HasAnyMoves( null, out itemReal ) != null ) {
+			if ( HasAnyMoves( null, out otherItem ) != null ) {
 				break;
 			}
 			
@@ -6404,14 +6400,14 @@ public class FWorld : MonoBehaviour
 		
 		if ( !FApp.PlayerData.TaughtPrizeBox ) {
 			FApp.SoundManager.PlaySoundSet( "UIMenuRise" );
-			FUIPopup temp = FApp.HUD.PageGame.StartPopup( null );
+			FUIPopup popup = FApp.HUD.PageGame.StartPopup( null );
 			
-			if ( temp != null ) {
-				temp.DoTimeout = false;
-				temp.Modal = true;
-				FApp.HUD.PageGame.AddPauseButtonToPopup( temp );
-				temp.SetItem( box, FLoc.GetString( "PrizeBoxIntro.Title" ), FLoc.GetString( "PrizeBoxIntro.Details" ), FLoc.GetString( "OkButton" ) );
-				FApp.HUD.PageGame.FinishPopup( temp );
+			if ( popup != null ) {
+				popup.DoTimeout = false;
+				popup.Modal = true;
+				FApp.HUD.PageGame.AddPauseButtonToPopup( popup );
+				popup.SetItem( box, FLoc.GetString( "PrizeBoxIntro.Title" ), FLoc.GetString( "PrizeBoxIntro.Details" ), FLoc.GetString( "OkButton" ) );
+				FApp.HUD.PageGame.FinishPopup( popup );
 			}
 			
 			FApp.PlayerData.TaughtPrizeBox = true;
@@ -6716,7 +6712,7 @@ public class FWorld : MonoBehaviour
 			mRenderStage.Position = mRenderStageCenter;
 		}
 
-		float newWidth = TileSize.x;
+		float oldWidth = TileSize.x;
 		
 		if ( FApp.HUD.Portrait ) {
 			TileSize = cTallPortaitTileSize;
@@ -6725,7 +6721,7 @@ public class FWorld : MonoBehaviour
 			TileSize = cLandscapeTileSize;
 		}
 		
-		if ( Mathf.Abs( TileSize.x - newWidth ) < float.Epsilon ) {
+		if ( Mathf.Abs( TileSize.x - oldWidth ) < float.Epsilon ) {
 			return;
 		}
 
