@@ -15,14 +15,14 @@ public class FPageMainMenu
     protected FSprite mBonusLogo;
     protected FMapLevelGridTiledSprite mLeftPattern;
     protected FMapLevelGridTiledSprite mRightPattern;
-    protected FSprite mContinueLALeft;
-    protected FSprite mContinueLARight;
+    protected FSprite mContinueLeafLeft;
+    protected FSprite mContinueLeafRight;
     protected FUIButton mContinueButton;
     protected FUIButton mHackLevelButton;
     protected FUIButton mLevelButton;
     protected FUIButton mLevelButton2;
-    protected FSprite mMoregameLALeft;
-    protected FSprite mMoregameLARight;
+    protected FSprite mMoregameLeafLeft;
+    protected FSprite mMoregameLeafRight;
     protected FUIButton mMoregameButton;
     protected FLabel MoregameText;
     protected FUIButton mOptionsButton;
@@ -334,23 +334,23 @@ public class FPageMainMenu
             MoregameText.PointSize = cButtonPtSize;
         }
 
-        if (mMoregameLALeft == null)
+        if (mMoregameLeafLeft == null)
         {
-            mMoregameLALeft = new FSprite("LeafAccent01.png");
+            mMoregameLeafLeft = new FSprite("LeafAccent01.png");
             // The left leaf is rotated -90 and mirrored on X, so it faces the right leaf, which is
             // rotated +90.
-            mMoregameLALeft.Rotation = -90;
-            mMoregameLALeft.ScaleX = -1.0f;
+            mMoregameLeafLeft.Rotation = -90;
+            mMoregameLeafLeft.ScaleX = -1.0f;
         }
 
-        if (mMoregameLARight == null)
+        if (mMoregameLeafRight == null)
         {
-            mMoregameLARight = new FSprite("LeafAccent01.png");
-            mMoregameLARight.Rotation = 90.0f;
+            mMoregameLeafRight = new FSprite("LeafAccent01.png");
+            mMoregameLeafRight.Rotation = 90.0f;
         }
        
-        mDialog.AddChild(mMoregameLALeft);
-        mDialog.AddChild(mMoregameLARight);
+        mDialog.AddChild(mMoregameLeafLeft);
+        mDialog.AddChild(mMoregameLeafRight);
         mDialog.AddChild(mMoregameButton);
         mDialog.AddChild(MoregameText);
 
@@ -364,21 +364,21 @@ public class FPageMainMenu
             mContinueButton.HandleRelease += HandleCampaignButton;
         }
 
-        if (mContinueLALeft == null)
+        if (mContinueLeafLeft == null)
         {
-            mContinueLALeft = new FSprite("LeafAccent01.png");
-            mContinueLALeft.Rotation = -90;
-            mContinueLALeft.ScaleX = -1.0f;
+            mContinueLeafLeft = new FSprite("LeafAccent01.png");
+            mContinueLeafLeft.Rotation = -90;
+            mContinueLeafLeft.ScaleX = -1.0f;
         }
 
-        if (mContinueLARight == null)
+        if (mContinueLeafRight == null)
         {
-            mContinueLARight = new FSprite("LeafAccent01.png");
-            mContinueLARight.Rotation = 90.0f;
+            mContinueLeafRight = new FSprite("LeafAccent01.png");
+            mContinueLeafRight.Rotation = 90.0f;
         }
 
-        mDialog.AddChild(mContinueLALeft);
-        mDialog.AddChild(mContinueLARight);
+        mDialog.AddChild(mContinueLeafLeft);
+        mDialog.AddChild(mContinueLeafRight);
         mDialog.AddChild(mContinueButton);
 
         // This must run after the continue button and its leaves exist, because it constrains them
@@ -763,8 +763,8 @@ public class FPageMainMenu
         {
             float yMoreGameOffset = 106.0f;
             // Move Campaign down
-            mDialog.AddChild(mMoregameLALeft);
-            mDialog.AddChild(mMoregameLARight);
+            mDialog.AddChild(mMoregameLeafLeft);
+            mDialog.AddChild(mMoregameLeafRight);
             mDialog.AddChild(mMoregameButton);
             mDialog.AddChild(MoregameText);
 
@@ -809,22 +809,22 @@ public class FPageMainMenu
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGText,
                 FNode.ScaleControls.WorldPoints);
 
-            mMoregameLALeft.AddSimpleConstraintX(
+            mMoregameLeafLeft.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.Right, FNode.Sides.CenterX, -(xMGPanelSz * 0.5f + offsetPlayLH),
             FNode.ScaleControls.WorldPoints);
 
-            mMoregameLALeft.AddSimpleConstraintY(
+            mMoregameLeafLeft.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf,
                 FNode.ScaleControls.WorldPoints);
 
-            mMoregameLARight.AddSimpleConstraintX(
+            mMoregameLeafRight.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.Right, FNode.Sides.CenterX, xMGPanelSz * 0.5f - offsetPlayLH,
             FNode.ScaleControls.WorldPoints);
 
-            mMoregameLARight.AddSimpleConstraintY(
+            mMoregameLeafRight.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf,
                 FNode.ScaleControls.WorldPoints);
@@ -841,22 +841,22 @@ public class FPageMainMenu
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGText + offsetMG,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLALeft.AddSimpleConstraintX(
+            mContinueLeafLeft.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.Right, FNode.Sides.CenterX, -200 - offsetPlayLH,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLALeft.AddSimpleConstraintY(
+            mContinueLeafLeft.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf + offsetMG,
             FNode.ScaleControls.WorldPoints);
 
-            mContinueLARight.AddSimpleConstraintX(
+            mContinueLeafRight.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.Right, FNode.Sides.CenterX, 200 - offsetPlayLH,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLARight.AddSimpleConstraintY(
+            mContinueLeafRight.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf + offsetMG,
                 FNode.ScaleControls.WorldPoints);
@@ -884,22 +884,22 @@ public class FPageMainMenu
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGText,
                 FNode.ScaleControls.WorldPoints);
 
-            mMoregameLALeft.AddSimpleConstraintX(
+            mMoregameLeafLeft.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.CenterX, FNode.Sides.CenterX, -(xMGPanelSz * 0.5f),
             FNode.ScaleControls.WorldPoints);
 
-            mMoregameLALeft.AddSimpleConstraintY(
+            mMoregameLeafLeft.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf,
                 FNode.ScaleControls.WorldPoints);
 
-            mMoregameLARight.AddSimpleConstraintX(
+            mMoregameLeafRight.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.CenterX, FNode.Sides.CenterX, xMGPanelSz * 0.5f,
                 FNode.ScaleControls.WorldPoints);
 
-            mMoregameLARight.AddSimpleConstraintY(
+            mMoregameLeafRight.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf,
                 FNode.ScaleControls.WorldPoints);
@@ -914,22 +914,22 @@ public class FPageMainMenu
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGText + offsetMG,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLALeft.AddSimpleConstraintX(
+            mContinueLeafLeft.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.CenterX, FNode.Sides.CenterX, -200,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLALeft.AddSimpleConstraintY(
+            mContinueLeafLeft.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf + offsetMG,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLARight.AddSimpleConstraintX(
+            mContinueLeafRight.AddSimpleConstraintX(
                 64, null,
                 FNode.Sides.CenterX, FNode.Sides.CenterX, 200,
                 FNode.ScaleControls.WorldPoints);
 
-            mContinueLARight.AddSimpleConstraintY(
+            mContinueLeafRight.AddSimpleConstraintY(
                 64, null,
                 FNode.Sides.Bottom, FNode.Sides.Bottom, YPosMGLeaf + offsetMG,
                 FNode.ScaleControls.WorldPoints);

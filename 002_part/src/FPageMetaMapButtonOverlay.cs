@@ -18,8 +18,8 @@ public class FPageMetaMapButtonOverlay : FUIPage
 
     protected FUIButton mBackButton;
 
-    protected FSprite mActionButtonLALeft;
-    protected FSprite mActionButtonLARight;
+    protected FSprite mActionButtonLeafLeft;
+    protected FSprite mActionButtonLeafRight;
     protected FUIButton mActionButton;
 
     protected FUIButton mCloseButton;
@@ -282,28 +282,28 @@ public class FPageMetaMapButtonOverlay : FUIPage
 
         // "Start/Replay" button. This is just one button that changes based on whether the level is locked or not,
         //  but has symmetrical decorations to either side, so those are separate.
-        if (mActionButtonLALeft == null)
+        if (mActionButtonLeafLeft == null)
         {
-            mActionButtonLALeft = new FSprite("LeafAccent01.png");
-            mActionButtonLALeft.Rotation = -90;
-            mActionButtonLALeft.ScaleX = -1.0f;
+            mActionButtonLeafLeft = new FSprite("LeafAccent01.png");
+            mActionButtonLeafLeft.Rotation = -90;
+            mActionButtonLeafLeft.ScaleX = -1.0f;
         }
-        mActionButtonLALeft.AddSimpleConstraintX(64, null, FNode.Sides.CenterX,
+        mActionButtonLeafLeft.AddSimpleConstraintX(64, null, FNode.Sides.CenterX,
                                                   FNode.Sides.CenterX, -105, FNode.ScaleControls.IgnoreScale);
-        mActionButtonLALeft.AddSimpleConstraintY(64, null, FNode.Sides.Bottom,
+        mActionButtonLeafLeft.AddSimpleConstraintY(64, null, FNode.Sides.Bottom,
                                                   FNode.Sides.CenterY, 6, FNode.ScaleControls.IgnoreScale);
-        mDialog.AddChild(mActionButtonLALeft);
+        mDialog.AddChild(mActionButtonLeafLeft);
 
-        if (mActionButtonLARight == null)
+        if (mActionButtonLeafRight == null)
         {
-            mActionButtonLARight = new FSprite("LeafAccent01.png");
-            mActionButtonLARight.Rotation = 90;
+            mActionButtonLeafRight = new FSprite("LeafAccent01.png");
+            mActionButtonLeafRight.Rotation = 90;
         }
-        mActionButtonLARight.AddSimpleConstraintX(64, null, FNode.Sides.CenterX,
+        mActionButtonLeafRight.AddSimpleConstraintX(64, null, FNode.Sides.CenterX,
                                                   FNode.Sides.CenterX, 105, FNode.ScaleControls.IgnoreScale);
-        mActionButtonLARight.AddSimpleConstraintY(64, null, FNode.Sides.Bottom,
+        mActionButtonLeafRight.AddSimpleConstraintY(64, null, FNode.Sides.Bottom,
                                                   FNode.Sides.CenterY, 6, FNode.ScaleControls.IgnoreScale);
-        mDialog.AddChild(mActionButtonLARight);
+        mDialog.AddChild(mActionButtonLeafRight);
 
         if (mActionButton == null)
         {
